@@ -1,0 +1,10 @@
+namespace ZalsaTor.Interfaces;
+
+/// <summary>
+/// Whether the clinical record marks the patient as living or deceased.
+/// </summary>
+public enum PatientState
+{
+    Alive,
+    Deceased
+}

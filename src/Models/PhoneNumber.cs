@@ -1,0 +1,37 @@
+using System.ComponentModel;
+
+namespace ZalsaTor.Models
+{
+    /// <summary>
+    /// A labelled phone number for a patient; the setters raise no change notification, so bound
+    /// views do not see updates.
+    /// </summary>
+    public class PhoneNumber : INotifyPropertyChanged
+    {
+        private string? _label;
+        private ParsedPhoneNumber? _number;
+
+        public PhoneNumber()
+        {
+        }
+
+        public string? Label
+        {
+            get => _label;
+            set => _label = value;
+        }
+
+        public ParsedPhoneNumber? Number
+        {
+            get => _number;
+            set => _number = value;
+        }
+
+        public event PropertyChangedEventHandler? PropertyChanged;
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+    }
+}

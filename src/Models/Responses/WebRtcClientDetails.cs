@@ -1,0 +1,15 @@
+using System.Text.Json.Serialization;
+
+namespace ZalsaTor.Models.Responses
+{
+    /// <summary>
+    /// DisplayId and AgentType are optional and stay null when not supplied.
+    /// </summary>
+    public class WebRtcClientDetails
+    {
+        public string ClientId { get; set; } = string.Empty;
+        public string? AgentType { get; set; }
+        public bool Preferred { get; set; }
+        public int? DisplayId { get; set; }
+    }
+}

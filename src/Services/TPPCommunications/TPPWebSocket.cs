@@ -1,0 +1,74 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+
+namespace ZalsaTor.Services.TPPCommunications
+{
+    // sends the request to the server and received the response
+
+    internal class TPPWebsocket
+    {
+        private IPHostEntry hostinfo;
+        private IPAddress serverAddr;
+        private IPEndPoint endPoint;
+        private Socket socket;
+
+        private  bool init = false;
+
+        public TPPWebsocket()
+        {
+        }
+
+        /// <summary>
+        /// Resolves and connects only on the first call; later calls reuse the same socket, and the
+        /// first address returned by DNS is always the one used.
+        /// </summary>
+        public void setupSocket()
+        {
+            if (!init)
+            {
+                init = true;
+                hostinfo = Dns.GetHostEntry("pandemicregister.tpp-uk.com");
+                serverAddr = hostinfo.AddressList[0];
+                endPoint = new IPEndPoint(serverAddr, 11000);
+                socket = new Socket(this.endPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+
+                // Connect to the remote endpoint.
+                socket.Connect(endPoint);
+            }
+        }
+
+        public byte[] sendMessage (byte[] requestBytes)
+        {
+            setupSocket();
+
+            int sentBytesSum = 0;
+            // Send may accept only part of the buffer, so it is called again from the first unsent
+            // byte until all is sent.
+            while (sentBytesSum < requestBytes.Length)
+            {
+                sentBytesSum += socket.Send(requestBytes, sentBytesSum, requestBytes.Length - sentBytesSum, SocketFlags.None);
+            }
+
+            byte[] _ReceivedBytes = new byte[10240];
+            char[] _ReceivedChars = new char[10240];
+
+            // Reads until the server closes the connection, which returns 0, so this blocks if the
+            // server keeps it open.
+            while (true)
+            {
+                var receivedByteCount = socket.Receive(_ReceivedBytes);
+                if (receivedByteCount == 0)
+                    break;
+
+                var receivedCharCount = Encoding.ASCII.GetChars(_ReceivedBytes, 0, receivedByteCount, _ReceivedChars, 0);
+                Console.Out.Write(_ReceivedChars, 0, receivedCharCount);
+            }
+
+            // Returns the whole receive buffer, which holds only the last chunk read, followed by
+            // stale or zero bytes past its length.
+            return _ReceivedBytes;
+        }
+    }
+}

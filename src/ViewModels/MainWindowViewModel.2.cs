@@ -1,0 +1,882 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using ZalsaTor.Interfaces;
+using ZalsaTor.Models;
+using ZalsaTor.Models.Authenticate;
+using ZalsaTor.Models.Data;
+using ZalsaTor.Models.Events;
+using ZalsaTor.Models.Internal;
+using ZalsaTor.Models.Responses;
+using ZalsaTor.Models.Events.NewErrors;
+using ZalsaTor.Services.ConnectionStatus;
+
+using ZalsaTor.Services;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+
+using NLog;
+
+namespace ZalsaTor.ViewModels;
+
+public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
+{
+    #region Properties commented
+
+    public bool IsConnected
+    {
+        get => cfl;
+        set => SetProperty(ref cfl, value, nameof(IsConnected));
+    }
+
+    #endregion
+
+    #region Properties commented
+
+    public string ConnectionStatus
+    {
+        get => cfm;
+        set => SetProperty(ref cfm, value, nameof(ConnectionStatus));
+    }
+
+    #endregion
+
+    #region Properties commented
+
+    public DateTime? LoginTime
+    {
+        get => cfn;
+        set => SetProperty(ref cfn, value, nameof(LoginTime));
+    }
+
+    #endregion
+
+    #region Properties commented
+
+    public bool? horizonConnected
+    {
+        get => cft;
+        set
+        {
+            // These dependents are refreshed only when the value actually changes. Any property
+            // that derives from horizonConnected must be listed here, or its binding will go
+            // stale.
+            if (SetProperty(ref cft, value, nameof(horizonConnected)))
+            {
+                OnPropertyChanged(nameof(AgentStatusVisibility));
+                OnPropertyChanged(nameof(IsAgentAvailable));
+                OnPropertyChanged(nameof(ChannelVisibility));
+            }
+        }
+    }
+
+    public string horizonConnectionColor
+    {
+        get
+        {
+            if (horizonConnected == true)
+            {
+                return "Green";
+            }
+            else if (horizonConnected == false)
+            {
+                return "Red";
+            }
+            else
+            {
+                return "Gray";
+            }
+        }
+    }
+
+    public bool? gpConnected
+    {
+        get => cfu;
+        set
+        {
+            if (SetProperty(ref cfu, value, nameof(gpConnected)))
+            {
+                OnPropertyChanged(nameof(gpConnectionColor));
+                OnPropertyChanged(nameof(ButtonsVisibility));
+                OnPropertyChanged(nameof(LoginCredentialsVisibility));
+                OnPropertyChanged(nameof(LoginRetryVisibility));
+            }
+        }
+    }
+
+    public string gpConnectionColor
+    {
+        get
+        {
+            if (gpConnected == true)
+            {
+                return "Green";
+            }
+            else if (gpConnected == false)
+            {
+                return "Red";
+            }
+            else
+            {
+                return "Gray";
+            }
+        }
+    }
+
+    public Visibility ButtonsVisibility =>
+        gpConnected == true
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public string gpSystem
+    {
+        get => cfv;
+        set => SetProperty(ref cfv, value, nameof(gpSystem));
+    }
+
+    #endregion
+
+    #region Properties commented
+
+    public PageType CurrentPage
+    {
+        get => _currentPage;
+        set
+        {
+            if (SetProperty(ref _currentPage, value, nameof(CurrentPage)))
+            {
+                // Notify when properties dependent on CurrentPage change
+                OnPropertyChanged(nameof(ContactPageButtonColor));
+                OnPropertyChanged(nameof(SearchPageButtonColor));
+                OnPropertyChanged(nameof(ParametersPageButtonColor));
+                OnPropertyChanged(nameof(HistoryPageButtonColor));
+                OnPropertyChanged(nameof(HistoryPageButtonFontColor));
+                OnPropertyChanged(nameof(SearchVisibility));
+                OnPropertyChanged(nameof(ParametersVisibility));
+                OnPropertyChanged(nameof(HistoryVisibility));
+            }
+        }
+    }
+
+    #endregion
+
+    #region Properties commented
+    public string ErrorMessage
+    {
+        get => cgp;
+        set
+        {
+
+            if (SetProperty(ref cgp, value, nameof(ErrorMessage)))
+            {
+                OnPropertyChanged(nameof(IsErrorMessageGARRADEXVisible));
+            }
+
+        }
+    }
+
+    public string ErrorMessageGARRADEX
+    {
+        get => cgq;
+        set => SetProperty(ref cgq, value, nameof(ErrorMessageGARRADEX));
+    }
+
+    public Visibility IsErrorMessageGARRADEXVisible
+    {
+
+        // The GARRADEX error area is shown only while ErrorMessage is null or empty. The general error
+        // therefore takes priority over the GARRADEX one.
+        get =>
+               !string.IsNullOrEmpty(cgp) ? Visibility.Collapsed : Visibility.Visible;
+
+    }
+    #endregion
+
+    #region Controls and View Models
+
+    public IWebSocketService WebSocketService => cez;
+    public IWebSocketCommander WebSocketCommander => cfa;
+    public INHSComms GARRADEXComms => cfd;
+
+    public ICommand SetStatusCommand => chd;
+
+    public LoginViewModel? LoginViewModel
+    {
+        get => che;
+        private set => che = value;
+    }
+
+    public PatientViewModel? PatientViewModel
+    {
+        get => chf;
+        private set => chf = value;
+    }
+
+    public SearchViewModel? SearchViewModel
+    {
+        get => chg;
+        private set => chg = value;
+    }
+
+    public HistoryViewModel? HistoryViewModel
+    {
+        get => chh;
+        private set => chh = value;
+    }
+
+    public ContactMethodResponse ContactMethod
+    {
+        get => cfw;
+        private set
+        {
+            // Changing the contact method rebuilds the menu options and refreshes the display name
+            // and image bindings.
+            if (SetProperty(ref cfw, value, nameof(ContactMethod)))
+            {
+                UpdateContactMethodOptions();
+                NotifyContactMethodDisplayChanged();
+            }
+        }
+    }
+
+    public ObservableCollection<ContactMethodOption> ContactMethodOptions
+    {
+        get => cfx;
+        private set => SetProperty(ref cfx, value, nameof(ContactMethodOptions));
+    }
+
+    private LoginPageState LoginContactMethodState
+    {
+        get => cga;
+        set
+        {
+            if (SetProperty(ref cga, value, nameof(LoginContactMethodState)))
+            {
+                OnPropertyChanged(nameof(LoginCredentialsVisibility));
+                OnPropertyChanged(nameof(LoginContactMethodSelectionVisibility));
+                OnPropertyChanged(nameof(LoginContactMethodConnectingVisibility));
+                OnPropertyChanged(nameof(LoginRetryVisibility));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The credentials panel is hidden while horizon is known to be disconnected. A null value,
+    /// meaning not yet known, still shows it.
+    /// </summary>
+    public Visibility LoginCredentialsVisibility =>
+        LoginContactMethodState == LoginPageState.Credentials && horizonConnected != false
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public Visibility LoginContactMethodSelectionVisibility =>
+        LoginContactMethodState == LoginPageState.ContactMethodSelection
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public Visibility LoginContactMethodConnectingVisibility =>
+        LoginContactMethodState == LoginPageState.Connecting
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    /// <summary>
+    /// Retry is offered only when the GP system is known to be down and the agent is not in the
+    /// middle of choosing a contact method.
+    /// </summary>
+    public Visibility LoginRetryVisibility =>
+        LoginContactMethodState != LoginPageState.ContactMethodSelection && gpConnected == false
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public ObservableCollection<LoginContactMethodOption> LoginContactMethodOptions
+    {
+        get => cgb;
+        private set => SetProperty(ref cgb, value, nameof(LoginContactMethodOptions));
+    }
+
+    public ObservableCollection<LoginWebRtcSessionOption> LoginWebRtcSessionOptions
+    {
+        get => cgc;
+        private set
+        {
+            if (SetProperty(ref cgc, value, nameof(LoginWebRtcSessionOptions)))
+            {
+                OnPropertyChanged(nameof(LoginWebRtcSessionSelectionVisibility));
+            }
+        }
+    }
+
+    public ObservableCollection<string> LoginContactMethodPhoneNumbers
+    {
+        get => cgd;
+        private set => SetProperty(ref cgd, value, nameof(LoginContactMethodPhoneNumbers));
+    }
+
+    public LoginContactMethodOption? SelectedLoginContactMethodOption
+    {
+        get => cge;
+        set
+        {
+            if (SetProperty(ref cge, value, nameof(SelectedLoginContactMethodOption)))
+            {
+                foreach (var option in LoginContactMethodOptions)
+                {
+                    // Selection is tracked by reference, so exactly one option, the chosen
+                    // instance, is marked selected. Setting the value to null clears them all.
+                    option.IsSelected = ReferenceEquals(option, value);
+                    option.WebRtcSessionSelectionVisibility =
+                        option.IsSelected && option.Method == ZalsaTor.Enums.ContactMethod.WEB_RTC && LoginWebRtcSessionOptions.Count > 0
+                            ? Visibility.Visible
+                            : Visibility.Collapsed;
+                }
+
+                // A previous validation error is cleared whenever the chosen method changes.
+                LoginContactMethodError = null;
+                OnPropertyChanged(nameof(LoginFullNumberVisibility));
+                OnPropertyChanged(nameof(LoginExtensionNumberVisibility));
+                OnPropertyChanged(nameof(LoginAccountNumberVisibility));
+                OnPropertyChanged(nameof(LoginWebRtcSessionSelectionVisibility));
+            }
+        }
+    }
+
+    public LoginWebRtcSessionOption? SelectedLoginWebRtcSessionOption
+    {
+        get => cgf;
+        set
+        {
+            if (SetProperty(ref cgf, value, nameof(SelectedLoginWebRtcSessionOption)))
+            {
+                foreach (var option in LoginWebRtcSessionOptions)
+                {
+                    option.IsSelected = ReferenceEquals(option, value);
+                }
+            }
+        }
+    }
+
+    public string LoginContactMethodFullNumber
+    {
+        get => cgg;
+        set => SetProperty(ref cgg, value, nameof(LoginContactMethodFullNumber));
+    }
+
+    public string LoginContactMethodExtensionNumber
+    {
+        get => cgh;
+        set => SetProperty(ref cgh, value, nameof(LoginContactMethodExtensionNumber));
+    }
+
+    public string SelectedLoginAccountNumber
+    {
+        get => cgi;
+        set => SetProperty(ref cgi, value, nameof(SelectedLoginAccountNumber));
+    }
+
+    public string? LoginContactMethodError
+    {
+        get => cgj;
+        private set
+        {
+            if (SetProperty(ref cgj, value, nameof(LoginContactMethodError)))
+            {
+                OnPropertyChanged(nameof(LoginContactMethodErrorVisibility));
+            }
+        }
+    }
+
+    public bool? RememberLoginContactMethod
+    {
+        get => cgk;
+        set => SetProperty(ref cgk, value, nameof(RememberLoginContactMethod));
+    }
+
+    public Visibility LoginFullNumberVisibility =>
+        SelectedLoginContactMethodOption?.Method == ZalsaTor.Enums.ContactMethod.FULL_NUMBER
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public Visibility LoginExtensionNumberVisibility =>
+        SelectedLoginContactMethodOption?.Method == ZalsaTor.Enums.ContactMethod.EXTENSION_NUMBER
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public Visibility LoginAccountNumberVisibility =>
+        SelectedLoginContactMethodOption?.Method == ZalsaTor.Enums.ContactMethod.LOGIN_ACCOUNT_NUMBER
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public Visibility LoginWebRtcSessionSelectionVisibility =>
+        SelectedLoginContactMethodOption?.Method == ZalsaTor.Enums.ContactMethod.WEB_RTC &&
+        LoginWebRtcSessionOptions.Count > 0
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public Visibility LoginContactMethodErrorVisibility =>
+        !string.IsNullOrWhiteSpace(LoginContactMethodError)
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+
+    public string AgentContactMethodDisplayName
+    {
+        get
+        {
+            if (Agent != null)
+            {
+                // The display name is taken from the agent's own contact method, with cfw
+                // supplying details. When there is no agent, the name is "Unknown".
+                return GetContactMethodDisplayName(Agent.ContactMethod, cfw);
+            }
+
+            return "Unknown";
+        }
+    }
+
+    public string ContactMethodMainButtonImageSource
+    {
+        get
+        {
+            if (Agent != null)
+            {
+                return IsContactMethodFlyoutOpen
+                    ? GetContactMethodOpenImageSource(Agent.ContactMethod)
+                    : GetContactMethodImageSource(Agent.ContactMethod);
+            }
+
+            // Without an agent, the generic contact-method images are used, with the open variant
+            // while the flyout is open.
+            return IsContactMethodFlyoutOpen
+                ? "ms-appx:///Assets/ContactMethodOpen.png"
+                : "ms-appx:///Assets/ContactMethod.png";
+        }
+    }
+
+    public Visibility AgentStatusVisibility
+    {
+        get
+        {
+            return cgv != null
+                ? Visibility.Visible
+                : Visibility.Collapsed;
+        }
+    }
+
+    public bool IsAgentAvailable
+    {
+        get
+        {
+            // A known-disconnected horizon always reports the agent as unavailable, whatever the
+            // last agent state was.
+            if (cgv == null || horizonConnected == false)
+                return false;
+
+            int[] availableStates =
+            {
+                (int)AgentModel.AgentStateEnum.Available,
+                (int)AgentModel.AgentStateEnum.LoggedIn,
+                (int)AgentModel.AgentStateEnum.Receiving,
+                (int)AgentModel.AgentStateEnum.Ready,
+                (int)AgentModel.AgentStateEnum.Connected,
+                (int)AgentModel.AgentStateEnum.Established,
+                (int)AgentModel.AgentStateEnum.Initiated,
+                (int)AgentModel.AgentStateEnum.ACWork,
+                (int)AgentModel.AgentStateEnum.Complete,
+                (int)AgentModel.AgentStateEnum.Connect,
+                (int)AgentModel.AgentStateEnum.NotReady,
+                (int)AgentModel.AgentStateEnum.ContactDnd,
+                (int)AgentModel.AgentStateEnum.AfterCallWork,
+                (int)AgentModel.AgentStateEnum.LogoutHandoff,
+                (int)AgentModel.AgentStateEnum.ACWorkUntilLogout,
+                (int)AgentModel.AgentStateEnum.WrapUp,
+                (int)AgentModel.AgentStateEnum.OutboundNotListed,
+                (int)AgentModel.AgentStateEnum.Preview,
+                (int)AgentModel.AgentStateEnum.OutboundRequested,
+                (int)AgentModel.AgentStateEnum.OutboundMalfunctioning,
+                (int)AgentModel.AgentStateEnum.OutboundOffhook
+            };
+
+            // Any state code of 1000 or above also counts as available, alongside the listed
+            // states. So a server-defined state such as 1005 shows the agent as available without
+            // being added to the list. NotReady and ContactDnd are in the list too, so this
+            // reports "logged in and usable" rather than strictly "ready for calls".
+            return availableStates.Contains((int)cgv.agentState) || (int)cgv.agentState >= 1000;
+        }
+    }
+
+    public Visibility ChannelVisibility
+    {
+        get
+        {
+            // Channels are shown when the agent has any channel, or when horizon is connected,
+            // even if there are no channels yet.
+            return cgv?.myChannels?.Count > 0 || horizonConnected == true
+                ? Visibility.Visible
+                : Visibility.Collapsed;
+        }
+    }
+
+    public PatientModel? Patient
+    {
+        get => cgw;
+        set
+        {
+            // The reference is compared, so assigning an equal but different instance still raises
+            // change notifications.
+            if (cgw != value)
+            {
+                cgw = value;
+                OnPropertyChanged(nameof(Patient));
+                OnPropertyChanged(nameof(ContactVisibility));
+            }
+        }
+    }
+
+    public string SelectedQueueName
+    {
+        get => cgx;
+        set
+        {
+            if (cgx != value)
+            {
+                cgx = value;
+                OnPropertyChanged(nameof(SelectedQueueName));
+            }
+        }
+    }
+
+    public string SelectedQueueDescription
+    {
+        get => cgy;
+        set
+        {
+            if (cgy != value)
+            {
+                cgy = value;
+                OnPropertyChanged(nameof(SelectedQueueDescription));
+            }
+        }
+    }
+
+    public ICommand SelectQueueCommand
+    {
+        get => cgz;
+        private set => cgz = value;
+    }
+
+    public ICommand SelectContactMethodCommand
+    {
+        get => cha;
+        private set => cha = value;
+    }
+
+    public ICommand ContinueLoginContactMethodCommand
+    {
+        get => chb;
+        private set => chb = value;
+    }
+
+    public ICommand CancelLoginContactMethodCommand
+    {
+        get => chc;
+        private set => chc = value;
+    }
+
+    #endregion
+
+    #region Event Handlers / Login Contact Method Selection
+
+    private void ApplyLiveStatsContactMethod(LiveStatsData liveStats)
+    {
+        if (Agent == null || liveStats?.agent == null)
+        {
+            return;
+        }
+
+        if (!liveStats.agent.contactMethod.HasValue)
+        {
+            cfq.Debug("Live stats received without a contact method.");
+            return;
+        }
+
+        var contactMethod = liveStats.agent.contactMethod.Value;
+
+        // A live-stats contact method is applied only when cgo is set or it matches the agent's
+        // current method. Otherwise a stale update could switch the agent to a method they did not
+        // choose. The pstn number is still copied onto ContactMethod first, so the displayed
+        // number tracks live stats.
+        if (cgo || Agent.ContactMethod == contactMethod)
+        {
+            if (ContactMethod != null)
+            {
+                ContactMethod.pstn = liveStats.agent.pstn;
+            }
+
+            Agent.ContactMethod = contactMethod;
+
+            // A full-number method with no number cannot be pushed to the session. The agent's
+            // method is updated, but the session keeps its previous contact method.
+            if (contactMethod == ZalsaTor.Enums.ContactMethod.FULL_NUMBER && string.IsNullOrWhiteSpace(liveStats.agent.pstn))
+            {
+                cfq.Debug($"Live stats contact method {contactMethod} has no number; session contact method left unchanged.");
+                return;
+            }
+
+            cez.SetSessionContactMethod(contactMethod, liveStats.agent.pstn);
+            return;
+        }
+
+        cfq.Debug($"Ignoring live stats contact method {contactMethod}; agent contact method is {Agent.ContactMethod}.");
+    }
+
+    private void AgentChannels_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
+    {
+        OnPropertyChanged(nameof(IsAgentAvailable));
+    }
+
+    private void GARRADEXComms_ConnectionStatusChanged(object? sender, GARRADEXConnectionStatusChangeEventArgs e)
+    {
+        cfq.Info($"GARRADEX connection status changed: {e.Status}");
+
+        bool? connected;
+        // Initialised maps to connected (Green). Both failure statuses map to disconnected (Red).
+        // Anything else maps to unknown (Gray).
+        switch (e.Status)
+        {
+            case GARRADEXConnectionStatus.Initialised:
+                connected = true;
+                break;
+            case GARRADEXConnectionStatus.ConnectionFailed:
+            case GARRADEXConnectionStatus.InitialisationFailed:
+                connected = false;
+                break;
+            default:
+                connected = null;
+                break;
+        }
+
+        // An error text is set only for ConnectionFailed. Every other status clears the message.
+        var errorMessage = e.Status == GARRADEXConnectionStatus.ConnectionFailed
+            ? "Unable to connect to " + cfd.gpSystem + "."
+            : null;
+
+        // Bound properties must be updated on the UI thread. Without a dispatcher the status is
+        // only logged and never applied.
+        if (cfj != null)
+        {
+            cfj.TryEnqueue(() =>
+            {
+                gpConnected = connected;
+                ErrorMessageGARRADEX = errorMessage;
+            });
+            return;
+        }
+
+        cfq.Warn("No dispatcher queue available to apply the GARRADEX connection status.");
+    }
+
+    private void AttachAgentServiceEvents()
+    {
+        cez.ResetLoginRequested += WebSocketService_ResetLoginRequested;
+        cez.MessageReceived += WebSocketService_MessageReceived;
+        cez.ContactMethodSelectionRequested += WebSocketService_ContactMethodSelectionRequested;
+    }
+
+    private void DetachAgentServiceEvents()
+    {
+        cez.ResetLoginRequested -= WebSocketService_ResetLoginRequested;
+        cez.MessageReceived -= WebSocketService_MessageReceived;
+        cez.ContactMethodSelectionRequested -= WebSocketService_ContactMethodSelectionRequested;
+    }
+
+    private async void WebSocketService_ResetLoginRequested(object? sender, EventArgs e)
+    {
+        // This is async void because it is an event handler. The reset is marshalled onto the UI
+        // thread through cfj, since it changes bound properties.
+        await cfj.Dispatch(() => ResetLoginForNewServerSessionAsync(clearSignupToken: false));
+    }
+
+    private async Task ResetLoginForNewServerSessionAsync(bool clearSignupToken)
+    {
+        IsConnected = false;
+        gpConnected = false;
+
+        cez.HideApexyOff();
+        cez.HideApexDndOff();
+
+        // A selection still in progress is cancelled with a null result before the token is
+        // cleared. The websocket caller waiting on the task is released, and the session is
+        // closed.
+        if (LoginContactMethodState is LoginPageState.ContactMethodSelection or LoginPageState.Connecting)
+        {
+            CompleteLoginContactMethodSelection(
+                null,
+                clearSignupToken,
+                clearToken: !clearSignupToken,
+                closeSession: true);
+        }
+
+        cfe.ClearToken();
+
+        CurrentPage = PageType.Login;
+        // A fresh LoginViewModel replaces the old one, so no credentials or loading state carry
+        // over into the new server session.
+        LoginViewModel = new LoginViewModel(cez, cfe, this, cff);
+        await EnsureLoginReadyForSelectionIfPossibleAsync();
+    }
+
+    private Task<ContactMethodSelection?> WebSocketService_ContactMethodSelectionRequested(ContactMethodResponse response)
+    {
+        // Continuations run asynchronously so that whoever completes this task on the UI thread
+        // does not run the websocket caller's continuation inline.
+        var taskCompletionSource = new TaskCompletionSource<ContactMethodSelection?>(
+            TaskCreationOptions.RunContinuationsAsynchronously);
+
+        // When there is no dispatcher, or enqueueing fails, the task completes with null at once.
+        // The caller is never left waiting on a selection screen that will never appear.
+        if (cfj is null || !cfj.TryEnqueue(
+                () => ShowLoginContactMethodSelection(response, taskCompletionSource)))
+        {
+            taskCompletionSource.TrySetResult(null);
+        }
+
+        return taskCompletionSource.Task;
+    }
+
+    private void ShowLoginContactMethodSelection(
+        ContactMethodResponse response,
+        TaskCompletionSource<ContactMethodSelection?> taskCompletionSource)
+    {
+        // A remembered choice completes the request without showing the selection UI. A null
+        // selection still completes the task, with null.
+        if (TryAutoSelectRememberedLoginContactMethod(response, out var selection))
+        {
+            if (selection is not null)
+            {
+                ApplyLoginContactMethodSelection(selection.ContactMethod, selection.ContactNumber);
+            }
+
+            taskCompletionSource.TrySetResult(selection);
+            return;
+        }
+
+        // The response and the completion source are kept so that Continue or Cancel can complete
+        // the pending request later.
+        cfy = response;
+        cfz = taskCompletionSource;
+        LoginContactMethodError = null;
+        LoginContactMethodFullNumber = string.Empty;
+        LoginContactMethodExtensionNumber = string.Empty;
+        // The state is first set to Credentials and only set to ContactMethodSelection at the end.
+        // This way the selection panel becomes visible only after all the options and selections
+        // below are filled in.
+        LoginContactMethodState = LoginPageState.Credentials;
+        RememberLoginContactMethod = false;
+        LoginContactMethodPhoneNumbers = new ObservableCollection<string>(
+            response.PhoneNumbersFromAuth ?? new System.Collections.Generic.List<string>());
+        SelectedLoginAccountNumber = LoginContactMethodPhoneNumbers.FirstOrDefault();
+
+        var webRtcSessionOptions = CreateWebRtcSessionOptions(response);
+        var options = new ObservableCollection<LoginContactMethodOption>();
+
+        foreach (var method in GetLoginContactMethodOrder())
+        {
+            // A method missing from the response, or one marked false, is left out. The loop order
+            // from GetLoginContactMethodOrder sets the order the options are shown in.
+            if (!response.ContactMethods.TryGetValue(method, out var enabled) || !enabled)
+            {
+                continue;
+            }
+
+            options.Add(new LoginContactMethodOption
+            {
+                Method = method,
+                Label = GetContactMethodLabel(method, response),
+                WebRtcSessionOptions = method == ZalsaTor.Enums.ContactMethod.WEB_RTC
+                    ? webRtcSessionOptions
+                    : new ObservableCollection<LoginWebRtcSessionOption>(),
+            });
+        }
+
+        // If the server enables no method, Full Number is offered as a fallback so the list is
+        // never empty.
+        if (options.Count == 0)
+        {
+            options.Add(new LoginContactMethodOption
+            {
+                Method = ZalsaTor.Enums.ContactMethod.FULL_NUMBER,
+                Label = "Full Number"
+            });
+        }
+
+        LoginContactMethodOptions = options;
+        // This must be assigned before the selections below. SelectedLoginContactMethodOption
+        // reads LoginWebRtcSessionOptions.Count to decide whether the session picker is visible.
+        LoginWebRtcSessionOptions = webRtcSessionOptions;
+        // The WebRTC session preferred is the one whose AgentId matches the response, compared
+        // case-insensitively. Otherwise the first session is used, or null if there are none.
+        SelectedLoginWebRtcSessionOption = LoginWebRtcSessionOptions
+            .FirstOrDefault(option => string.Equals(
+                option.AgentId,
+                response.ContactMethodResponse?.AgentId,
+                StringComparison.OrdinalIgnoreCase))
+            ?? LoginWebRtcSessionOptions.FirstOrDefault();
+        // When WebRTC sessions exist, WebRTC is preselected if it is offered. Otherwise the first
+        // option is preselected.
+        SelectedLoginContactMethodOption = LoginWebRtcSessionOptions.Count > 0
+            ? options.FirstOrDefault(option => option.Method == ZalsaTor.Enums.ContactMethod.WEB_RTC) ?? options.FirstOrDefault()
+            : options.FirstOrDefault();
+        ConnectionStatus = "Connected";
+        if (LoginViewModel is not null)
+        {
+            LoginViewModel.IsLoading = false;
+        }
+        LoginContactMethodState = LoginPageState.ContactMethodSelection;
+    }
+    #endregion
+
+    #region Clear ViewModel Methods (commented)
+
+    public void ClearLoginViewModel()
+    {
+        // Raising the change while the property is null makes bindings drop the old instance
+        // before the new one is assigned. The private setter raises nothing on its own.
+        LoginViewModel = null;
+        OnPropertyChanged(nameof(LoginViewModel));
+        LoginViewModel = new LoginViewModel(cez, cfe, this, cff);
+    }
+
+    public void ClearPatientViewModel()
+    {
+        PatientViewModel = null;
+        // The patient is cleared only when there is no call. During a call the patient on screen
+        // stays after the view model is rebuilt.
+        if (Call == null)
+        {
+            Patient = null;
+        }
+        OnPropertyChanged(nameof(PatientViewModel));
+        PatientViewModel = new PatientViewModel(cfa, cfd, cff, cfg, cfi, cfe, this);
+    }
+
+    public void ClearSearchViewModel()
+    {
+        SearchViewModel = null;
+        OnPropertyChanged(nameof(SearchViewModel));
+        SearchViewModel = new SearchViewModel(cfd, this);
+    }
+
+    public void ClearHistoryViewModel()
+    {
+        HistoryViewModel = null;
+        OnPropertyChanged(nameof(HistoryViewModel));
+        HistoryViewModel = new HistoryViewModel(this);
+    }
+
+    #endregion
+
+}

@@ -1,0 +1,1132 @@
+using System;
+using System.Collections.Generic;
+using ZalsaTor.Interfaces;
+using ZalsaTor.Models.Data;
+using Microsoft.UI.Dispatching;
+using Newtonsoft.Json;
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Data;
+using System.Diagnostics.CodeAnalysis;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+using Windows.Graphics;
+using Windows.UI;
+using ZalsaTor.Enums;
+using ZalsaTor.Models;
+using Windows.Media.Core;
+using Windows.Media.Playback;
+using WinRT.Interop;
+using ZalsaTor.Models.Requests;
+using ZalsaTor.Models.Responses;
+using ZalsaTor.Services.WebRTC;
+using ZalsaTor.Services.System_Browser;
+using ZalsaTor.Models.Events;
+
+namespace ZalsaTor.ViewModels
+{
+    public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
+    {
+        public event PropertyChangedEventHandler? PropertyChanged
+        {
+            add { chi += value; }
+            remove { chi -= value; }
+        }
+
+        /// ----------------------------------------
+        /// <summary>
+        /// Confirms the selected login stage contact method and completes the pending login flow.
+        /// </summary>
+        private void ConfirmLoginContactMethod(object? parameter)
+        {
+            // Both the pending task and the server's contact-method response must be present.
+            // Without them there is no login waiting for a choice.
+            if (cfz is null ||
+                cfy is null)
+                return;
+
+            if (SelectedLoginContactMethodOption is null)
+            {
+                LoginContactMethodError = "Please select an option before continuing.";
+                return;
+            }
+
+            try
+            {
+                // This runs first because it throws for bad manual input. When it throws, cfz and
+                // cfy are still set, so the agent can correct the entry and confirm again.
+                string? contactNumber = GetLoginStageContactNumber(SelectedLoginContactMethodOption.Method);
+
+                // The pending completion source is copied to a local before the fields are
+                // cleared, so the awaiting login flow can still be completed once cfz is null.
+                TaskCompletionSource<ContactMethodSelection?>
+                completionSource = cfz;
+
+                ContactMethod contactMethod = SelectedLoginContactMethodOption.Method;
+
+                // Clearing cfz and cfy before completing the task makes a second confirm, or a
+                // later cancel, return early instead of completing the same login twice.
+                cfz = null;
+                cfy = null;
+
+                SetLoginStagePageError(
+                    PageType.LOGIN_STAGE_CONTACT_METHODS);
+
+                ConnectionStatus = "Finishing login…";
+
+                if (LoginViewModel is not null)
+                    LoginViewModel.IsLoading = true;
+
+                // Only an explicit true remembers the choice. A false or null choice removes any
+                // stored entry for this user.
+                if (RememberLoginContactMethod == true)
+                    RememberLoginStageContactMethod(
+                        contactMethod,
+                        contactNumber);
+                else
+                    ForgetLoginStageContactMethod();
+
+                // For WEB_RTC, true means this device should take the session: that holds when no
+                // other WebRTC client was offered or when the selected option prefers this device,
+                // and also when no option is selected. For any other method the flag is cleared to
+                // null.
+                cgl =
+                    contactMethod == ContactMethod.WEB_RTC
+                        ? LoginWebRtcSessionOptions.Count == 0 ||
+                          (SelectedLoginWebRtcSessionOption?.PreferThisDevice ?? true)
+                        : null;
+
+                SetLoginStageForPage(
+                    contactMethod,
+                    contactNumber);
+
+                completionSource.TrySetResult(
+                    new ContactMethodSelection
+                    {
+                        ContactMethod = contactMethod,
+                        ContactNumber = contactNumber
+                    });
+            }
+            catch (Exception ex)
+            {
+                // The validation message from GetLoginStageContactNumber is shown to the agent as
+                // it stands. The login stays pending.
+                LoginContactMethodError = ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// Cancels the selection process; UI layer should navigate to WELCOME after calling this.
+        /// </summary>
+        private void CancelLoginStageChoice(object? parameter)
+        {
+            // The task is copied to a local and the fields are cleared first, so the awaiting code
+            // sees a clean state when it resumes on the null result.
+            TaskCompletionSource<ContactMethodSelection?>? cs = cfz;
+            cfz = null;
+            cfy = null;
+            cgl = null;
+            SetLoginStagePageError();
+
+            if (LoginViewModel is not null)
+                LoginViewModel.IsLoading = false;
+
+            // A null result tells the awaiting login flow that the agent backed out. It is not an
+            // error.
+            cs?.TrySetResult(null);
+        }
+
+        // ----------------------------------------
+        // Contact-method memory
+        // ----------------------------------------
+        private bool TryApplyRememberedLoginStageChoice(
+            ContactMethodResponse response,
+            out ContactMethodSelection? selection)
+        {
+            selection = null;
+
+            // A corrupt or empty store yields an empty dictionary, so this lookup never throws on
+            // bad settings.
+            Dictionary<string, ContactMethodSelection> rememberedSelections =
+                LoadRememberedLoginStageSelections();
+
+            string? username =
+                GetRememberedLoginStageUsernameKey();
+
+            if (string.IsNullOrWhiteSpace(username) ||
+                !rememberedSelections.TryGetValue(
+                    username,
+                    out ContactMethodSelection? rememberedSelection))
+            {
+                return false;
+            }
+
+            // A remembered method is used only if the server still lists it and marks it as
+            // offered. An absent key and a false value are both rejected.
+            if (!response.ContactMethods.TryGetValue(
+                    rememberedSelection.ContactMethod,
+                    out bool isOfferedByContactCentre) ||
+                !isOfferedByContactCentre)
+            {
+                return false;
+            }
+
+            // Office and home numbers are always taken fresh from the server response, not from
+            // storage, so a changed number replaces the saved one. WebRTC carries no number. Only
+            // manually entered methods reuse the stored number.
+            string? resolvedContactNumber =
+                rememberedSelection.ContactMethod switch
+                {
+                    ContactMethod.DEFAULT_NUMBER =>
+                        response.DefaultNumber,
+
+                    ContactMethod.WORK_FROM_HOME_NUMBER =>
+                        response.HomeNumber,
+
+                    ContactMethod.WEB_RTC =>
+                        null,
+
+                    _ =>
+                        rememberedSelection.ContactNumber
+                };
+
+            // A manual method with no stored number cannot be applied silently, so the agent is
+            // asked again.
+            if (RequiresManualNumberEntry(rememberedSelection.ContactMethod) &&
+                string.IsNullOrWhiteSpace(resolvedContactNumber))
+            {
+                return false;
+            }
+
+            selection = new ContactMethodSelection
+            {
+                ContactMethod = rememberedSelection.ContactMethod,
+                ContactNumber = resolvedContactNumber
+            };
+
+            return true;
+        }
+
+        private void RememberLoginStageContactMethod(
+            ContactMethod contactMethod,
+            string? contactNumber)
+        {
+            string? username = GetRememberedLoginStageUsernameKey();
+
+            if (string.IsNullOrWhiteSpace(username))
+                return;
+
+            Dictionary<string, ContactMethodSelection> rememberedSelections =
+                LoadRememberedLoginStageSelections();
+
+            // Indexer assignment overwrites any previous choice for the same user instead of
+            // throwing on a duplicate key.
+            rememberedSelections[username] = new ContactMethodSelection
+            {
+                ContactMethod = contactMethod,
+                ContactNumber = contactNumber
+            };
+
+            cff.RememberedContactMethodsJson =
+                JsonConvert.SerializeObject(rememberedSelections);
+        }
+
+        private void ForgetLoginStageContactMethod()
+        {
+            string? username = GetRememberedLoginStageUsernameKey();
+
+            if (string.IsNullOrWhiteSpace(username))
+                return;
+
+            Dictionary<string, ContactMethodSelection> rememberedSelections =
+                LoadRememberedLoginStageSelections();
+
+            // Nothing is written back when the user had no entry, which avoids rewriting unchanged
+            // settings.
+            if (!rememberedSelections.Remove(username))
+                return;
+
+            cff.RememberedContactMethodsJson =
+                JsonConvert.SerializeObject(rememberedSelections);
+        }
+
+        private Dictionary<string, ContactMethodSelection> LoadRememberedLoginStageSelections()
+        {
+            if (string.IsNullOrWhiteSpace(
+                    cff.RememberedContactMethodsJson))
+            {
+                return new Dictionary<string, ContactMethodSelection>();
+            }
+
+            try
+            {
+                // A JSON literal null deserialises to null, and that is mapped to an empty
+                // dictionary as well.
+                return JsonConvert.DeserializeObject<Dictionary<string, ContactMethodSelection>>(
+                           cff.RememberedContactMethodsJson)
+                       ?? new Dictionary<string, ContactMethodSelection>();
+            }
+            catch (Exception ex)
+            {
+                // Invalid stored JSON is logged and treated as empty. The next remember call
+                // overwrites it.
+                cfq.Warn(
+                    "Remembered contact method settings were invalid: " +
+                    ex.Message,
+                    ex);
+
+                return new Dictionary<string, ContactMethodSelection>();
+            }
+        }
+
+        private string? GetRememberedLoginStageUsernameKey()
+        {
+            // The key is trimmed and lower-cased, so " Alice" and "alice" share one remembered
+            // entry. A null or blank username yields no key, and callers then skip the store
+            // entirely.
+            return LoginViewModel?.Username?
+                .Trim()
+                .ToLowerInvariant();
+        }
+
+        private static bool RequiresManualNumberEntry(ContactMethod method)
+        {
+            return method is ContactMethod.FULL_NUMBER or
+                   ContactMethod.EXTENSION_NUMBER or
+                   ContactMethod.LOGIN_ACCOUNT_NUMBER;
+        }
+
+        private string? GetLoginStageContactNumber(ContactMethod method)
+        {
+            if (cfy is null)
+                return null;
+
+            switch (method)
+            {
+                case ContactMethod.DEFAULT_NUMBER:
+                    return cfy.DefaultNumber;
+
+                case ContactMethod.WORK_FROM_HOME_NUMBER:
+                    return cfy.HomeNumber;
+
+                case ContactMethod.FULL_NUMBER:
+                {
+                    if (string.IsNullOrWhiteSpace(LoginContactMethodFullNumber))
+                        throw new InvalidOperationException(
+                            "Please enter a full phone number.");
+
+                    ParsedPhoneNumber parsedNumber =
+                        new ParsedPhoneNumber(LoginContactMethodFullNumber, "DEFAULT_REGION");
+
+                    if (!parsedNumber.IsValid)
+                        throw new InvalidOperationException(
+                            "Please enter a valid full phone number, including the area code.");
+
+                    // The number is stored in E.164 form without the leading plus.
+                    return parsedNumber.E164WithoutPlus;
+                }
+
+                case ContactMethod.EXTENSION_NUMBER:
+                {
+                    if (string.IsNullOrWhiteSpace(LoginContactMethodExtensionNumber))
+                        throw new InvalidOperationException(
+                            "Please enter an extension number.");
+
+                    // Only the first configured prefix is used. With no prefixes the extension is
+                    // sent unprefixed, e.g. prefix "9" with "123" gives "9123".
+                    string extensionPrefix =
+                        cfy.ExtensionPrefixes.FirstOrDefault()
+                        ?? string.Empty;
+
+                    return extensionPrefix + LoginContactMethodExtensionNumber;
+                }
+
+                case ContactMethod.LOGIN_ACCOUNT_NUMBER:
+                {
+                    if (string.IsNullOrWhiteSpace(SelectedLoginAccountNumber))
+                        throw new InvalidOperationException(
+                            "Please select a contact number.");
+
+                    return SelectedLoginAccountNumber;
+                }
+
+                default:
+                    return null;
+            }
+        }
+
+        private static IEnumerable<ContactMethod> EnumerateStageContactMethods()
+        {
+            yield return ContactMethod.DEFAULT_NUMBER;
+            yield return ContactMethod.WEB_RTC;
+            yield return ContactMethod.WORK_FROM_HOME_NUMBER;
+            yield return ContactMethod.FULL_NUMBER;
+            yield return ContactMethod.LOGIN_ACCOUNT_NUMBER;
+            yield return ContactMethod.EXTENSION_NUMBER;
+        }
+
+        private static ObservableCollection<LoginWebRtcSessionOption> BuildLoginStageWebRtcSessionOptions(
+            ContactMethodResponse response)
+        {
+            ObservableCollection<LoginWebRtcSessionOption> options =
+                new ObservableCollection<LoginWebRtcSessionOption>();
+
+            // Clients with no agent type are dropped. The rest sort by type rank, then
+            // non-preferred before preferred, then alphabetically. Unknown types rank last.
+            List<WebRtcClientDetails> webRtcClients = response.WebRtcClients
+                .Where(client =>
+                    !string.IsNullOrWhiteSpace(client.AgentType))
+                .OrderBy(client => GetWebRtcSessionTypeRank(client.AgentType))
+                .ThenBy(client => client.Preferred ? 1 : 0)
+                .ThenBy(client => client.AgentType)
+                .ToList();
+
+            if (webRtcClients.Count == 0)
+                return options;
+
+            // Only the top-ranked client is offered as the alternative to this device. When none
+            // exist, the list is empty and ConfirmLoginContactMethod treats WebRTC as this-device.
+            WebRtcClientDetails activeClient =
+                webRtcClients.First();
+
+            options.Add(new LoginWebRtcSessionOption
+            {
+                Label = BuildWebRtcSessionOptionLabel(activeClient),
+                PreferThisDevice = false
+            });
+
+            // The this-device option is preselected, so confirming without a change claims the
+            // session here.
+            options.Add(new LoginWebRtcSessionOption
+            {
+                Label = "desktop",
+                PreferThisDevice = true,
+                IsSelected = true
+            });
+
+            return options;
+        }
+
+        private static string GetLoginContactMethodLabel(
+            ContactMethod method,
+            ContactMethodResponse response)
+        {
+            return method switch
+            {
+                ContactMethod.DEFAULT_NUMBER =>
+                    BuildLoginStageChoiceLabel(
+                        "Office PC",
+                        response.DefaultNumber),
+
+                ContactMethod.WEB_RTC =>
+                    ZalsaTor.Resources.Strings.Resources.WebRTC_Label,
+
+                ContactMethod.WORK_FROM_HOME_NUMBER =>
+                    BuildLoginStageChoiceLabel(
+                        "Home PC",
+                        response.HomeNumber),
+
+                ContactMethod.FULL_NUMBER =>
+                    "Mobile phone",
+
+                ContactMethod.LOGIN_ACCOUNT_NUMBER =>
+                    "Numbers held against your account",
+
+                ContactMethod.EXTENSION_NUMBER =>
+                    "Extension number",
+
+                _ => method.ToString()
+            };
+        }
+
+        private static string BuildLoginStageChoiceLabel(
+            string label,
+            string? number)
+        {
+            // A blank number leaves the bare label, e.g. "Home PC". Otherwise the result looks
+            // like "Home PC (0123)".
+            if (string.IsNullOrWhiteSpace(number))
+                return label;
+
+            return label + " (" + number + ")";
+        }
+
+        private static string BuildWebRtcSessionOptionLabel(
+            WebRtcClientDetails client)
+        {
+            string agentTypeLabel =
+                client.AgentType switch
+                {
+                    "browser" =>
+                        ZalsaTor.Resources.Strings.Resources.Browser,
+
+                    "desktop" =>
+                        "desktop",
+
+                    "" =>
+                        ZalsaTor.Resources.Strings.Resources.Unknown,
+
+                    null =>
+                        ZalsaTor.Resources.Strings.Resources.Unknown,
+
+                    _ =>
+                        client.AgentType
+                };
+
+            string preferredText =
+                client.Preferred
+                    ? ZalsaTor.Resources.Strings.Resources.Preferred
+                    : ZalsaTor.Resources.Strings.Resources.Not_Preferred;
+
+            return agentTypeLabel + " (" + preferredText + ")";
+        }
+
+        private static int GetWebRtcSessionTypeRank(string? agentType)
+        {
+            return agentType switch
+            {
+                "browser" => 0,
+                "desktop" => 1,
+                "mobile" => 2,
+                "webgateway2.0" => 3,
+                "cc-agent-simulator" => 4,
+                _ => int.MaxValue
+            };
+        }
+
+        private void OnWebSocketMessageReceived(
+            object? sender,
+            MessageReceivedEventArgs e)
+        {
+            if (e?.Message == null)
+            {
+                return;
+            }
+            string msgType = e.Message.type;
+            // Responses are routed by their request name and deserialised again from the raw JSON
+            // into the specific type. Response branches have no JSON exception handling here.
+            if (msgType == "response")
+            {
+                string msgRequest = e.Message.request;
+                switch (msgRequest)
+                {
+                    case "register_agent_response":
+                        {
+                            var registerResponse = JsonConvert.DeserializeObject<RegisterResponse>(e.RawJson);
+                            if (registerResponse != null)
+                            {
+                                HandleRegisterResponse(registerResponse);
+                            }
+                            return;
+                        }
+
+                    case "set_status_response":
+                        {
+                            var setStatusResponse = JsonConvert.DeserializeObject<Response>(e.RawJson);
+                            if (setStatusResponse != null)
+                            {
+                                HandleSetStatusResponse(setStatusResponse);
+                            }
+                            return;
+                        }
+
+                    case "call_history_response":
+                        {
+                            var callHistoryResponse = JsonConvert.DeserializeObject<CallHistoryResponse>(e.RawJson);
+                            if (callHistoryResponse != null)
+                            {
+                                HandleRawCallHistoryResponse(callHistoryResponse);
+                            }
+                            return;
+                        }
+
+                    default:
+                        cfq.Warn("Unhandled response received: " + e.Message.request);
+                        return;
+                }
+            }
+
+            if (msgType == "agent_manager_event")
+            {
+                try
+                {
+                    var agentManagerEvent = JsonConvert.DeserializeObject<AgentManagerEvent>(e.RawJson);
+                    if (agentManagerEvent != null)
+                    {
+                        HandleRawAgentManagerEvent(agentManagerEvent);
+                    }
+                }
+                catch (JsonException ex)
+                {
+                    cfq.Error("Failed to deserialize agent_manager_event: " + ex.Message, ex);
+                }
+
+                return;
+            }
+
+            if (msgType == "stats_event")
+            {
+                try
+                {
+                    var statsEvent = JsonConvert.DeserializeObject<StatsRegisterResponse>(e.RawJson);
+                    if (statsEvent != null)
+                    {
+                        HandleRawStatsRegisterResponse(statsEvent);
+                    }
+                }
+                catch (JsonException ex)
+                {
+                    cfq.Error("Failed to deserialize stats_event: " + ex.Message, ex);
+                }
+            }
+        }
+
+        // handler for register response
+        private void HandleRegisterResponse(RegisterResponse response)
+        {
+            // On failure the agent sees a message naming the contact centre, and none of the state
+            // below is touched.
+            if (response.status != "success")
+            {
+                cfq.Warn("Registration failed with status: " + response.status);
+
+            string contactCentreName = cff.ContactCentreName ?? "your integrator";
+
+            // Get FINAL error message
+            string finalStatusMessage = "Registration failed, Please contact " + contactCentreName + " as the connection details may have changed!";
+
+            if (cfj != null)
+                {
+                    cfj.TryEnqueue(() => ConnectionStatus = finalStatusMessage);
+                }
+                else
+                {
+                    cfq.Warn("DispatcherQueue is null, cannot update UI status.");
+                }
+                return;
+            }
+
+            // Registration state is reset before cgr is overwritten with the new user id.
+            ResetRegistrationState();
+
+            cgr = response.data.userId;
+            // This throws when the user id is missing from userData, which aborts the rest of the
+            // registration handling.
+            string serverNameFromResponse = GetServerName(response.data.userData, cgr);
+
+            var queuesForUserToLogin = response.data.userData.FirstOrDefault(user => user.id == cgr)?.queues;
+           
+            var autoAnswerFlag = response.data.userData.FirstOrDefault(user => user.id == cgr)?.autoAnswer ?? false;
+            List<Queue> allowOutBoundQueues = new();
+            // Only queues with allowOutbound equal to 1 become owned outbound queues.
+            for (int i = 0; i < response.data.userOwnedItems.queues.Count; i++)
+            {
+                if (response.data.userOwnedItems.queues[i].allowOutbound==1)
+                {
+                    var q = new Queue();
+                    q = response.data.userOwnedItems.queues[i];
+                    allowOutBoundQueues.Add(q);
+                }
+            }
+
+            // Non-call queues (agents can hold, transfer to, conference — not originate)
+            List<Queue> nonCallQueues = new();
+            if (response.data.nonCallQueues != null)
+            {
+                foreach (var q in response.data.nonCallQueues)
+                    nonCallQueues.Add(q);
+            }
+            // Call queues (agents can outbound call or handle inbound via routing)
+            if (response.data.callQueues != null)
+            {
+                foreach (var q in response.data.callQueues)
+                    nonCallQueues.Add(q);
+            }
+
+            var breakReasons = response.data.breakReasonData ?? new List<BreakReason>();
+
+            ObservableCollection<AgentStatusItem> statusSource = new();
+
+            // The fixed entries use ids 0 for log out and 100 for active. Break reasons follow in
+            // server order, so a break id of 0 or 100 would duplicate one of them.
+            statusSource.Add(new AgentStatusItem
+            {
+                StatusId = 0,
+                Name = "Log Out",
+                IsSelected = false
+            });
+            statusSource.Add(new AgentStatusItem
+            {
+                StatusId = 100,
+                Name = "Go Active",
+                IsSelected = false
+            });
+
+
+            foreach (var breakReason in breakReasons)
+            {
+                statusSource.Add(new AgentStatusItem
+                {
+                    StatusId = breakReason.id,
+                    Name = breakReason.name,
+                    IsSelected = false
+                });
+            }
+
+
+            List<ClassificationData> rawClassificationData = response.data.classificationData ;
+
+
+            ObservableCollection<ClassificationData> ClsData = new ObservableCollection<ClassificationData>();
+            // This throws if the server omits classificationData, because the list is not
+            // null-guarded like the others.
+            foreach (var item in rawClassificationData)
+            {
+                ClsData.Add(item);
+            }
+
+            // Keep full lists for SMS origination addresses and text blocks
+            var originationAddressesData = response.data.smsOriginationAddressesData ?? new List<SMSOriginationAddress>();
+            // Soft-deleted SMS queues and auto-chat text blocks are filtered out before they reach
+            // the UI.
+            var messageSources = response.data.smsQueueData?.Where(u => u.deletedAt == null).ToList() ?? new List<SMSQueue>();
+            var textBlocksData = response.data.textBlockData?.Where(u => u.autoChat == 0).ToList() ?? new List<TextBlock>();
+
+            // Update UI
+            if (cfj != null)
+            {
+                // Agent collections are bound to the UI, so they are assigned on the dispatcher
+                // thread.
+                cfj.TryEnqueue(() =>
+                {
+                    PopulateDetails(serverNameFromResponse, autoAnswerFlag, queuesForUserToLogin ?? new List<Queue>());
+                    Agent.myOwnedItem = new Models.Data.MyOwnedStuff(allowOutBoundQueues);
+                    Agent.staticQueues = response.data.nonCallQueues;
+                    Agent.nonCallQueues = nonCallQueues;
+                    Agent.AgentStatusItems = statusSource;
+
+                    Agent.ClassificationData = ClsData;
+                    Agent.SmsOriginationAddressesData = originationAddressesData;
+                    Agent.SmsQueues = messageSources;
+                    Agent.TextBlocks = textBlocksData;
+
+                });
+            }
+            else
+            {
+                cfq.Warn("DispatcherQueue is null, cannot update UI.");
+            }
+
+            {
+
+                                        var requestBody = new long[]
+                                    {
+                                            response.data.userId
+                                    };
+
+                // A stats request for this user alone subscribes to their live state, which
+                // arrives later as a stats_event. The send is not awaited.
+                StatsRegister statsData = new StatsRegister
+                {
+                    type = "request",
+                    agents = requestBody,
+                    id = 1,
+
+                };
+
+
+                cfq.Warn("Requesting users state");
+
+                cfa.SendMessageAsync(statsData, false);
+
+
+            }
+
+
+           
+        }
+
+        private string GetServerName(List<UserRegistrationData> userData, long userIdToCheck)
+        {
+            for (int i = 0; i < userData.Count; i++)
+            {
+                if (userData[i].id == userIdToCheck)
+                {
+                    return userData[i].name;
+                }
+            }
+            throw new Exception("No matching server name found for userId: " );
+        }
+
+        private void HandleSetStatusResponse(Response response)
+        {
+            if (response.status != "success")
+            {
+                cfq.Warn("Registration failed with status: " + response.status);
+                return;
+            }
+            if (cfj != null)
+            {
+                cfj.TryEnqueue(() => UpdateStatusBar());
+
+            }
+        }
+
+        private void HandleRawCallHistoryResponse(CallHistoryResponse raw)
+        {
+            if (raw.status != "success")
+            {
+                cfq.Warn("Registration failed with status: " + raw.status);
+                return;
+            }
+
+            cfj.TryEnqueue(() => ApplyCallHistoryResponse(raw));
+        }
+
+        private void HandleRawStatsRegisterResponse(StatsRegisterResponse raw)
+        {
+            // no “status” here, always assume success
+            if (raw?.data?.live == null)
+            {
+                cfq.Warn("stats_register_response: Data or Live was null");
+                return;
+            }
+
+            var data = raw.data;
+            var live = data.live;
+
+            try
+            {
+                if (cfj != null)
+                {
+                    cfj.TryEnqueue(() =>
+                    {
+                        // Only the first live entry is read, and it is assumed to be this agent.
+                        // An empty live list throws inside the dispatcher callback, outside this
+                        // try block.
+                        Agent.AgentState.StatusCode = live[0].StatusId;
+                        Agent.AgentState.StatusName = live[0].StatusName;
+                        Agent.AgentState.StatusType = live[0].StatusType;
+                        var queuesList = live[0].Queues;
+                        if (queuesList != null && queuesList.Count > 0)
+                        {
+                            // Try to query updated queue_status
+                            var agentQueueStatusFields = queuesList[0].Details[0].QueueStatusMatchFields;
+                            
+                          
+                            if (agentQueueStatusFields != null)
+                            {
+                                cfq.Warn(Agent.AgentState.StatusCode.ToString());
+                                Agent.AgentState.QueueStatus = agentQueueStatusFields.QueueStatus;
+                                // Try parsing to update the QueueState
+                                AgentState.TryParseQueueState(agentQueueStatusFields.QueueStatus, out var parsedState);
+                                Agent.AgentState.QueueStatusState = parsedState;
+                                Agent.AgentState.ExtraDetail = agentQueueStatusFields.AgentStateExtraDetail;
+                            }
+                        }
+                        
+
+                        // On first Stats Refresh After Login, Seed Call stats for agent specifically
+                        if (live[0] != null)
+                        {
+                            Agent.StatsModel.ConfigureTotals(live[0]);
+
+                        }
+                    });
+                }
+                else
+                {
+                    cfq.Warn("DispatcherQueue is null; cannot sync agent/queue lists.");
+                }
+            }
+            catch (Exception ex)
+            {
+                cfq.Error($"HandleRawStatsRegisterResponse failed: {ex.Message}", ex);
+            }
+        }
+
+            private void HandleRawAgentManagerEvent(AgentManagerEvent raw)
+            {
+                if (raw == null)
+                {
+                    return;
+                }
+
+                // Only state changes for the logged-in agent apply. The non-short-circuit &
+                // evaluates both tests, which is harmless here.
+                if (!((raw.subtype == "agentstatechange") & (raw.agentid == cgr)))
+                {
+                    return;
+                }
+
+                try
+                {
+                    if (cfj != null)
+                    {
+                        cfj.TryEnqueue(() =>
+                        {
+                        
+
+                            Agent.AgentState.StatusCode = raw.StateChangeEvent.NewStatus;
+                    
+
+                        });
+                    }
+                else
+                {
+                    cfq.Warn("DispatcherQueue is null; cannot sync agent/queue lists.");
+                }
+            }
+            catch (Exception ex)
+            {
+                cfq.Error($"HandleRawAgentManagerEvent failed: {ex.Message}", ex);
+            }
+        }
+
+        public void SaveChannelsState()
+        {
+            if (Agent?.myChannels == null)
+            {
+                cfr = null;
+                return;
+            }
+
+            // New Channel objects are built now so later changes to the live channels do not alter
+            // this snapshot.
+            cfr = Agent.myChannels.Select(c => new Channel
+            {
+                VoiceId = c.VoiceId,
+                CallerNumber = c.CallerNumber,
+                State = c.State,
+                StateId = c.StateId,
+                StateLabel = c.StateLabel,
+                CallState = c.CallState,
+                Direction = c.Direction,
+                EventInfo = c.EventInfo,
+                CallType = c.CallType,
+                DialType = c.DialType,
+                DiscStatus = c.DiscStatus,
+                CampaignSubId = c.CampaignSubId,
+                RawAgentNo = c.RawAgentNo,
+                QueueId = c.QueueId,
+                NewChannel = c.NewChannel,
+                ServerId = c.ServerId,
+                Timestamp = c.Timestamp,
+                ClassificationData = c.ClassificationData,
+                CallingAddress = c.CallingAddress,
+                CalledAddress = c.CalledAddress,
+                CalledAddressAgentNo = c.CalledAddressAgentNo
+            }).ToList();
+        }
+
+        public void RestoreChannelsState()
+        {
+            if (cfr == null || Agent?.myChannels == null)
+            {
+                return;
+            }
+
+            // The clear and re-add run on the UI thread because myChannels is bound to the view.
+            // With no dispatcher, nothing is restored.
+            cfj?.TryEnqueue(() =>
+            {
+                // Clear current channels
+                Agent.myChannels.Clear();
+
+                // Restore saved channels
+                foreach (var savedChannel in cfr)
+                {
+                    Agent.myChannels.Add(savedChannel);
+                }
+            });
+        }
+
+        public async Task ApplyQueueChangesAsync()
+        {
+            // Run server reload off the UI thread so the UI stays responsive
+            var register = await Task.Run(() => cfa.ReloadUserQueuesAsync());
+
+            var queuesForUserToLogin = register.data.userData.FirstOrDefault(user => user.id == cgr)?.queues;
+
+          
+            var allowOutBoundQueues = new List<Queue>();
+            // Unlike registration, every owned queue is kept here, with no allowOutbound filter.
+            for (int i = 0; i < register.data.userOwnedItems.queues.Count; i++)
+            {
+                allowOutBoundQueues.Add(register.data.userOwnedItems.queues[i]);
+            }
+            var nonCallQueues = new List<Queue>();
+            if (register.data.nonCallQueues != null)
+            {
+                foreach (var q in register.data.nonCallQueues)
+                    nonCallQueues.Add(q);
+            }
+            if (register.data.callQueues != null)
+            {
+                foreach (var q in register.data.callQueues)
+                    nonCallQueues.Add(q);
+            }
+
+            // These assignments run on whatever thread resumed after the await, not through the
+            // dispatcher.
+            Agent.myOwnedItem = new Models.Data.MyOwnedStuff(allowOutBoundQueues);
+            Agent.staticQueues = register.data.nonCallQueues;
+            Agent.nonCallQueues = nonCallQueues;
+
+            cfj?.TryEnqueue(() =>
+            {
+                PopulateDetails(
+                    _savedServerName,
+                    _savedAutoAnswerStatus,
+                    queuesForUserToLogin ?? register.data.userOwnedItems.queues);
+                UpdateStatusBar();
+            });
+        }
+
+        /// <summary>
+        /// Initiates a shutdown of the GARRADEX application
+        /// </summary>
+        /// <param name="message">
+        /// Error details.
+        /// </param>
+        public async Task ShutdownGARRADEX(string message = "User closing application")
+        {
+            try
+            {
+                cfq.Info(message);
+
+                // disconnect from the server correctly
+                await DisconnectAsync(finalDisconnect: true);
+
+                // Request application closure via WinUI
+                cfj?.TryEnqueue(() =>
+                {
+                    Microsoft.UI.Xaml.Application.Current.Exit();
+                });
+            }
+            catch (Exception ex)
+            {
+                cfq.Error("Error during application shutdown: " + ex.Message, ex);
+            }
+        }
+
+        /// <summary>
+        /// Initiates the GARRADEX login flow: connect to the websocket and let the server send contact-method options.
+        /// </summary>
+        public async Task InitiateGARRADEXLogin()
+        {
+            try
+            {
+                if (Agent == null || LoginViewModel == null)
+                {
+                    cfq.Warn("InitiateGARRADEXLogin: Agent or LoginViewModel is null");
+                    return;
+                }
+
+                if (LoginViewModel.Username == null ||
+                    LoginViewModel.PasswordString == null)
+                {
+                    cfq.Warn("InitiateGARRADEXLogin: Username or Password is null");
+                    return;
+                }
+
+                LoginViewModel.IsLoading = true;
+                ConnectionStatus = "Connecting to server…";
+
+                Agent.Username = LoginViewModel.Username;
+                Agent.PasswordOrPin = LoginViewModel.PasswordString;
+
+                // This short pause before connecting gives the UI a moment to show the loading
+                // state.
+                await Task.Delay(500);
+
+                cfq.Info("Starting connection to webgateway and beginning login flow");
+                // This only starts the connection. The contact-method choice and registration
+                // arrive later as server messages, so loading is cleared here before they
+                // complete.
+                await cfa.AttemptToConnectToServerURI(Agent);
+
+                LoginViewModel.IsLoading = false;
+
+
+            }
+            catch (Exception ex)
+            {
+                cfq.Error($"InitiateGARRADEXLogin failed: {ex.Message}", ex);
+                if (LoginViewModel != null)
+                    LoginViewModel.IsLoading = false;
+                ConnectionStatus = "Connection error";
+            }
+        }
+
+        /// <summary>
+        /// Navigate to a page by type
+        /// </summary>
+        /// <param name="pageType">Page to navigate</param>
+        public void NavigateToPage(PageType pageType)
+        {
+            // Navigating to the page already shown raises no event and writes no log.
+            if (CurrentPage != pageType)
+            {
+                CurrentPage = pageType;
+                chj?.Invoke(this, pageType);
+                cfq.Info($"Navigation requested to {pageType}");
+            }
+        }
+
+        /// <summary>
+        /// Asynchronously cleans up WebSocket and radio resources,
+        /// performing a graceful WebSocket shutdown before disposing.
+        /// </summary>
+        public async Task Logout()
+        {
+
+
+            // 1) Create an empty stats register request
+            var statsRegister = new Models.Data.StatsRegister
+            {
+                type = "request",
+                agents = Array.Empty<long>()
+            };
+
+          // An empty agent list unsubscribes from stats. A failure is only logged, and logout
+          // continues.
+          var unregerResponse= await cfa.SendMessageAsyncLogout(statsRegister, true);
+
+            // Check if unregistration was successful
+            if (unregerResponse == true)
+            {
+                cfq.Info("Successfully unregistered with server");
+            }
+            else
+            {
+                cfq.Warn("Failed to unregister with server");
+            }
+
+            // When we are returning to the login page make sure to
+            // disconnect from the commander
+            await DisconnectAsync(finalDisconnect: true);
+
+            cfq.Info("User Logged out.");
+
+            // Navigate to login page
+            NavigateToPage(PageType.LOGIN);
+        }
+
+        /// <summary>
+        /// Disconnects WebSocket and cleans up resources.
+        /// Use finalDisconnect: true only when the user logs out or the app is closed.
+        /// Use finalDisconnect: false for a temporary disconnect (e.g. reconnect attempt) so scheduled outbound ring works.
+        /// </summary>
+        /// <param name="finalDisconnect">True = logging out/closing app (clears reconnect credentials and scheduled calls). False = temporary disconnect.</param>
+        public async Task DisconnectAsync(bool finalDisconnect = false)
+        {
+            cfq.Info("MainWindowViewModel.DisconnectAsync() called (finalDisconnect=" + finalDisconnect + ")");
+            await cfa.DisconnectAsync(finalDisconnect);
+            cfq.Info("MainWindowViewModel.DisconnectAsync() completed");
+        }
+    }
+}

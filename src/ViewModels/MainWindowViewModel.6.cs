@@ -1,0 +1,213 @@
+using ZalsaTor.Enums;
+using ZalsaTor.Models;
+using ZalsaTor.Models.Data;
+using ZalsaTor.Services;
+using ZalsaTor.Services.Interface;
+using ZalsaTor.Utilities;
+using Microsoft.UI.Dispatching;
+using NLog;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace ZalsaTor.ViewModels
+{
+    public partial class MainWindowViewModel : INotifyPropertyChanged
+        , IDisposable
+    {
+        private async Task LogoutInternal(bool user)
+        {
+            // Capture the current error before Logout runs, so it can be restored afterwards for a
+            // logout the user did not request.
+            string? errorMessage = user ? null : this.ErrorMessage;
+            await this.Logout();
+            if (user)
+                TrayNotificationService.ShowLoggedOutNotification();
+            else if (!string.IsNullOrEmpty(errorMessage))
+                this.ErrorMessage = errorMessage;
+        }
+
+        private async Task UpdateChannelQueuesAsync()
+        {
+            if (this.Agent?.myChannels == null || this.appSettings == null)
+                return;
+            try
+            {
+                // Channels are sent as one full list when any channel differs, while queues are
+                // sent one at a time, and only the ones that differ.
+                bool channelChanged = false;
+                List<Queue> queuesChanged = new List<Queue>();
+                foreach (Channel channel in this.appSettings)
+                {
+                    // Channels and queues are matched by name, so a name missing on either side is
+                    // skipped and nothing is sent for it.
+                    Channel final = this.Agent.myChannels.FirstOrDefault<Channel>((Func<Channel, bool>)(e => e.name == channel.name));
+                    if (final != null && final.available != channel.available)
+                        channelChanged = true;
+                    if (final?.queues != null && channel.queues != null)
+                    {
+                        foreach (Queue queue in channel.queues)
+                        {
+                            Queue final_queue = final.queues.FirstOrDefault<Queue>((Func<Queue, bool>)(q => q.name == queue.name));
+                            if (final_queue != null && final_queue.available != queue.available)
+                                queuesChanged.Add(final_queue);
+                        }
+                    }
+                }
+                // Channel changes go out before queue changes; if one call throws, everything
+                // after it in this method is skipped.
+                if (channelChanged)
+                {
+                    await this.sipService.SendToggleChannelAsync(this.Agent.myChannels.ToList<Channel>());
+                    MainWindowViewModel.Logger.Info("Saved channel availability changes to API");
+                }
+                foreach (Queue queue in queuesChanged)
+                {
+                    await this.sipService.SendToggleQueueAsync(queue);
+                    MainWindowViewModel.Logger.Info("Saved queue " + queue.name + " availability change to API");
+                }
+            }
+            catch (Exception ex)
+            {
+                MainWindowViewModel.Logger.Error("Failed to save channel/queue availability to API: " + ex.Message, ex);
+            }
+        }
+
+        private async Task HandleQueueEventReceivedAsync(object? sender)
+        {
+            // The sender carries a queue id as an int; anything else is logged and ignored.
+            if (sender is not int statusId)
+            {
+                MainWindowViewModel.Logger.Warn("Invalid sender value");
+                return;
+            }
+            try
+            {
+                MainWindowViewModel.Logger.Info($"Updating RingingQueueName: {statusId}");
+                Queue? queue = this.Agent?.channelQueues?.FirstOrDefault<Queue>((Func<Queue, bool>)(q => q.id == statusId));
+                // An unknown queue id leaves the selected queue name and description as they are.
+                if (queue == null)
+                    return;
+                this.SelectedQueueName = queue.name;
+                this.SelectedQueueDescription = queue.description ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                MainWindowViewModel.Logger.Error("Error processing QueueEventReceived (StatusChanged): " + ex.Message, ex);
+            }
+        }
+
+        private async void OnQueueEventReceived(object? sender)
+        {
+            await this.HandleQueueEventReceivedAsync(sender);
+        }
+
+        private async Task HandleStatusUpdateSentReceivedAsync(object? sender)
+        {
+            if (sender is not int statusId)
+            {
+                MainWindowViewModel.Logger.Warn("Invalid sender value");
+                return;
+            }
+            try
+            {
+                // Status items are reselected only after SendStatusUpdateAsync returns. If it
+                // throws, the selection is left unchanged.
+                MainWindowViewModel.Logger.Info($"Optimistic UI: statusId={statusId}");
+                await this.sipService.SendStatusUpdateAsync(statusId);
+                if (this.Agent?.StatusItems == null)
+                    return;
+                foreach (AgentStatusItem agentStatusItem in this.Agent.StatusItems)
+                    agentStatusItem.IsSelected = agentStatusItem.StatusId == statusId;
+            }
+            catch (Exception ex)
+            {
+                MainWindowViewModel.Logger.Error("Error handling StatusUpdateSentReceived: " + ex.Message, ex);
+            }
+        }
+
+        private async void OnStatusUpdateSentReceived(object? sender)
+        {
+            await this.HandleStatusUpdateSentReceivedAsync(sender);
+        }
+
+        private async void OnLogoutRequested()
+        {
+            // Read the flag before the work is queued, so the queued logout uses the value as it
+            // was when the request arrived.
+            bool user = Volatile.Read(ref this.logoutRequestedByUser) == 1;
+            if (this.dispatcherQueue != null)
+            {
+                // When a dispatcher queue is present, the logout runs through it instead of on the
+                // calling thread.
+                this.dispatcherQueue.TryEnqueue(async () => await this.LogoutInternal(user));
+                return;
+            }
+            await this.LogoutInternal(user);
+        }
+
+        private async Task SetContactMethodStatus(ContactMethod contactMethod, string? phone_Number)
+        {
+            if (this.Agent == null || string.IsNullOrWhiteSpace(phone_Number))
+                return;
+            try
+            {
+                MainWindowViewModel.Logger.Info($"Sending contact method {contactMethod} to API");
+                await this.liveDataService.SetContactMethodNumberAsync(contactMethod, phone_Number);
+                // The number is confirmed locally only after the API call succeeds; on failure the
+                // agent's ContactMethod keeps its old value.
+                this.SetContactMethodStatusConfirmed(contactMethod, phone_Number);
+                this.Agent.ContactMethod = contactMethod;
+            }
+            catch (Exception ex)
+            {
+                MainWindowViewModel.Logger.Error("Error sending contact method to API: " + ex.Message, ex);
+            }
+        }
+
+        private async Task EndCurrentCallAsync()
+        {
+            if (this.Agent == null)
+                return;
+            // OnCall and WrapUp are handled over SIP and need the current call id; with no Call,
+            // nothing is done.
+            if (this.Agent.agentState == AgentState.OnCall)
+            {
+                if (this.Call == null)
+                    return;
+                await this.sipService.DisconnectCallAsync(this.Call.incomingCallId);
+            }
+            else if (this.Agent.agentState == AgentState.WrapUp)
+            {
+                if (this.Call == null)
+                    return;
+                await this.sipService.ExitWrapupAsync(this.Call.incomingCallId);
+            }
+            else if (this.Agent.agentState == AgentState.WebRtcCall)
+                await this.softphoneService.EndCall();
+            else
+                await this.softphoneService.RejectCall();
+        }
+
+        private async Task ShutdownAsync(bool exit)
+        {
+            this.ConnectionStatus = ZalsaTorResources.ShutdownGARRADEXTitle;
+            // Steps run in order and none is guarded, so an exception stops the rest and
+            // IsConnected stays true.
+            await this.ShutdownGARRADEX(ZalsaTorResources.ErrorHandlerTitle);
+            await this.webSocketService.DisconnectAsync(exit);
+            this.externalConnector.Disconnect();
+            await this.softphoneService.StopService();
+            this.IsConnected = false;
+            this.ConnectionStatus = ZalsaTorResources.ShutdownGARRADEXCompleteTitle;
+            if (exit)
+            {
+                this.LoginTime = new DateTime?();
+                LogManager.Shutdown();
+            }
+        }
+    }
+}

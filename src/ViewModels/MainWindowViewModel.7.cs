@@ -1,0 +1,130 @@
+using ZalsaTor.Enums;
+using ZalsaTor.Models;
+using ZalsaTor.Services.ConnectionStatus;
+using System.ComponentModel;
+using System.Threading;
+
+namespace ZalsaTor.ViewModels;
+
+public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
+{
+    private async void ExecuteCommand(object parameter)
+    {
+        await this.ExecuteCommandAsync(parameter);
+    }
+
+    /// <summary>
+    /// Clears local session state first, then signs out of each remote service in turn; each
+    /// sign-out has its own catch so one failure never stops the others or the return to the login
+    /// page.
+    /// </summary>
+    public async Task Logout()
+    {
+        this.UpdateStatusMessage(null);
+        this.SetSessionState(SessionState.None);
+        // Cancelled before the reconnect flag is reset so an in-flight operation cannot restart a
+        // reconnect after logout.
+        this.CancelPendingOperations();
+        // Volatile write because the reconnect state may be read from other threads.
+        Volatile.Write(ref this._reconnectState, 0);
+        this.IsConnected = false;
+        this.ConnectionStatus =
+            l.ls(599733640);
+        this.LoginTime = new DateTime?();
+        this.Agent = null;
+        this.Call = null;
+        this.Patient = null;
+        this.horizonConnected = new bool?();
+        this.gpConnected = new bool?();
+        this.ErrorMessage = null;
+        this.ErrorMessageGARRADEX = null;
+        try
+        {
+            VMLogger.Info(
+                l.ls(599733677));
+            await this.callControlDriver.DisconnectAsync(false);
+        }
+        catch (Exception ex)
+        {
+            VMLogger.Warn(
+                l.ls(599733619) + ex.Message, ex);
+        }
+
+        try
+        {
+            await this._keyService.StopService();
+        }
+        catch (Exception ex)
+        {
+            VMLogger.Warn(
+                l.ls(599733518) + ex.Message, ex);
+        }
+
+        try
+        {
+            await this.garradexSpinePartKey.LogOutGARRADEXAsync();
+        }
+        catch (Exception ex)
+        {
+            VMLogger.Warn(
+                l.ls(599722692) + ex.Message, ex);
+        }
+        this._connectionStatusService.ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.None);
+        this._connectionStatusService.GARRADEXConnectionStatusChanged(GARRADEXConnectionStatus.NotStarted);
+        this.NavigateToPage(PageType.Login);
+    }
+
+    /// <summary>
+    /// Starts the softphone key service only for WebRTC agents and stops it for any other contact
+    /// method, including when no agent is set.
+    /// </summary>
+    private async Task toggleStartUpService()
+    {
+        if (this.Agent?.ContactMethod == ContactMethod.WEB_RTC)
+        {
+            // The _startingService flag blocks a second start while an earlier one is still
+            // awaiting; finally always clears it, even when start fails.
+            if (!this._keyService.IsActive && !this._startingService)
+            {
+                this._startingService = true;
+                // Set before StartService so the first incoming call already uses the agent's
+                // setting; no agent means no auto-answer.
+                this._keyService.AutoAnswerIncomingCalls = this.Agent?.AutoAnswer ?? false;
+                try
+                {
+                    bool flag = await this.GetStartupFlagAsync();
+                    await this._keyService.StartService(flag);
+                }
+                catch (Exception ex)
+                {
+                    MainWindowViewModel.VMLogger.Error(l.ls(599722068) + ex.Message, ex);
+                }
+                finally
+                {
+                    this._startingService = false;
+                }
+            }
+        }
+        else
+        {
+            try
+            {
+                if (this._keyService.IsActive)
+                    await this._keyService.StopService();
+            }
+            catch (Exception ex)
+            {
+                MainWindowViewModel.VMLogger.Error(l.ls(599722104) + ex.Message, ex);
+            }
+        }
+    }
+
+    private async Task MuteMicrophone()
+    {
+        if (this.Call == null)
+            return;
+
+        // Sends the inverse of the current mute state, so each call toggles it.
+        await this._sipEventService.SendToggleMuteCallAsync(!this.Call.Mute, this.Call.incomingCallId);
+    }
+}
