@@ -15,7 +15,7 @@ namespace ZalsaTor.Models;
 public class ParsedPhoneNumber
 {
     private static readonly PhoneNumberUtil Util = PhoneNumberUtil.GetInstance();
-    private readonly PhoneNumber _parsedNumber;
+    private readonly PhoneNumbers.PhoneNumber _parsedNumber;
     private readonly string _region;
 
     /// <summary>

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 /// Shared base for each GP system link. Subclasses do the requests and return GARRADEXOutcome; this
 /// class only holds connection settings and filters.
 /// </summary>
-public abstract class GARRADEXComms : INHSComms
+public abstract class GARRADEXComms : ZalsaTor.Interfaces.INHSComms
 {
     private string _gpSystem;
     private double _clickToDialOriginalHeight;

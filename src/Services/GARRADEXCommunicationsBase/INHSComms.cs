@@ -1,5 +1,3 @@
-using System.Windows.Automation;
-
 namespace ZalsaTor.Services.GARRADEXCommunicationsBase
 {
     /// <summary>
