@@ -1,5 +1,4 @@
 using ZalsaTor.Enums;
-using ZalsaTor.ViewModels;
 using NLog;
 using System.Collections.Specialized;
 namespace ZalsaTor.Interfaces;

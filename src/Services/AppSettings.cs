@@ -150,5 +150,47 @@ namespace ZalsaTor.Services
         /// Short network drops under three seconds are ignored rather than treated as a loss.
         /// </summary>
         public static int NetworkLossGraceMillis => 3000;
+
+        /// <summary>
+        /// The settings file shipped next to the executable; DefaultSettingsProvider reads its
+        /// "ZalsaTorBridge" section.
+        /// </summary>
+        public static string ConfigFileName => "appsettings.json";
+
+        /// <summary>
+        /// Names of the settings in that file and in the per-user overrides.
+        /// </summary>
+        public const string KeyDomains = "Domains";
+        public const string KeySavedDomainJson = "SavedDomainJson";
+        public const string KeyDiscoveredDomainsJson = "DiscoveredDomainsJson";
+        public const string KeyRememberedContactMethodsJson = "RememberedContactMethodsJson";
+        public const string KeyPostfix = "DiscoveryEndpointPostfix";
+        public const string KeyTenant = "Tenant";
+        public const string KeyDiscoveryTimeout = "DiscoveryTimeout";
+        public const string KeyDiscoveryRetries = "DiscoveryRetries";
+        public const string KeyLoginTimeout = "LoginTimeout";
+        public const string KeyLoginRetries = "LoginRetries";
+        public const string KeyConnectRetryTimeSeconds = "ConnectRetryTimeSeconds";
+        public const string KeyMaxConsecutiveFailures = "MaxConsecutiveFailures";
+        public const string KeyReconnectGiveUpMillis = "ReconnectGiveUpMillis";
+        public const string KeyWatchdogStallSeconds = "WatchdogStallSeconds";
+        public const string KeyLoginWatchdogMillis = "LoginWatchdogMillis";
+        public const string KeyGarradexInitialiseTimeoutMillis = "GarradexInitialiseTimeoutMillis";
+        public const string KeyContactMethodSelectionTimeoutMillis = "ContactMethodSelectionTimeoutMillis";
+        public const string KeyNetworkLossGraceMillis = "NetworkLossGraceMillis";
+        public const string KeyAgentType = "AgentType";
+        public const string KeyWebRtcRegSys = "WebRtcRegistrationSystem";
+        public const string KeyContactCentreName = "ContactCentreName";
+        public const string KeyLogLevel = "LogLevel";
+        public const string KeyEmisNum = "EmisTestNumber";
+        public const string KeyTppNum = "TppTestNumber";
+        public const string KeyDevNum = "DevTestNumber";
+
+        /// <summary>
+        /// Used when the settings file does not name them.
+        /// </summary>
+        public static string DefaultAgentType => AgentType;
+        public static string DefaultContactCentreName => ContactCentreName;
+        public static string DefaultLogLevel => LogLevel;
     }
 }

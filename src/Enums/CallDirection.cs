@@ -1,0 +1,7 @@
+namespace ZalsaTor.Enums;
+
+public enum CallDirection
+{
+    inbound,
+    outbound
+}
