@@ -1,4 +1,3 @@
-using ZalsaTor.Resources;
 using System.Net;
 using Newtonsoft.Json;
 using System.Text;

@@ -120,6 +120,28 @@ namespace ZalsaTor.Services
         }
 
         /// <summary>
+        /// Drops the token only; the rest of the session stays until Disconnect.
+        /// </summary>
+        public void ClearToken()
+        {
+            this._token = null;
+        }
+
+        /// <summary>
+        /// A contact method is applied under the signed-in session, so it fails once the token is
+        /// gone.
+        /// </summary>
+        public Task EnsureContactMethodAsync()
+        {
+            if (string.IsNullOrEmpty(this._token))
+            {
+                return Task.FromException(new InvalidOperationException(Strings.ExceptionNotAuthentication));
+            }
+
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// Disposes
         /// </summary>
         public void Dispose()

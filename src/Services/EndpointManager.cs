@@ -1,5 +1,4 @@
 using AdysTech.CredentialManager;
-using ZalsaTor.Data;
 using ZalsaTor.Enums;
 using ZalsaTor.Interfaces;
 using ZalsaTor.Models;

@@ -11,6 +11,12 @@ public static class Strings
     public const string Yes = "Yes";
     public const string No = "No";
     public const string OK = "OK";
+    public const string MethodGet = "GET";
+    public const string MethodPost = "POST";
+    public const string ContentType = "application/json";
+    public const string HeaderAuthorization = "Authorization";
+    public const string AuthBearer = "Bearer ";
+    public const string ExceptionNotAuthentication = "Not authenticated: log in first.";
     /// <summary>
     /// Read on every access rather than cached, so a changed setting shows up in the next text
     /// built from it.
