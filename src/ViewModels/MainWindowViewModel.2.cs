@@ -199,34 +199,34 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #region Controls and View Models
 
-    public IWebSocketService WebSocketService => cez;
-    public IWebSocketCommander WebSocketCommander => cfa;
-    public INHSComms GARRADEXComms => cfd;
+    public IWebSocketService WebSocketService => _webSocketService;
+    public IWebSocketCommander WebSocketCommander => _webSocketCommander;
+    public INHSComms GARRADEXComms => _garradexComms;
 
     public ICommand SetStatusCommand => chd;
 
     public LoginViewModel? LoginViewModel
     {
-        get => che;
-        private set => che = value;
+        get => _loginViewModel;
+        private set => _loginViewModel = value;
     }
 
     public PatientViewModel? PatientViewModel
     {
-        get => chf;
-        private set => chf = value;
+        get => _patientViewModel;
+        private set => _patientViewModel = value;
     }
 
     public SearchViewModel? SearchViewModel
     {
-        get => chg;
-        private set => chg = value;
+        get => _searchViewModel;
+        private set => _searchViewModel = value;
     }
 
     public HistoryViewModel? HistoryViewModel
     {
-        get => chh;
-        private set => chh = value;
+        get => _historyViewModel;
+        private set => _historyViewModel = value;
     }
 
     public ContactMethodResponse ContactMethod
@@ -246,16 +246,16 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public ObservableCollection<ContactMethodOption> ContactMethodOptions
     {
-        get => cfx;
-        private set => SetProperty(ref cfx, value, nameof(ContactMethodOptions));
+        get => _contactMethodOptions;
+        private set => SetProperty(ref _contactMethodOptions, value, nameof(ContactMethodOptions));
     }
 
     private LoginPageState LoginContactMethodState
     {
-        get => cga;
+        get => _loginContactMethodState;
         set
         {
-            if (SetProperty(ref cga, value, nameof(LoginContactMethodState)))
+            if (SetProperty(ref _loginContactMethodState, value, nameof(LoginContactMethodState)))
             {
                 OnPropertyChanged(nameof(LoginCredentialsVisibility));
                 OnPropertyChanged(nameof(LoginContactMethodSelectionVisibility));
@@ -295,16 +295,16 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public ObservableCollection<LoginContactMethodOption> LoginContactMethodOptions
     {
-        get => cgb;
-        private set => SetProperty(ref cgb, value, nameof(LoginContactMethodOptions));
+        get => _loginContactMethodOptions;
+        private set => SetProperty(ref _loginContactMethodOptions, value, nameof(LoginContactMethodOptions));
     }
 
     public ObservableCollection<LoginWebRtcSessionOption> LoginWebRtcSessionOptions
     {
-        get => cgc;
+        get => _loginWebRtcSessionOptions;
         private set
         {
-            if (SetProperty(ref cgc, value, nameof(LoginWebRtcSessionOptions)))
+            if (SetProperty(ref _loginWebRtcSessionOptions, value, nameof(LoginWebRtcSessionOptions)))
             {
                 OnPropertyChanged(nameof(LoginWebRtcSessionSelectionVisibility));
             }
@@ -319,10 +319,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public LoginContactMethodOption? SelectedLoginContactMethodOption
     {
-        get => cge;
+        get => _currentLoginContactMethodOption;
         set
         {
-            if (SetProperty(ref cge, value, nameof(SelectedLoginContactMethodOption)))
+            if (SetProperty(ref _currentLoginContactMethodOption, value, nameof(SelectedLoginContactMethodOption)))
             {
                 foreach (var option in LoginContactMethodOptions)
                 {
@@ -347,10 +347,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public LoginWebRtcSessionOption? SelectedLoginWebRtcSessionOption
     {
-        get => cgf;
+        get => _currentLoginWebRtcSessionOption;
         set
         {
-            if (SetProperty(ref cgf, value, nameof(SelectedLoginWebRtcSessionOption)))
+            if (SetProperty(ref _currentLoginWebRtcSessionOption, value, nameof(SelectedLoginWebRtcSessionOption)))
             {
                 foreach (var option in LoginWebRtcSessionOptions)
                 {
@@ -380,10 +380,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string? LoginContactMethodError
     {
-        get => cgj;
+        get => _loginContactMethodError;
         private set
         {
-            if (SetProperty(ref cgj, value, nameof(LoginContactMethodError)))
+            if (SetProperty(ref _loginContactMethodError, value, nameof(LoginContactMethodError)))
             {
                 OnPropertyChanged(nameof(LoginContactMethodErrorVisibility));
             }
@@ -460,7 +460,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     {
         get
         {
-            return cgv != null
+            return _agent != null
                 ? Visibility.Visible
                 : Visibility.Collapsed;
         }
@@ -472,7 +472,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             // A known-disconnected horizon always reports the agent as unavailable, whatever the
             // last agent state was.
-            if (cgv == null || horizonConnected == false)
+            if (_agent == null || horizonConnected == false)
                 return false;
 
             int[] availableStates =
@@ -504,7 +504,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             // states. So a server-defined state such as 1005 shows the agent as available without
             // being added to the list. NotReady and ContactDnd are in the list too, so this
             // reports "logged in and usable" rather than strictly "ready for calls".
-            return availableStates.Contains((int)cgv.agentState) || (int)cgv.agentState >= 1000;
+            return availableStates.Contains((int)_agent.agentState) || (int)_agent.agentState >= 1000;
         }
     }
 
@@ -514,7 +514,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             // Channels are shown when the agent has any channel, or when horizon is connected,
             // even if there are no channels yet.
-            return cgv?.myChannels?.Count > 0 || horizonConnected == true
+            return _agent?.myChannels?.Count > 0 || horizonConnected == true
                 ? Visibility.Visible
                 : Visibility.Collapsed;
         }
@@ -522,14 +522,14 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public PatientModel? Patient
     {
-        get => cgw;
+        get => _patient;
         set
         {
             // The reference is compared, so assigning an equal but different instance still raises
             // change notifications.
-            if (cgw != value)
+            if (_patient != value)
             {
-                cgw = value;
+                _patient = value;
                 OnPropertyChanged(nameof(Patient));
                 OnPropertyChanged(nameof(ContactVisibility));
             }
@@ -599,17 +599,17 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
         if (!liveStats.agent.contactMethod.HasValue)
         {
-            cfq.Debug("Live stats received without a contact method.");
+            logger.Debug("Live stats received without a contact method.");
             return;
         }
 
         var contactMethod = liveStats.agent.contactMethod.Value;
 
-        // A live-stats contact method is applied only when cgo is set or it matches the agent's
+        // A live-stats contact method is applied only when _pendingContactMethodSelection is set or it matches the agent's
         // current method. Otherwise a stale update could switch the agent to a method they did not
         // choose. The pstn number is still copied onto ContactMethod first, so the displayed
         // number tracks live stats.
-        if (cgo || Agent.ContactMethod == contactMethod)
+        if (_pendingContactMethodSelection || Agent.ContactMethod == contactMethod)
         {
             if (ContactMethod != null)
             {
@@ -622,15 +622,15 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             // method is updated, but the session keeps its previous contact method.
             if (contactMethod == ZalsaTor.Enums.ContactMethod.FULL_NUMBER && string.IsNullOrWhiteSpace(liveStats.agent.pstn))
             {
-                cfq.Debug($"Live stats contact method {contactMethod} has no number; session contact method left unchanged.");
+                logger.Debug($"Live stats contact method {contactMethod} has no number; session contact method left unchanged.");
                 return;
             }
 
-            cez.SetSessionContactMethod(contactMethod, liveStats.agent.pstn);
+            _webSocketService.SetSessionContactMethod(contactMethod, liveStats.agent.pstn);
             return;
         }
 
-        cfq.Debug($"Ignoring live stats contact method {contactMethod}; agent contact method is {Agent.ContactMethod}.");
+        logger.Debug($"Ignoring live stats contact method {contactMethod}; agent contact method is {Agent.ContactMethod}.");
     }
 
     private void AgentChannels_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
@@ -640,7 +640,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     private void GARRADEXComms_ConnectionStatusChanged(object? sender, GARRADEXConnectionStatusChangeEventArgs e)
     {
-        cfq.Info($"GARRADEX connection status changed: {e.Status}");
+        logger.Info($"GARRADEX connection status changed: {e.Status}");
 
         bool? connected;
         // Initialised maps to connected (Green). Both failure statuses map to disconnected (Red).
@@ -661,14 +661,14 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
         // An error text is set only for ConnectionFailed. Every other status clears the message.
         var errorMessage = e.Status == GARRADEXConnectionStatus.ConnectionFailed
-            ? "Unable to connect to " + cfd.gpSystem + "."
+            ? "Unable to connect to " + _garradexComms.gpSystem + "."
             : null;
 
         // Bound properties must be updated on the UI thread. Without a dispatcher the status is
         // only logged and never applied.
-        if (cfj != null)
+        if (dispatcherQueue != null)
         {
-            cfj.TryEnqueue(() =>
+            dispatcherQueue.TryEnqueue(() =>
             {
                 gpConnected = connected;
                 ErrorMessageGARRADEX = errorMessage;
@@ -676,28 +676,28 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             return;
         }
 
-        cfq.Warn("No dispatcher queue available to apply the GARRADEX connection status.");
+        logger.Warn("No dispatcher queue available to apply the GARRADEX connection status.");
     }
 
     private void AttachAgentServiceEvents()
     {
-        cez.ResetLoginRequested += WebSocketService_ResetLoginRequested;
-        cez.MessageReceived += WebSocketService_MessageReceived;
-        cez.ContactMethodSelectionRequested += WebSocketService_ContactMethodSelectionRequested;
+        _webSocketService.ResetLoginRequested += WebSocketService_ResetLoginRequested;
+        _webSocketService.MessageReceived += OnWebSocketMessageReceived;
+        _webSocketService.ContactMethodSelectionRequested += WebSocketService_ContactMethodSelectionRequested;
     }
 
     private void DetachAgentServiceEvents()
     {
-        cez.ResetLoginRequested -= WebSocketService_ResetLoginRequested;
-        cez.MessageReceived -= WebSocketService_MessageReceived;
-        cez.ContactMethodSelectionRequested -= WebSocketService_ContactMethodSelectionRequested;
+        _webSocketService.ResetLoginRequested -= WebSocketService_ResetLoginRequested;
+        _webSocketService.MessageReceived -= OnWebSocketMessageReceived;
+        _webSocketService.ContactMethodSelectionRequested -= WebSocketService_ContactMethodSelectionRequested;
     }
 
     private async void WebSocketService_ResetLoginRequested(object? sender, EventArgs e)
     {
         // This is async void because it is an event handler. The reset is marshalled onto the UI
-        // thread through cfj, since it changes bound properties.
-        await cfj.Dispatch(() => ResetLoginForNewServerSessionAsync(clearSignupToken: false));
+        // thread through dispatcherQueue, since it changes bound properties.
+        await dispatcherQueue.Dispatch(() => ResetLoginForNewServerSessionAsync(clearSignupToken: false));
     }
 
     private async Task ResetLoginForNewServerSessionAsync(bool clearSignupToken)
@@ -705,8 +705,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         IsConnected = false;
         gpConnected = false;
 
-        cez.HideApexyOff();
-        cez.HideApexDndOff();
+        _webSocketService.HideApexyOff();
+        _webSocketService.HideApexDndOff();
 
         // A selection still in progress is cancelled with a null result before the token is
         // cleared. The websocket caller waiting on the task is released, and the session is
@@ -720,12 +720,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
                 closeSession: true);
         }
 
-        cfe.ClearToken();
+        _authenticationService.ClearToken();
 
         CurrentPage = PageType.Login;
         // A fresh LoginViewModel replaces the old one, so no credentials or loading state carry
         // over into the new server session.
-        LoginViewModel = new LoginViewModel(cez, cfe, this, cff);
+        LoginViewModel = new LoginViewModel(_webSocketService, _authenticationService, this, _settingsProvider);
         await EnsureLoginReadyForSelectionIfPossibleAsync();
     }
 
@@ -738,7 +738,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
         // When there is no dispatcher, or enqueueing fails, the task completes with null at once.
         // The caller is never left waiting on a selection screen that will never appear.
-        if (cfj is null || !cfj.TryEnqueue(
+        if (dispatcherQueue is null || !dispatcherQueue.TryEnqueue(
                 () => ShowLoginContactMethodSelection(response, taskCompletionSource)))
         {
             taskCompletionSource.TrySetResult(null);
@@ -753,7 +753,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     {
         // A remembered choice completes the request without showing the selection UI. A null
         // selection still completes the task, with null.
-        if (TryAutoSelectRememberedLoginContactMethod(response, out var selection))
+        if (TryApplyRememberedLoginStageChoice(response, out var selection))
         {
             if (selection is not null)
             {
@@ -766,8 +766,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
         // The response and the completion source are kept so that Continue or Cancel can complete
         // the pending request later.
-        cfy = response;
-        cfz = taskCompletionSource;
+        _pendingLoginContactMethod = response;
+        _loginContactMethodSelectionTcs = taskCompletionSource;
         LoginContactMethodError = null;
         LoginContactMethodFullNumber = string.Empty;
         LoginContactMethodExtensionNumber = string.Empty;
@@ -780,13 +780,13 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             response.PhoneNumbersFromAuth ?? new System.Collections.Generic.List<string>());
         SelectedLoginAccountNumber = LoginContactMethodPhoneNumbers.FirstOrDefault();
 
-        var webRtcSessionOptions = CreateWebRtcSessionOptions(response);
+        var webRtcSessionOptions = BuildLoginStageWebRtcSessionOptions(response);
         var options = new ObservableCollection<LoginContactMethodOption>();
 
-        foreach (var method in GetLoginContactMethodOrder())
+        foreach (var method in EnumerateStageContactMethods())
         {
             // A method missing from the response, or one marked false, is left out. The loop order
-            // from GetLoginContactMethodOrder sets the order the options are shown in.
+            // from EnumerateStageContactMethods sets the order the options are shown in.
             if (!response.ContactMethods.TryGetValue(method, out var enabled) || !enabled)
             {
                 continue;
@@ -795,7 +795,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             options.Add(new LoginContactMethodOption
             {
                 Method = method,
-                Label = GetContactMethodLabel(method, response),
+                Label = GetLoginContactMethodLabel(method, response),
                 WebRtcSessionOptions = method == ZalsaTor.Enums.ContactMethod.WEB_RTC
                     ? webRtcSessionOptions
                     : new ObservableCollection<LoginWebRtcSessionOption>(),
@@ -847,7 +847,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         // before the new one is assigned. The private setter raises nothing on its own.
         LoginViewModel = null;
         OnPropertyChanged(nameof(LoginViewModel));
-        LoginViewModel = new LoginViewModel(cez, cfe, this, cff);
+        LoginViewModel = new LoginViewModel(_webSocketService, _authenticationService, this, _settingsProvider);
     }
 
     public void ClearPatientViewModel()
@@ -860,14 +860,14 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             Patient = null;
         }
         OnPropertyChanged(nameof(PatientViewModel));
-        PatientViewModel = new PatientViewModel(cfa, cfd, cff, cfg, cfi, cfe, this);
+        PatientViewModel = new PatientViewModel(_webSocketCommander, _garradexComms, _settingsProvider, _callService, _apiClient, _authenticationService, this);
     }
 
     public void ClearSearchViewModel()
     {
         SearchViewModel = null;
         OnPropertyChanged(nameof(SearchViewModel));
-        SearchViewModel = new SearchViewModel(cfd, this);
+        SearchViewModel = new SearchViewModel(_garradexComms, this);
     }
 
     public void ClearHistoryViewModel()

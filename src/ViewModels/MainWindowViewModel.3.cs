@@ -30,12 +30,6 @@ namespace ZalsaTor.ViewModels
 {
     public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     {
-        public event PropertyChangedEventHandler? PropertyChanged
-        {
-            add { chi += value; }
-            remove { chi -= value; }
-        }
-
         /// ----------------------------------------
         /// <summary>
         /// Confirms the selected login stage contact method and completes the pending login flow.
@@ -44,8 +38,8 @@ namespace ZalsaTor.ViewModels
         {
             // Both the pending task and the server's contact-method response must be present.
             // Without them there is no login waiting for a choice.
-            if (cfz is null ||
-                cfy is null)
+            if (_loginContactMethodSelectionTcs is null ||
+                _pendingLoginContactMethod is null)
                 return;
 
             if (SelectedLoginContactMethodOption is null)
@@ -56,21 +50,21 @@ namespace ZalsaTor.ViewModels
 
             try
             {
-                // This runs first because it throws for bad manual input. When it throws, cfz and
-                // cfy are still set, so the agent can correct the entry and confirm again.
+                // This runs first because it throws for bad manual input. When it throws, _loginContactMethodSelectionTcs and
+                // _pendingLoginContactMethod are still set, so the agent can correct the entry and confirm again.
                 string? contactNumber = GetLoginStageContactNumber(SelectedLoginContactMethodOption.Method);
 
                 // The pending completion source is copied to a local before the fields are
-                // cleared, so the awaiting login flow can still be completed once cfz is null.
+                // cleared, so the awaiting login flow can still be completed once _loginContactMethodSelectionTcs is null.
                 TaskCompletionSource<ContactMethodSelection?>
-                completionSource = cfz;
+                completionSource = _loginContactMethodSelectionTcs;
 
                 ContactMethod contactMethod = SelectedLoginContactMethodOption.Method;
 
-                // Clearing cfz and cfy before completing the task makes a second confirm, or a
+                // Clearing _loginContactMethodSelectionTcs and _pendingLoginContactMethod before completing the task makes a second confirm, or a
                 // later cancel, return early instead of completing the same login twice.
-                cfz = null;
-                cfy = null;
+                _loginContactMethodSelectionTcs = null;
+                _pendingLoginContactMethod = null;
 
                 SetLoginStagePageError(
                     PageType.LOGIN_STAGE_CONTACT_METHODS);
@@ -93,7 +87,7 @@ namespace ZalsaTor.ViewModels
                 // other WebRTC client was offered or when the selected option prefers this device,
                 // and also when no option is selected. For any other method the flag is cleared to
                 // null.
-                cgl =
+                _shouldAutoAnswerSession =
                     contactMethod == ContactMethod.WEB_RTC
                         ? LoginWebRtcSessionOptions.Count == 0 ||
                           (SelectedLoginWebRtcSessionOption?.PreferThisDevice ?? true)
@@ -125,10 +119,10 @@ namespace ZalsaTor.ViewModels
         {
             // The task is copied to a local and the fields are cleared first, so the awaiting code
             // sees a clean state when it resumes on the null result.
-            TaskCompletionSource<ContactMethodSelection?>? cs = cfz;
-            cfz = null;
-            cfy = null;
-            cgl = null;
+            TaskCompletionSource<ContactMethodSelection?>? cs = _loginContactMethodSelectionTcs;
+            _loginContactMethodSelectionTcs = null;
+            _pendingLoginContactMethod = null;
+            _shouldAutoAnswerSession = null;
             SetLoginStagePageError();
 
             if (LoginViewModel is not null)
@@ -230,7 +224,7 @@ namespace ZalsaTor.ViewModels
                 ContactNumber = contactNumber
             };
 
-            cff.RememberedContactMethodsJson =
+            _settingsProvider.RememberedContactMethodsJson =
                 JsonConvert.SerializeObject(rememberedSelections);
         }
 
@@ -249,14 +243,14 @@ namespace ZalsaTor.ViewModels
             if (!rememberedSelections.Remove(username))
                 return;
 
-            cff.RememberedContactMethodsJson =
+            _settingsProvider.RememberedContactMethodsJson =
                 JsonConvert.SerializeObject(rememberedSelections);
         }
 
         private Dictionary<string, ContactMethodSelection> LoadRememberedLoginStageSelections()
         {
             if (string.IsNullOrWhiteSpace(
-                    cff.RememberedContactMethodsJson))
+                    _settingsProvider.RememberedContactMethodsJson))
             {
                 return new Dictionary<string, ContactMethodSelection>();
             }
@@ -266,14 +260,14 @@ namespace ZalsaTor.ViewModels
                 // A JSON literal null deserialises to null, and that is mapped to an empty
                 // dictionary as well.
                 return JsonConvert.DeserializeObject<Dictionary<string, ContactMethodSelection>>(
-                           cff.RememberedContactMethodsJson)
+                           _settingsProvider.RememberedContactMethodsJson)
                        ?? new Dictionary<string, ContactMethodSelection>();
             }
             catch (Exception ex)
             {
                 // Invalid stored JSON is logged and treated as empty. The next remember call
                 // overwrites it.
-                cfq.Warn(
+                logger.Warn(
                     "Remembered contact method settings were invalid: " +
                     ex.Message,
                     ex);
@@ -301,16 +295,16 @@ namespace ZalsaTor.ViewModels
 
         private string? GetLoginStageContactNumber(ContactMethod method)
         {
-            if (cfy is null)
+            if (_pendingLoginContactMethod is null)
                 return null;
 
             switch (method)
             {
                 case ContactMethod.DEFAULT_NUMBER:
-                    return cfy.DefaultNumber;
+                    return _pendingLoginContactMethod.DefaultNumber;
 
                 case ContactMethod.WORK_FROM_HOME_NUMBER:
-                    return cfy.HomeNumber;
+                    return _pendingLoginContactMethod.HomeNumber;
 
                 case ContactMethod.FULL_NUMBER:
                 {
@@ -338,7 +332,7 @@ namespace ZalsaTor.ViewModels
                     // Only the first configured prefix is used. With no prefixes the extension is
                     // sent unprefixed, e.g. prefix "9" with "123" gives "9123".
                     string extensionPrefix =
-                        cfy.ExtensionPrefixes.FirstOrDefault()
+                        _pendingLoginContactMethod.ExtensionPrefixes.FirstOrDefault()
                         ?? string.Empty;
 
                     return extensionPrefix + LoginContactMethodExtensionNumber;
@@ -544,7 +538,7 @@ namespace ZalsaTor.ViewModels
                         }
 
                     default:
-                        cfq.Warn("Unhandled response received: " + e.Message.request);
+                        logger.Warn("Unhandled response received: " + e.Message.request);
                         return;
                 }
             }
@@ -561,7 +555,7 @@ namespace ZalsaTor.ViewModels
                 }
                 catch (JsonException ex)
                 {
-                    cfq.Error("Failed to deserialize agent_manager_event: " + ex.Message, ex);
+                    logger.Error("Failed to deserialize agent_manager_event: " + ex.Message, ex);
                 }
 
                 return;
@@ -579,7 +573,7 @@ namespace ZalsaTor.ViewModels
                 }
                 catch (JsonException ex)
                 {
-                    cfq.Error("Failed to deserialize stats_event: " + ex.Message, ex);
+                    logger.Error("Failed to deserialize stats_event: " + ex.Message, ex);
                 }
             }
         }
@@ -591,20 +585,20 @@ namespace ZalsaTor.ViewModels
             // below is touched.
             if (response.status != "success")
             {
-                cfq.Warn("Registration failed with status: " + response.status);
+                logger.Warn("Registration failed with status: " + response.status);
 
-            string contactCentreName = cff.ContactCentreName ?? "your integrator";
+            string contactCentreName = _settingsProvider.ContactCentreName ?? "your integrator";
 
             // Get FINAL error message
             string finalStatusMessage = "Registration failed, Please contact " + contactCentreName + " as the connection details may have changed!";
 
-            if (cfj != null)
+            if (dispatcherQueue != null)
                 {
-                    cfj.TryEnqueue(() => ConnectionStatus = finalStatusMessage);
+                    dispatcherQueue.TryEnqueue(() => ConnectionStatus = finalStatusMessage);
                 }
                 else
                 {
-                    cfq.Warn("DispatcherQueue is null, cannot update UI status.");
+                    logger.Warn("DispatcherQueue is null, cannot update UI status.");
                 }
                 return;
             }
@@ -696,11 +690,11 @@ namespace ZalsaTor.ViewModels
             var textBlocksData = response.data.textBlockData?.Where(u => u.autoChat == 0).ToList() ?? new List<TextBlock>();
 
             // Update UI
-            if (cfj != null)
+            if (dispatcherQueue != null)
             {
                 // Agent collections are bound to the UI, so they are assigned on the dispatcher
                 // thread.
-                cfj.TryEnqueue(() =>
+                dispatcherQueue.TryEnqueue(() =>
                 {
                     PopulateDetails(serverNameFromResponse, autoAnswerFlag, queuesForUserToLogin ?? new List<Queue>());
                     Agent.myOwnedItem = new Models.Data.MyOwnedStuff(allowOutBoundQueues);
@@ -717,7 +711,7 @@ namespace ZalsaTor.ViewModels
             }
             else
             {
-                cfq.Warn("DispatcherQueue is null, cannot update UI.");
+                logger.Warn("DispatcherQueue is null, cannot update UI.");
             }
 
             {
@@ -738,9 +732,9 @@ namespace ZalsaTor.ViewModels
                 };
 
 
-                cfq.Warn("Requesting users state");
+                logger.Warn("Requesting users state");
 
-                cfa.SendMessageAsync(statsData, false);
+                _webSocketCommander.SendMessageAsync(statsData, false);
 
 
             }
@@ -765,12 +759,12 @@ namespace ZalsaTor.ViewModels
         {
             if (response.status != "success")
             {
-                cfq.Warn("Registration failed with status: " + response.status);
+                logger.Warn("Registration failed with status: " + response.status);
                 return;
             }
-            if (cfj != null)
+            if (dispatcherQueue != null)
             {
-                cfj.TryEnqueue(() => UpdateStatusBar());
+                dispatcherQueue.TryEnqueue(() => UpdateStatusBar());
 
             }
         }
@@ -779,11 +773,11 @@ namespace ZalsaTor.ViewModels
         {
             if (raw.status != "success")
             {
-                cfq.Warn("Registration failed with status: " + raw.status);
+                logger.Warn("Registration failed with status: " + raw.status);
                 return;
             }
 
-            cfj.TryEnqueue(() => ApplyCallHistoryResponse(raw));
+            dispatcherQueue.TryEnqueue(() => ApplyCallHistoryResponse(raw));
         }
 
         private void HandleRawStatsRegisterResponse(StatsRegisterResponse raw)
@@ -791,7 +785,7 @@ namespace ZalsaTor.ViewModels
             // no “status” here, always assume success
             if (raw?.data?.live == null)
             {
-                cfq.Warn("stats_register_response: Data or Live was null");
+                logger.Warn("stats_register_response: Data or Live was null");
                 return;
             }
 
@@ -800,9 +794,9 @@ namespace ZalsaTor.ViewModels
 
             try
             {
-                if (cfj != null)
+                if (dispatcherQueue != null)
                 {
-                    cfj.TryEnqueue(() =>
+                    dispatcherQueue.TryEnqueue(() =>
                     {
                         // Only the first live entry is read, and it is assumed to be this agent.
                         // An empty live list throws inside the dispatcher callback, outside this
@@ -819,7 +813,7 @@ namespace ZalsaTor.ViewModels
                           
                             if (agentQueueStatusFields != null)
                             {
-                                cfq.Warn(Agent.AgentState.StatusCode.ToString());
+                                logger.Warn(Agent.AgentState.StatusCode.ToString());
                                 Agent.AgentState.QueueStatus = agentQueueStatusFields.QueueStatus;
                                 // Try parsing to update the QueueState
                                 AgentState.TryParseQueueState(agentQueueStatusFields.QueueStatus, out var parsedState);
@@ -839,12 +833,12 @@ namespace ZalsaTor.ViewModels
                 }
                 else
                 {
-                    cfq.Warn("DispatcherQueue is null; cannot sync agent/queue lists.");
+                    logger.Warn("DispatcherQueue is null; cannot sync agent/queue lists.");
                 }
             }
             catch (Exception ex)
             {
-                cfq.Error($"HandleRawStatsRegisterResponse failed: {ex.Message}", ex);
+                logger.Error($"HandleRawStatsRegisterResponse failed: {ex.Message}", ex);
             }
         }
 
@@ -864,9 +858,9 @@ namespace ZalsaTor.ViewModels
 
                 try
                 {
-                    if (cfj != null)
+                    if (dispatcherQueue != null)
                     {
-                        cfj.TryEnqueue(() =>
+                        dispatcherQueue.TryEnqueue(() =>
                         {
                         
 
@@ -877,12 +871,12 @@ namespace ZalsaTor.ViewModels
                     }
                 else
                 {
-                    cfq.Warn("DispatcherQueue is null; cannot sync agent/queue lists.");
+                    logger.Warn("DispatcherQueue is null; cannot sync agent/queue lists.");
                 }
             }
             catch (Exception ex)
             {
-                cfq.Error($"HandleRawAgentManagerEvent failed: {ex.Message}", ex);
+                logger.Error($"HandleRawAgentManagerEvent failed: {ex.Message}", ex);
             }
         }
 
@@ -890,13 +884,13 @@ namespace ZalsaTor.ViewModels
         {
             if (Agent?.myChannels == null)
             {
-                cfr = null;
+                _pendingChannels = null;
                 return;
             }
 
             // New Channel objects are built now so later changes to the live channels do not alter
             // this snapshot.
-            cfr = Agent.myChannels.Select(c => new Channel
+            _pendingChannels = Agent.myChannels.Select(c => new Channel
             {
                 VoiceId = c.VoiceId,
                 CallerNumber = c.CallerNumber,
@@ -924,20 +918,20 @@ namespace ZalsaTor.ViewModels
 
         public void RestoreChannelsState()
         {
-            if (cfr == null || Agent?.myChannels == null)
+            if (_pendingChannels == null || Agent?.myChannels == null)
             {
                 return;
             }
 
             // The clear and re-add run on the UI thread because myChannels is bound to the view.
             // With no dispatcher, nothing is restored.
-            cfj?.TryEnqueue(() =>
+            dispatcherQueue?.TryEnqueue(() =>
             {
                 // Clear current channels
                 Agent.myChannels.Clear();
 
                 // Restore saved channels
-                foreach (var savedChannel in cfr)
+                foreach (var savedChannel in _pendingChannels)
                 {
                     Agent.myChannels.Add(savedChannel);
                 }
@@ -947,7 +941,7 @@ namespace ZalsaTor.ViewModels
         public async Task ApplyQueueChangesAsync()
         {
             // Run server reload off the UI thread so the UI stays responsive
-            var register = await Task.Run(() => cfa.ReloadUserQueuesAsync());
+            var register = await Task.Run(() => _webSocketCommander.ReloadUserQueuesAsync());
 
             var queuesForUserToLogin = register.data.userData.FirstOrDefault(user => user.id == cgr)?.queues;
 
@@ -976,7 +970,7 @@ namespace ZalsaTor.ViewModels
             Agent.staticQueues = register.data.nonCallQueues;
             Agent.nonCallQueues = nonCallQueues;
 
-            cfj?.TryEnqueue(() =>
+            dispatcherQueue?.TryEnqueue(() =>
             {
                 PopulateDetails(
                     _savedServerName,
@@ -996,20 +990,20 @@ namespace ZalsaTor.ViewModels
         {
             try
             {
-                cfq.Info(message);
+                logger.Info(message);
 
                 // disconnect from the server correctly
                 await DisconnectAsync(finalDisconnect: true);
 
                 // Request application closure via WinUI
-                cfj?.TryEnqueue(() =>
+                dispatcherQueue?.TryEnqueue(() =>
                 {
                     Microsoft.UI.Xaml.Application.Current.Exit();
                 });
             }
             catch (Exception ex)
             {
-                cfq.Error("Error during application shutdown: " + ex.Message, ex);
+                logger.Error("Error during application shutdown: " + ex.Message, ex);
             }
         }
 
@@ -1022,14 +1016,14 @@ namespace ZalsaTor.ViewModels
             {
                 if (Agent == null || LoginViewModel == null)
                 {
-                    cfq.Warn("InitiateGARRADEXLogin: Agent or LoginViewModel is null");
+                    logger.Warn("InitiateGARRADEXLogin: Agent or LoginViewModel is null");
                     return;
                 }
 
                 if (LoginViewModel.Username == null ||
                     LoginViewModel.PasswordString == null)
                 {
-                    cfq.Warn("InitiateGARRADEXLogin: Username or Password is null");
+                    logger.Warn("InitiateGARRADEXLogin: Username or Password is null");
                     return;
                 }
 
@@ -1043,11 +1037,11 @@ namespace ZalsaTor.ViewModels
                 // state.
                 await Task.Delay(500);
 
-                cfq.Info("Starting connection to webgateway and beginning login flow");
+                logger.Info("Starting connection to webgateway and beginning login flow");
                 // This only starts the connection. The contact-method choice and registration
                 // arrive later as server messages, so loading is cleared here before they
                 // complete.
-                await cfa.AttemptToConnectToServerURI(Agent);
+                await _webSocketCommander.AttemptToConnectToServerURI(Agent);
 
                 LoginViewModel.IsLoading = false;
 
@@ -1055,7 +1049,7 @@ namespace ZalsaTor.ViewModels
             }
             catch (Exception ex)
             {
-                cfq.Error($"InitiateGARRADEXLogin failed: {ex.Message}", ex);
+                logger.Error($"InitiateGARRADEXLogin failed: {ex.Message}", ex);
                 if (LoginViewModel != null)
                     LoginViewModel.IsLoading = false;
                 ConnectionStatus = "Connection error";
@@ -1072,8 +1066,8 @@ namespace ZalsaTor.ViewModels
             if (CurrentPage != pageType)
             {
                 CurrentPage = pageType;
-                chj?.Invoke(this, pageType);
-                cfq.Info($"Navigation requested to {pageType}");
+                NavigationRequested?.Invoke(this, pageType);
+                logger.Info($"Navigation requested to {pageType}");
             }
         }
 
@@ -1094,23 +1088,23 @@ namespace ZalsaTor.ViewModels
 
           // An empty agent list unsubscribes from stats. A failure is only logged, and logout
           // continues.
-          var unregerResponse= await cfa.SendMessageAsyncLogout(statsRegister, true);
+          var unregerResponse= await _webSocketCommander.SendMessageAsyncLogout(statsRegister, true);
 
             // Check if unregistration was successful
             if (unregerResponse == true)
             {
-                cfq.Info("Successfully unregistered with server");
+                logger.Info("Successfully unregistered with server");
             }
             else
             {
-                cfq.Warn("Failed to unregister with server");
+                logger.Warn("Failed to unregister with server");
             }
 
             // When we are returning to the login page make sure to
             // disconnect from the commander
             await DisconnectAsync(finalDisconnect: true);
 
-            cfq.Info("User Logged out.");
+            logger.Info("User Logged out.");
 
             // Navigate to login page
             NavigateToPage(PageType.LOGIN);
@@ -1124,9 +1118,9 @@ namespace ZalsaTor.ViewModels
         /// <param name="finalDisconnect">True = logging out/closing app (clears reconnect credentials and scheduled calls). False = temporary disconnect.</param>
         public async Task DisconnectAsync(bool finalDisconnect = false)
         {
-            cfq.Info("MainWindowViewModel.DisconnectAsync() called (finalDisconnect=" + finalDisconnect + ")");
-            await cfa.DisconnectAsync(finalDisconnect);
-            cfq.Info("MainWindowViewModel.DisconnectAsync() completed");
+            logger.Info("MainWindowViewModel.DisconnectAsync() called (finalDisconnect=" + finalDisconnect + ")");
+            await _webSocketService.DisconnectAsync(finalDisconnect);
+            logger.Info("MainWindowViewModel.DisconnectAsync() completed");
         }
     }
 }

@@ -21,27 +21,19 @@ namespace ZalsaTor.ViewModels;
 
 public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 {
-    public event EventHandler<PageType>? NavigationRequested
-    {
-        add => chj += value;
-        remove => chj -= value;
-    }
+    public event EventHandler<PageType>? NavigationRequested;
 
-    public event EventHandler<int>? PageUpdateSizeRequested
-    {
-        add => chk += value;
-        remove => chk -= value;
-    }
+    public event EventHandler<int>? PageUpdateSizeRequested;
     
 
     public void RaisePageUpdateSizeRequested(int size)
     {
-        chk?.Invoke(this, size);
+        PageUpdateSizeRequested?.Invoke(this, size);
     }
 
     protected virtual void OnPropertyChanged([CallerMemberName] string? propertyName = null)
     {
-        chi?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
     protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string? propertyName = null)
@@ -74,18 +66,18 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
             StopTimer();
 
-            if (cia != null)
+            if (_wrapupTimer != null)
             {
                 // The Tick handler is detached so the dispatcher timer stops calling into this
                 // view model after disposal.
-                cia.Stop();
-                cia.Tick -= OnTimerTick;
-                cia = null;
+                _wrapupTimer.Stop();
+                _wrapupTimer.Tick -= OnTimerTick;
+                _wrapupTimer = null;
             }
 
             cik();
 
-            cez?.Dispose();
+            _webSocketService?.Dispose();
         }
 
         cfo = true;
@@ -96,12 +88,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string CallTimer
     {
-        get => chn;
+        get => _connectingTime;
         set
         {
-            if (chn != value)
+            if (_connectingTime != value)
             {
-                chn = value;
+                _connectingTime = value;
                 OnPropertyChanged(nameof(CallTimer));
             }
         }
@@ -129,20 +121,20 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     {
         // The start time is kept so each tick recomputes elapsed time from the clock, and a late
         // or skipped tick does not make the display drift.
-        chm = DateTime.Now;
-        chl = new System.Timers.Timer(1000);
-        chl.Elapsed += OnTimerElapsed;
-        chl.Start();
+        _callStartTime = DateTime.Now;
+        _callTimer = new System.Timers.Timer(1000);
+        _callTimer.Elapsed += OnTimerElapsed;
+        _callTimer.Start();
     }
 
     private void StopTimer()
     {
-        chl?.Stop();
-        chl?.Dispose();
-        chl = null;
+        _callTimer?.Stop();
+        _callTimer?.Dispose();
+        _callTimer = null;
         // Clearing the start time makes any Elapsed callback still in flight after the stop return
         // early instead of overwriting the reset "00:00".
-        chm = null;
+        _callStartTime = null;
         CallTimer = "00:00";
     }
 
@@ -152,15 +144,15 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     /// </summary>
     private void OnTimerElapsed(object? sender, System.Timers.ElapsedEventArgs e)
     {
-        if (!chm.HasValue) return;
+        if (!_callStartTime.HasValue) return;
 
-        var elapsed = DateTime.Now - chm.Value;
+        var elapsed = DateTime.Now - _callStartTime.Value;
         var timerText = elapsed.Minutes.ToString(l.ls(599727246)) + l.ls(599727281) +
                         elapsed.Seconds.ToString(l.ls(599727246));
 
-        if (cfj != null)
+        if (dispatcherQueue != null)
         {
-            cfj.TryEnqueue(() => CallTimer = timerText);
+            dispatcherQueue.TryEnqueue(() => CallTimer = timerText);
             return;
         }
 
@@ -173,11 +165,11 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #region Command Implementations
 
-    public ICommand MuteCommand { get => cho; private set => cho = value; }
-    public ICommand HoldCommand { get => chp; private set => chp = value; }
+    public ICommand MuteCommand { get => _muteCommand; private set => _muteCommand = value; }
+    public ICommand HoldCommand { get => _holdCommand; private set => _holdCommand = value; }
     public ICommand TransferCommand { get => chq; private set => chq = value; }
-    public ICommand EndCallCommand { get => chr; private set => chr = value; }
-    public ICommand AnswerCallCommand { get => chs; private set => chs = value; }
+    public ICommand EndCallCommand { get => _endCallCommand; private set => _endCallCommand = value; }
+    public ICommand AnswerCallCommand { get => _answerCallCommand; private set => _answerCallCommand = value; }
 
     private async void AgentCommandExecute(object parameter)
     {
@@ -202,7 +194,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             Method = method,
             DisplayName = cif(method, cfw),
-            IconSource = cie(method),
+            IconSource = GetContactMethodIconGlyph(method),
             IconSourceSelected = cif(method),
             IsSelected = Agent?.ContactMethod == method
         };
@@ -211,7 +203,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     private void RefreshChannels()
     {
         Agent.myChannels.Clear();
-        foreach (var channel in cfr)
+        foreach (var channel in _pendingChannels)
         {
             Agent.myChannels.Add(channel);
         }
@@ -227,7 +219,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     private void ResetGpConnection()
     {
-        cfb.GARRADEXConnectionStatusChanged(GARRADEXConnectionStatus.Initialising);
+        _connectionStatusManager.GARRADEXConnectionStatusChanged(GARRADEXConnectionStatus.Initialising);
         gpConnected = null;
     }
 
@@ -239,7 +231,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             // The call service can raise this from any thread, so the visibility notifications are
             // queued onto the UI dispatcher.
-            cfj.TryEnqueue(() =>
+            dispatcherQueue.TryEnqueue(() =>
             {
                 OnPropertyChanged(nameof(EndCallControlsVisibility));
                 OnPropertyChanged(nameof(AnswerCallControlsVisibility));
@@ -248,7 +240,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
         if (e.PropertyName == nameof(CallModel.Mute))
         {
-            cfj.TryEnqueue(() =>
+            dispatcherQueue.TryEnqueue(() =>
             {
                 OnPropertyChanged(nameof(MuteIconSource));
             });
@@ -281,12 +273,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     public Visibility EndCallControlsVisibility =>
         Agent?.agentState == FusionWebSocketClient.AgentStates.Interaction ||
         Agent?.agentState == FusionWebSocketClient.AgentStates.Ringing ||
-        cfg?.IncomingCall == true
+        _callService?.IncomingCall == true
             ? Visibility.Visible
             : Visibility.Collapsed;
 
     public Visibility AnswerCallControlsVisibility =>
-        cfg?.IncomingCall == true ? Visibility.Visible : Visibility.Collapsed;
+        _callService?.IncomingCall == true ? Visibility.Visible : Visibility.Collapsed;
 
     /// <summary>
     /// The second classification input is shown only during wrap-up and only when the call's queue
@@ -329,10 +321,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public ClassificationData SelectedClassification
     {
-        get => chu;
+        get => _classificationData;
         set
         {
-            chu = value;
+            _classificationData = value;
             OnPropertyChanged(nameof(SelectedClassification));
             OnPropertyChanged(nameof(CharactersRemainingDisplay));
             OnPropertyChanged(nameof(CanCompleteCallButton));
@@ -374,10 +366,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string TimerText
     {
-        get => chx;
+        get => _wrapupTimeString;
         set
         {
-            chx = value;
+            _wrapupTimeString = value;
             OnPropertyChanged(nameof(TimerText));
         }
     }
@@ -395,34 +387,34 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     {
         // Restarting stops the old countdown timer and detaches its handler first, so two timers
         // never decrement the same counter.
-        if (cia is not null)
+        if (_wrapupTimer is not null)
         {
-            cia.Stop();
-            cia.Tick -= OnTimerTick;
+            _wrapupTimer.Stop();
+            _wrapupTimer.Tick -= OnTimerTick;
         }
 
         // Formatted as minutes and seconds, e.g. 125 seconds shows "2:05".
-        TimerText = TimeSpan.FromSeconds(cib).ToString(@"m\:ss");
-        cia = new()
+        TimerText = TimeSpan.FromSeconds(_wrapupTime).ToString(@"m\:ss");
+        _wrapupTimer = new()
         {
             Interval = TimeSpan.FromSeconds(1)
         };
-        cia.Tick += OnTimerTick;
-        cia.Start();
+        _wrapupTimer.Tick += OnTimerTick;
+        _wrapupTimer.Start();
     }
 
     private void OnTimerTick(object? sender, object e)
     {
         // The countdown stops at zero and never goes negative; the timer is stopped on the first
         // tick that finds it at zero.
-        if (cib > 0)
+        if (_wrapupTime > 0)
         {
-            cib--;
-            TimerText = TimeSpan.FromSeconds(cib).ToString(@"m\:ss");
+            _wrapupTime--;
+            TimerText = TimeSpan.FromSeconds(_wrapupTime).ToString(@"m\:ss");
             return;
         }
 
-        cia.Stop();
+        _wrapupTimer.Stop();
     }
 
     private void CompleteCommandExecute(object parameter)
@@ -438,29 +430,29 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             return;
         }
 
-        cia?.Stop();
+        _wrapupTimer?.Stop();
         // With no classification selected, 0 is sent as the classification id.
         var classificationId = (int)(SelectedClassification?.id ?? 0L);
-        cfa.ClassifyCall(Call.incomingCallId, classificationId).ConfigureAwait(false);
-        cfa.ExitTimedStatus(Call.incomingCallId, classificationId, SecondaryClassification).ConfigureAwait(false);
+        _webSocketCommander.ClassifyCall(Call.incomingCallId, classificationId).ConfigureAwait(false);
+        _webSocketCommander.ExitTimedStatus(Call.incomingCallId, classificationId, SecondaryClassification).ConfigureAwait(false);
         // Clearing both selections also raises the change notifications that re-evaluate
         // CanCompleteCallButton for the next wrap-up.
         SelectedClassification = null;
         SecondaryClassification = null;
         ErrorMessage = null;
-        cfa.GetCallHistory().ConfigureAwait(false);
+        _webSocketCommander.GetCallHistory().ConfigureAwait(false);
     }
 
     private void ExtendWrapupExecute(object parameter)
     {
         if (Call is null) return;
 
-        // Each extension adds cic seconds to the remaining time and uses up one of the TimerExtend
+        // Each extension adds _wrapupExtension seconds to the remaining time and uses up one of the TimerExtend
         // allowance.
-        cib += cic;
+        _wrapupTime += _wrapupExtension;
         TimerExtend -= 1;
-        TimerText = TimeSpan.FromSeconds(cib).ToString(@"m\:ss");
-        cfa.ExtendAgentStatustime(Call.outBoundCall ? l.ls(599727257) : l.ls(599727339)).ConfigureAwait(false);
+        TimerText = TimeSpan.FromSeconds(_wrapupTime).ToString(@"m\:ss");
+        _webSocketCommander.ExtendAgentStatustime(Call.outBoundCall ? l.ls(599727257) : l.ls(599727339)).ConfigureAwait(false);
     }
 
     /// <summary>

@@ -55,7 +55,7 @@ namespace ZalsaTor.ViewModels
         public async Task LogOutGARRADEX(string logMessage = "user is logging out of GARRADEX")
         {
             Logger.StoreLog(logMessage, LoggingEventFrom.USER);
-            await _qeConnectionController.LogOutGARRADEXAsync();
+            await _garradexComms.LogOutGARRADEXAsync();
         }
 
         /// <summary>
@@ -74,18 +74,18 @@ namespace ZalsaTor.ViewModels
             {
                 logger.Info("Starting GARRADEX Logon");
 
-                if (_dispatcher != null)
+                if (dispatcherQueue != null)
                 {
                     // TryEnqueue only queues the work on the UI thread and does not wait for it.
-                    _dispatcher.TryEnqueue(OnGARRADEXLogonStarting);
+                    dispatcherQueue.TryEnqueue(OnGARRADEXLogonStarting);
                 }
 
-                var status = await _qeConnectionController.InitialiseGARRADEXAsync();
+                var status = await _garradexComms.InitialiseGARRADEXAsync();
 
-                if (_dispatcher != null)
+                if (dispatcherQueue != null)
                 {
                     // on the UI thread, update all UI properties
-                    _dispatcher.TryEnqueue(() =>
+                    dispatcherQueue.TryEnqueue(() =>
                     {
                         // The outcome is applied before the notifications, so bound views read the
                         // updated values.
@@ -146,7 +146,7 @@ namespace ZalsaTor.ViewModels
 
             // No supported clients or no handler means calling is unavailable, so the handler is
             // never called with an empty list.
-            if (supportedClients.Count == 0 || _capabilitiesSetupHandler == null)
+            if (supportedClients.Count == 0 || WebRtcPreferenceRequested == null)
             {
                 return false;
             }
@@ -154,7 +154,7 @@ namespace ZalsaTor.ViewModels
             try
             {
                 // Handler exceptions are logged and reported as false rather than passed on.
-                return await _capabilitiesSetupHandler((IReadOnlyList<WebRtcClientDetails>)supportedClients);
+                return await WebRtcPreferenceRequested((IReadOnlyList<WebRtcClientDetails>)supportedClients);
             }
             catch (Exception ex)
             {
@@ -181,11 +181,11 @@ namespace ZalsaTor.ViewModels
             // request.
             if (Call.Hold)
             {
-                await _callController.SendUnHoldCallAsync(Call.incomingCallId);
+                await _webSocketCommander.SendUnHoldCallAsync(Call.incomingCallId);
             }
             else
             {
-                await _callController.SendHoldCallAsync(Call.incomingCallId);
+                await _webSocketCommander.SendHoldCallAsync(Call.incomingCallId);
             }
         }
 
@@ -195,7 +195,7 @@ namespace ZalsaTor.ViewModels
         /// <returns></returns>
         public async Task AnswerCallAsync()
         {
-            await _incomingCallController.AnswerCall();
+            await _callService.AnswerCall();
         }
 
         private async void OnActionRequested(object parameter)
@@ -233,7 +233,7 @@ namespace ZalsaTor.ViewModels
                 {
                     try
                     {
-                        await _callController.GetCallHistory();
+                        await _webSocketCommander.GetCallHistory();
                     }
                     catch (Exception ex)
                     {

@@ -32,7 +32,7 @@ namespace ZalsaTor.ViewModels
 
         private async Task UpdateChannelQueuesAsync()
         {
-            if (this.Agent?.myChannels == null || this.appSettings == null)
+            if (this.Agent?.myChannels == null || this._pendingChannels == null)
                 return;
             try
             {
@@ -40,7 +40,7 @@ namespace ZalsaTor.ViewModels
                 // sent one at a time, and only the ones that differ.
                 bool channelChanged = false;
                 List<Queue> queuesChanged = new List<Queue>();
-                foreach (Channel channel in this.appSettings)
+                foreach (Channel channel in this._pendingChannels)
                 {
                     // Channels and queues are matched by name, so a name missing on either side is
                     // skipped and nothing is sent for it.
@@ -61,18 +61,18 @@ namespace ZalsaTor.ViewModels
                 // after it in this method is skipped.
                 if (channelChanged)
                 {
-                    await this.sipService.SendToggleChannelAsync(this.Agent.myChannels.ToList<Channel>());
-                    MainWindowViewModel.Logger.Info("Saved channel availability changes to API");
+                    await this._webSocketCommander.SendToggleChannelAsync(this.Agent.myChannels.ToList<Channel>());
+                    MainWindowViewModel.logger.Info("Saved channel availability changes to API");
                 }
                 foreach (Queue queue in queuesChanged)
                 {
-                    await this.sipService.SendToggleQueueAsync(queue);
-                    MainWindowViewModel.Logger.Info("Saved queue " + queue.name + " availability change to API");
+                    await this._webSocketCommander.SendToggleQueueAsync(queue);
+                    MainWindowViewModel.logger.Info("Saved queue " + queue.name + " availability change to API");
                 }
             }
             catch (Exception ex)
             {
-                MainWindowViewModel.Logger.Error("Failed to save channel/queue availability to API: " + ex.Message, ex);
+                MainWindowViewModel.logger.Error("Failed to save channel/queue availability to API: " + ex.Message, ex);
             }
         }
 
@@ -81,12 +81,12 @@ namespace ZalsaTor.ViewModels
             // The sender carries a queue id as an int; anything else is logged and ignored.
             if (sender is not int statusId)
             {
-                MainWindowViewModel.Logger.Warn("Invalid sender value");
+                MainWindowViewModel.logger.Warn("Invalid sender value");
                 return;
             }
             try
             {
-                MainWindowViewModel.Logger.Info($"Updating RingingQueueName: {statusId}");
+                MainWindowViewModel.logger.Info($"Updating RingingQueueName: {statusId}");
                 Queue? queue = this.Agent?.channelQueues?.FirstOrDefault<Queue>((Func<Queue, bool>)(q => q.id == statusId));
                 // An unknown queue id leaves the selected queue name and description as they are.
                 if (queue == null)
@@ -96,7 +96,7 @@ namespace ZalsaTor.ViewModels
             }
             catch (Exception ex)
             {
-                MainWindowViewModel.Logger.Error("Error processing QueueEventReceived (StatusChanged): " + ex.Message, ex);
+                MainWindowViewModel.logger.Error("Error processing QueueEventReceived (StatusChanged): " + ex.Message, ex);
             }
         }
 
@@ -109,15 +109,15 @@ namespace ZalsaTor.ViewModels
         {
             if (sender is not int statusId)
             {
-                MainWindowViewModel.Logger.Warn("Invalid sender value");
+                MainWindowViewModel.logger.Warn("Invalid sender value");
                 return;
             }
             try
             {
                 // Status items are reselected only after SendStatusUpdateAsync returns. If it
                 // throws, the selection is left unchanged.
-                MainWindowViewModel.Logger.Info($"Optimistic UI: statusId={statusId}");
-                await this.sipService.SendStatusUpdateAsync(statusId);
+                MainWindowViewModel.logger.Info($"Optimistic UI: statusId={statusId}");
+                await this._webSocketCommander.SendStatusUpdateAsync(statusId);
                 if (this.Agent?.StatusItems == null)
                     return;
                 foreach (AgentStatusItem agentStatusItem in this.Agent.StatusItems)
@@ -125,7 +125,7 @@ namespace ZalsaTor.ViewModels
             }
             catch (Exception ex)
             {
-                MainWindowViewModel.Logger.Error("Error handling StatusUpdateSentReceived: " + ex.Message, ex);
+                MainWindowViewModel.logger.Error("Error handling StatusUpdateSentReceived: " + ex.Message, ex);
             }
         }
 
@@ -155,8 +155,8 @@ namespace ZalsaTor.ViewModels
                 return;
             try
             {
-                MainWindowViewModel.Logger.Info($"Sending contact method {contactMethod} to API");
-                await this.liveDataService.SetContactMethodNumberAsync(contactMethod, phone_Number);
+                MainWindowViewModel.logger.Info($"Sending contact method {contactMethod} to API");
+                await this._contactMethodService.SetContactMethodNumberAsync(contactMethod, phone_Number);
                 // The number is confirmed locally only after the API call succeeds; on failure the
                 // agent's ContactMethod keeps its old value.
                 this.SetContactMethodStatusConfirmed(contactMethod, phone_Number);
@@ -164,7 +164,7 @@ namespace ZalsaTor.ViewModels
             }
             catch (Exception ex)
             {
-                MainWindowViewModel.Logger.Error("Error sending contact method to API: " + ex.Message, ex);
+                MainWindowViewModel.logger.Error("Error sending contact method to API: " + ex.Message, ex);
             }
         }
 
@@ -178,18 +178,18 @@ namespace ZalsaTor.ViewModels
             {
                 if (this.Call == null)
                     return;
-                await this.sipService.DisconnectCallAsync(this.Call.incomingCallId);
+                await this._webSocketCommander.DisconnectCallAsync(this.Call.incomingCallId);
             }
             else if (this.Agent.agentState == AgentState.WrapUp)
             {
                 if (this.Call == null)
                     return;
-                await this.sipService.ExitWrapupAsync(this.Call.incomingCallId);
+                await this._webSocketCommander.ExitWrapupAsync(this.Call.incomingCallId);
             }
             else if (this.Agent.agentState == AgentState.WebRtcCall)
-                await this.softphoneService.EndCall();
+                await this._callService.EndCall();
             else
-                await this.softphoneService.RejectCall();
+                await this._callService.RejectCall();
         }
 
         private async Task ShutdownAsync(bool exit)
@@ -198,9 +198,9 @@ namespace ZalsaTor.ViewModels
             // Steps run in order and none is guarded, so an exception stops the rest and
             // IsConnected stays true.
             await this.ShutdownGARRADEX(ZalsaTorResources.ErrorHandlerTitle);
-            await this.webSocketService.DisconnectAsync(exit);
-            this.externalConnector.Disconnect();
-            await this.softphoneService.StopService();
+            await this._webSocketService.DisconnectAsync(exit);
+            this._authenticationService.Disconnect();
+            await this._callService.StopService();
             this.IsConnected = false;
             this.ConnectionStatus = ZalsaTorResources.ShutdownGARRADEXCompleteTitle;
             if (exit)

@@ -40,37 +40,37 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         this.ErrorMessageGARRADEX = null;
         try
         {
-            VMLogger.Info(
+            logger.Info(
                 l.ls(599733677));
-            await this.callControlDriver.DisconnectAsync(false);
+            await this._webSocketService.DisconnectAsync(false);
         }
         catch (Exception ex)
         {
-            VMLogger.Warn(
+            logger.Warn(
                 l.ls(599733619) + ex.Message, ex);
         }
 
         try
         {
-            await this._keyService.StopService();
+            await this._callService.StopService();
         }
         catch (Exception ex)
         {
-            VMLogger.Warn(
+            logger.Warn(
                 l.ls(599733518) + ex.Message, ex);
         }
 
         try
         {
-            await this.garradexSpinePartKey.LogOutGARRADEXAsync();
+            await this._garradexComms.LogOutGARRADEXAsync();
         }
         catch (Exception ex)
         {
-            VMLogger.Warn(
+            logger.Warn(
                 l.ls(599722692) + ex.Message, ex);
         }
-        this._connectionStatusService.ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.None);
-        this._connectionStatusService.GARRADEXConnectionStatusChanged(GARRADEXConnectionStatus.NotStarted);
+        this._connectionStatusManager.ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.None);
+        this._connectionStatusManager.GARRADEXConnectionStatusChanged(GARRADEXConnectionStatus.NotStarted);
         this.NavigateToPage(PageType.Login);
     }
 
@@ -84,20 +84,20 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             // The _startingService flag blocks a second start while an earlier one is still
             // awaiting; finally always clears it, even when start fails.
-            if (!this._keyService.IsActive && !this._startingService)
+            if (!this._callService.IsActive && !this._startingService)
             {
                 this._startingService = true;
                 // Set before StartService so the first incoming call already uses the agent's
                 // setting; no agent means no auto-answer.
-                this._keyService.AutoAnswerIncomingCalls = this.Agent?.AutoAnswer ?? false;
+                this._callService.AutoAnswerIncomingCalls = this.Agent?.AutoAnswer ?? false;
                 try
                 {
                     bool flag = await this.GetStartupFlagAsync();
-                    await this._keyService.StartService(flag);
+                    await this._callService.StartService(flag);
                 }
                 catch (Exception ex)
                 {
-                    MainWindowViewModel.VMLogger.Error(l.ls(599722068) + ex.Message, ex);
+                    MainWindowViewModel.logger.Error(l.ls(599722068) + ex.Message, ex);
                 }
                 finally
                 {
@@ -109,12 +109,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             try
             {
-                if (this._keyService.IsActive)
-                    await this._keyService.StopService();
+                if (this._callService.IsActive)
+                    await this._callService.StopService();
             }
             catch (Exception ex)
             {
-                MainWindowViewModel.VMLogger.Error(l.ls(599722104) + ex.Message, ex);
+                MainWindowViewModel.logger.Error(l.ls(599722104) + ex.Message, ex);
             }
         }
     }
@@ -125,6 +125,6 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             return;
 
         // Sends the inverse of the current mute state, so each call toggles it.
-        await this._sipEventService.SendToggleMuteCallAsync(!this.Call.Mute, this.Call.incomingCallId);
+        await this._webSocketCommander.SendToggleMuteCallAsync(!this.Call.Mute, this.Call.incomingCallId);
     }
 }

@@ -224,7 +224,7 @@ namespace ZalsaTor.ViewModels
             _apiClient = apiClient ?? throw new ArgumentNullException(nameof(apiClient));
             // Subscribing here lets service-side call changes reach this view model from
             // construction onward.
-            _callService.PropertyChanged += CallService_PropertyChanged;
+            _callService.PropertyChanged += OnAgentViewModelPropertyChanged;
 
 
             // GetForCurrentThread gives the queue of the constructing thread, so this must be
@@ -238,8 +238,8 @@ namespace ZalsaTor.ViewModels
             SearchViewModel = new SearchViewModel(garradexComms, this);
             HistoryViewModel = new HistoryViewModel(this);
 
-            _connectionStatusManager.OnGARRADEXConnectionStatusChange += OnConnectionStatusChanged;
-            _connectionStatusManager.OnCcConnectionStatusChange += OnConnectionStatusChanged;
+            _connectionStatusManager.OnGARRADEXConnectionStatusChange += GARRADEXComms_ConnectionStatusChanged;
+            _connectionStatusManager.OnCcConnectionStatusChange += GARRADEXComms_ConnectionStatusChanged;
 
             // Runs before the commands exist, so it must not depend on any command field.
             ApplyLoginContactMethodSelectionState();
@@ -251,15 +251,15 @@ namespace ZalsaTor.ViewModels
 
             _queueCodeCheckCommand = new RelayCommand(ExecuteQueueCheckCode, CanExecuteQueueCheckCode);
             SelectQueueCommand = new RelayCommand(ExecuteSelectQueue, CanExecuteSelectQueue);
-            SelectContactMethodCommand = new RelayCommand(ExecuteSelectContactMethod, CanExecuteSelectContactMethod);
-            ContinueLoginContactMethodCommand = new RelayCommand(ExecuteContinueLoginContactMethod);
+            SelectContactMethodCommand = new RelayCommand(OnChangeContactMethod, CanExecuteSelectContactMethod);
+            ContinueLoginContactMethodCommand = new RelayCommand(ConfirmLoginContactMethod);
             CancelLoginContactMethodCommand = new RelayCommand(_ => CancelContactMethodSelection());
 
-            MuteCommand = new RelayCommand(ExecuteMuteCommand, CanExecuteMuteCommand);
-            HoldCommand = new RelayCommand(ExecuteHold, CanExecuteHold);
+            MuteCommand = new RelayCommand(MuteMicrophone, CanExecuteMuteCommand);
+            HoldCommand = new RelayCommand(ToggleHoldAsync, CanExecuteHold);
             TransferCommand = new RelayCommand(ExecuteTransfer, CanExecuteTransfer);
-            EndCallCommand = new RelayCommand(EndCallButton);
-            AnswerCallCommand = new RelayCommand(AnswerCallButton);
+            EndCallCommand = new RelayCommand(EndCurrentCallAsync);
+            AnswerCallCommand = new RelayCommand(AnswerCallAsync);
             _selectStartupLocationCommand = new RelayCommand(SelectStartupLocation);
             _cancelStartupLocationSelectionCommand = new RelayCommand(CancelStartupLocationSelection);
         }
@@ -406,7 +406,7 @@ namespace ZalsaTor.ViewModels
                 else if (_call?.CallState == ZalsaTor.Enums.CallState.Closing)
                 {
                     // Closing ends the local call timer first, then copies the wrap-up limit,
-                    // elapsed time and extension from the call, then calls EndCallButton. The
+                    // elapsed time and extension from the call, then calls EndCurrentCallAsync. The
                     // wrap-up display is then refreshed from those copied values.
                     OnCallEnded();
                     // Null wrap-up values from the call count as 0, so the wrap-up timer starts
@@ -415,9 +415,9 @@ namespace ZalsaTor.ViewModels
                     _wrapupTimeElapsed = _call.wrapupTime ?? 0;
                     _wrapupExtension = _call.wrapupTimeExtension ?? 0;
                     OnPropertyChanged(nameof(WrapupTimeVisibility));
-                    // EndCallButton runs on every transition to Closing, including calls ended
+                    // EndCurrentCallAsync runs on every transition to Closing, including calls ended
                     // from the other side, so the local end-of-call handling is never skipped.
-                    EndCallButton();
+                    EndCurrentCallAsync();
                     OnPropertyChanged(nameof(IsCallerIDVisible));
                     OnPropertyChanged(nameof(IsCallerIDNotAvailableVisible));
                     OnPropertyChanged(nameof(CallerIDBackground));
@@ -485,7 +485,7 @@ namespace ZalsaTor.ViewModels
                     {
                         if (_agent.myChannels != null)
                         {
-                            _agent.myChannels.CollectionChanged -= OnMyChannelsCollectionChanged;
+                            _agent.myChannels.CollectionChanged -= AgentChannels_CollectionChanged;
                         }
                         _agent.PropertyChanged -= OnAgentPropertyChanged;
                     }
@@ -494,7 +494,7 @@ namespace ZalsaTor.ViewModels
                     {
                         if (_agent.myChannels != null)
                         {
-                            _agent.myChannels.CollectionChanged += OnMyChannelsCollectionChanged;
+                            _agent.myChannels.CollectionChanged += AgentChannels_CollectionChanged;
                         }
                         _agent.PropertyChanged += OnAgentPropertyChanged;
                     }
