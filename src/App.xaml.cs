@@ -8,9 +8,7 @@ namespace ZalsaTor {
     using ZalsaTor.Services;
     using ZalsaTor.Services.ConnectionStatus;
     using ZalsaTor.ViewModels;
-    [WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.IApplicationOverrides")]
-    [WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.ZalsaTorVtableClasses.ZalsaTor_AppWinRTTypeDetails))]
-    public partial class App : global::Microsoft.UI.Xaml.Application, global::Microsoft.UI.Xaml.Markup.IXamlMetadataProvider {
+    public partial class App : global::Microsoft.UI.Xaml.Application {
         /// <summary>
         /// Runs before InitializeComponent, so a second launch hands off its activation and exits
         /// before loading resources, logging or services.
