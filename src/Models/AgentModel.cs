@@ -16,6 +16,17 @@ namespace ZalsaTor.Models
     /// </summary>
     public class AgentModel : INotifyPropertyChanged
     {
+    /// <summary>
+    /// States in which a logged-in agent counts as available; their values are the agent state
+    /// codes they are compared with.
+    /// </summary>
+    public enum AgentStateEnum
+    {
+        Available, LoggedIn, Receiving, Ready, Connected, Established, Initiated, ACWork, Complete, Connect,
+        NotReady, ContactDnd, AfterCallWork, LogoutHandoff, ACWorkUntilLogout, WrapUp, OutboundNotListed,
+        Preview, OutboundRequested, OutboundMalfunctioning, OutboundOffhook
+    }
+
     private string _agentname;
     /// <summary>
     /// Starts as OFFLINE through the AgentStateInfo default, so the UI never binds to a null

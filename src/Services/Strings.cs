@@ -78,6 +78,8 @@ public static class Strings
         public const string WebBrowser = "Web browser";
         public const string Session = "WebRTC session";
         public const string Preferred = "Preferred";
+        public const string NotPreferred = "Not preferred";
+        public const string Unknown = "Unknown";
         public const string Active = "Active";
         public const string PreferredSuffix = "preferred";
         /// <summary>

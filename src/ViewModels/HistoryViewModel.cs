@@ -13,7 +13,6 @@ using ZalsaTor.Interfaces;
 using ZalsaTor.Models;
 using ZalsaTor.Models.Data;
 using ZalsaTor.Services;
-using static ZalsaTor.Services.ThemeManager;
 
 namespace ZalsaTor.ViewModels;
 /// <summary>

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using NLog;
 using AdysTech.CredentialManager;
 
-using ZalsaTor.DTOs;
 using ZalsaTor.Commands;
 using ZalsaTor.Services;
 using ZalsaTor.Interfaces;

@@ -8,12 +8,9 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using ZalsaTor.Interfaces;
 using ZalsaTor.Models;
-using ZalsaTor.Models.Authenticate;
 using ZalsaTor.Models.Data;
 using ZalsaTor.Models.Events;
-using ZalsaTor.Models.Internal;
 using ZalsaTor.Models.Responses;
-using ZalsaTor.Models.Events.NewErrors;
 using ZalsaTor.Services.ConnectionStatus;
 
 using ZalsaTor.Services;
@@ -26,6 +23,28 @@ namespace ZalsaTor.ViewModels;
 
 public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 {
+    private bool cfl;
+    private string cfm;
+    private DateTime? cfn;
+    private bool? cft;
+    private bool? cfu;
+    private string cfv;
+    private string cgp;
+    private string cgq;
+    private ICommand chd;
+    private ContactMethodResponse cfw;
+    private ObservableCollection<string> cgd = new();
+    private string cgg;
+    private string cgh;
+    private string cgi;
+    private bool? cgk;
+    private string cgx;
+    private string cgy;
+    private ICommand cgz;
+    private ICommand cha;
+    private ICommand chb;
+    private ICommand chc;
+
     #region Properties commented
 
     public bool IsConnected
@@ -151,14 +170,6 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             if (SetProperty(ref _currentPage, value, nameof(CurrentPage)))
             {
                 // Notify when properties dependent on CurrentPage change
-                OnPropertyChanged(nameof(ContactPageButtonColor));
-                OnPropertyChanged(nameof(SearchPageButtonColor));
-                OnPropertyChanged(nameof(ParametersPageButtonColor));
-                OnPropertyChanged(nameof(HistoryPageButtonColor));
-                OnPropertyChanged(nameof(HistoryPageButtonFontColor));
-                OnPropertyChanged(nameof(SearchVisibility));
-                OnPropertyChanged(nameof(ParametersVisibility));
-                OnPropertyChanged(nameof(HistoryVisibility));
             }
         }
     }
@@ -430,7 +441,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             {
                 // The display name is taken from the agent's own contact method, with cfw
                 // supplying details. When there is no agent, the name is "Unknown".
-                return GetContactMethodDisplayName(Agent.ContactMethod, cfw);
+                return GetContactMethodDisplayName(Agent.ContactMethod);
             }
 
             return "Unknown";
@@ -531,7 +542,6 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             {
                 _patient = value;
                 OnPropertyChanged(nameof(Patient));
-                OnPropertyChanged(nameof(ContactVisibility));
             }
         }
     }
@@ -679,6 +689,32 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         logger.Warn("No dispatcher queue available to apply the GARRADEX connection status.");
     }
 
+    private void OnConnectionStatusChanged(object? sender, ContactCentreConnectionStatusChangeEventArgs e)
+    {
+        logger.Info($"Contact centre connection status changed: {e.Status}");
+
+        // Connected maps to connected (Green), None and Connecting to unknown (Gray), and every
+        // failure to disconnected (Red).
+        bool? connected = e.Status switch
+        {
+            ContactCentreConnectionStatus.Connected => true,
+            ContactCentreConnectionStatus.None or ContactCentreConnectionStatus.Connecting => null,
+            _ => false
+        };
+
+        dispatcherQueue?.TryEnqueue(() => horizonConnected = connected);
+    }
+
+    private void NotifyContactMethodDisplayChanged()
+    {
+        OnPropertyChanged(nameof(AgentContactMethodDisplayName));
+        OnPropertyChanged(nameof(ContactMethodMainButtonImageSource));
+    }
+
+    private static string GetContactMethodImageSource(ZalsaTor.Enums.ContactMethod method) => $"ms-appx:///Assets/ContactMethod{method}.png";
+
+    private static string GetContactMethodOpenImageSource(ZalsaTor.Enums.ContactMethod method) => $"ms-appx:///Assets/ContactMethod{method}Open.png";
+
     private void AttachAgentServiceEvents()
     {
         _webSocketService.ResetLoginRequested += WebSocketService_ResetLoginRequested;
@@ -693,11 +729,11 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         _webSocketService.ContactMethodSelectionRequested -= WebSocketService_ContactMethodSelectionRequested;
     }
 
-    private async void WebSocketService_ResetLoginRequested(object? sender, EventArgs e)
+    private void WebSocketService_ResetLoginRequested(object? sender, EventArgs e)
     {
         // This is async void because it is an event handler. The reset is marshalled onto the UI
         // thread through dispatcherQueue, since it changes bound properties.
-        await dispatcherQueue.Dispatch(() => ResetLoginForNewServerSessionAsync(clearSignupToken: false));
+        dispatcherQueue.TryEnqueue(async () => await ResetLoginForNewServerSessionAsync(clearSignupToken: false));
     }
 
     private async Task ResetLoginForNewServerSessionAsync(bool clearSignupToken)
@@ -705,19 +741,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         IsConnected = false;
         gpConnected = false;
 
-        _webSocketService.HideApexyOff();
-        _webSocketService.HideApexDndOff();
-
         // A selection still in progress is cancelled with a null result before the token is
         // cleared. The websocket caller waiting on the task is released, and the session is
         // closed.
         if (LoginContactMethodState is LoginPageState.ContactMethodSelection or LoginPageState.Connecting)
         {
-            CompleteLoginContactMethodSelection(
-                null,
-                clearSignupToken,
-                clearToken: !clearSignupToken,
-                closeSession: true);
+            CancelLoginStageChoice(null);
         }
 
         _authenticationService.ClearToken();
@@ -726,7 +755,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         // A fresh LoginViewModel replaces the old one, so no credentials or loading state carry
         // over into the new server session.
         LoginViewModel = new LoginViewModel(_webSocketService, _authenticationService, this, _settingsProvider);
-        await EnsureLoginReadyForSelectionIfPossibleAsync();
+        SetLoginStagePageError();
     }
 
     private Task<ContactMethodSelection?> WebSocketService_ContactMethodSelectionRequested(ContactMethodResponse response)
@@ -757,7 +786,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             if (selection is not null)
             {
-                ApplyLoginContactMethodSelection(selection.ContactMethod, selection.ContactNumber);
+                SetContactMethodNumber(selection.ContactMethod, selection.ContactNumber);
             }
 
             taskCompletionSource.TrySetResult(selection);
@@ -817,13 +846,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         // This must be assigned before the selections below. SelectedLoginContactMethodOption
         // reads LoginWebRtcSessionOptions.Count to decide whether the session picker is visible.
         LoginWebRtcSessionOptions = webRtcSessionOptions;
-        // The WebRTC session preferred is the one whose AgentId matches the response, compared
-        // case-insensitively. Otherwise the first session is used, or null if there are none.
+        // The session already marked selected (this device) is kept. Otherwise the first session is
+        // used, or null if there are none.
         SelectedLoginWebRtcSessionOption = LoginWebRtcSessionOptions
-            .FirstOrDefault(option => string.Equals(
-                option.AgentId,
-                response.ContactMethodResponse?.AgentId,
-                StringComparison.OrdinalIgnoreCase))
+            .FirstOrDefault(option => option.IsSelected)
             ?? LoginWebRtcSessionOptions.FirstOrDefault();
         // When WebRTC sessions exist, WebRTC is preselected if it is offered. Otherwise the first
         // option is preselected.

@@ -22,8 +22,6 @@ using Windows.Media.Playback;
 using WinRT.Interop;
 using ZalsaTor.Models.Requests;
 using ZalsaTor.Models.Responses;
-using ZalsaTor.Services.WebRTC;
-using ZalsaTor.Services.System_Browser;
 using ZalsaTor.Models.Events;
 
 namespace ZalsaTor.ViewModels
@@ -59,7 +57,7 @@ namespace ZalsaTor.ViewModels
                 TaskCompletionSource<ContactMethodSelection?>
                 completionSource = _loginContactMethodSelectionTcs;
 
-                ContactMethod contactMethod = SelectedLoginContactMethodOption.Method;
+                Enums.ContactMethod contactMethod = SelectedLoginContactMethodOption.Method;
 
                 // Clearing _loginContactMethodSelectionTcs and _pendingLoginContactMethod before completing the task makes a second confirm, or a
                 // later cancel, return early instead of completing the same login twice.
@@ -67,7 +65,7 @@ namespace ZalsaTor.ViewModels
                 _pendingLoginContactMethod = null;
 
                 SetLoginStagePageError(
-                    PageType.LOGIN_STAGE_CONTACT_METHODS);
+                    PageType.Login);
 
                 ConnectionStatus = "Finishing login…";
 
@@ -88,12 +86,12 @@ namespace ZalsaTor.ViewModels
                 // and also when no option is selected. For any other method the flag is cleared to
                 // null.
                 _shouldAutoAnswerSession =
-                    contactMethod == ContactMethod.WEB_RTC
+                    contactMethod == Enums.ContactMethod.WEB_RTC
                         ? LoginWebRtcSessionOptions.Count == 0 ||
                           (SelectedLoginWebRtcSessionOption?.PreferThisDevice ?? true)
                         : null;
 
-                SetLoginStageForPage(
+                SetContactMethodNumber(
                     contactMethod,
                     contactNumber);
 
@@ -174,13 +172,13 @@ namespace ZalsaTor.ViewModels
             string? resolvedContactNumber =
                 rememberedSelection.ContactMethod switch
                 {
-                    ContactMethod.DEFAULT_NUMBER =>
+                    Enums.ContactMethod.DEFAULT_NUMBER =>
                         response.DefaultNumber,
 
-                    ContactMethod.WORK_FROM_HOME_NUMBER =>
+                    Enums.ContactMethod.WORK_FROM_HOME_NUMBER =>
                         response.HomeNumber,
 
-                    ContactMethod.WEB_RTC =>
+                    Enums.ContactMethod.WEB_RTC =>
                         null,
 
                     _ =>
@@ -205,7 +203,7 @@ namespace ZalsaTor.ViewModels
         }
 
         private void RememberLoginStageContactMethod(
-            ContactMethod contactMethod,
+            Enums.ContactMethod contactMethod,
             string? contactNumber)
         {
             string? username = GetRememberedLoginStageUsernameKey();
@@ -286,27 +284,27 @@ namespace ZalsaTor.ViewModels
                 .ToLowerInvariant();
         }
 
-        private static bool RequiresManualNumberEntry(ContactMethod method)
+        private static bool RequiresManualNumberEntry(Enums.ContactMethod method)
         {
-            return method is ContactMethod.FULL_NUMBER or
-                   ContactMethod.EXTENSION_NUMBER or
-                   ContactMethod.LOGIN_ACCOUNT_NUMBER;
+            return method is Enums.ContactMethod.FULL_NUMBER or
+                   Enums.ContactMethod.EXTENSION_NUMBER or
+                   Enums.ContactMethod.LOGIN_ACCOUNT_NUMBER;
         }
 
-        private string? GetLoginStageContactNumber(ContactMethod method)
+        private string? GetLoginStageContactNumber(Enums.ContactMethod method)
         {
             if (_pendingLoginContactMethod is null)
                 return null;
 
             switch (method)
             {
-                case ContactMethod.DEFAULT_NUMBER:
+                case Enums.ContactMethod.DEFAULT_NUMBER:
                     return _pendingLoginContactMethod.DefaultNumber;
 
-                case ContactMethod.WORK_FROM_HOME_NUMBER:
+                case Enums.ContactMethod.WORK_FROM_HOME_NUMBER:
                     return _pendingLoginContactMethod.HomeNumber;
 
-                case ContactMethod.FULL_NUMBER:
+                case Enums.ContactMethod.FULL_NUMBER:
                 {
                     if (string.IsNullOrWhiteSpace(LoginContactMethodFullNumber))
                         throw new InvalidOperationException(
@@ -323,7 +321,7 @@ namespace ZalsaTor.ViewModels
                     return parsedNumber.E164WithoutPlus;
                 }
 
-                case ContactMethod.EXTENSION_NUMBER:
+                case Enums.ContactMethod.EXTENSION_NUMBER:
                 {
                     if (string.IsNullOrWhiteSpace(LoginContactMethodExtensionNumber))
                         throw new InvalidOperationException(
@@ -338,7 +336,7 @@ namespace ZalsaTor.ViewModels
                     return extensionPrefix + LoginContactMethodExtensionNumber;
                 }
 
-                case ContactMethod.LOGIN_ACCOUNT_NUMBER:
+                case Enums.ContactMethod.LOGIN_ACCOUNT_NUMBER:
                 {
                     if (string.IsNullOrWhiteSpace(SelectedLoginAccountNumber))
                         throw new InvalidOperationException(
@@ -352,14 +350,14 @@ namespace ZalsaTor.ViewModels
             }
         }
 
-        private static IEnumerable<ContactMethod> EnumerateStageContactMethods()
+        private static IEnumerable<Enums.ContactMethod> EnumerateStageContactMethods()
         {
-            yield return ContactMethod.DEFAULT_NUMBER;
-            yield return ContactMethod.WEB_RTC;
-            yield return ContactMethod.WORK_FROM_HOME_NUMBER;
-            yield return ContactMethod.FULL_NUMBER;
-            yield return ContactMethod.LOGIN_ACCOUNT_NUMBER;
-            yield return ContactMethod.EXTENSION_NUMBER;
+            yield return Enums.ContactMethod.DEFAULT_NUMBER;
+            yield return Enums.ContactMethod.WEB_RTC;
+            yield return Enums.ContactMethod.WORK_FROM_HOME_NUMBER;
+            yield return Enums.ContactMethod.FULL_NUMBER;
+            yield return Enums.ContactMethod.LOGIN_ACCOUNT_NUMBER;
+            yield return Enums.ContactMethod.EXTENSION_NUMBER;
         }
 
         private static ObservableCollection<LoginWebRtcSessionOption> BuildLoginStageWebRtcSessionOptions(
@@ -405,31 +403,31 @@ namespace ZalsaTor.ViewModels
         }
 
         private static string GetLoginContactMethodLabel(
-            ContactMethod method,
+            Enums.ContactMethod method,
             ContactMethodResponse response)
         {
             return method switch
             {
-                ContactMethod.DEFAULT_NUMBER =>
+                Enums.ContactMethod.DEFAULT_NUMBER =>
                     BuildLoginStageChoiceLabel(
                         "Office PC",
                         response.DefaultNumber),
 
-                ContactMethod.WEB_RTC =>
-                    ZalsaTor.Resources.Strings.Resources.WebRTC_Label,
+                Enums.ContactMethod.WEB_RTC =>
+                    Services.Strings.WebRtc.Session,
 
-                ContactMethod.WORK_FROM_HOME_NUMBER =>
+                Enums.ContactMethod.WORK_FROM_HOME_NUMBER =>
                     BuildLoginStageChoiceLabel(
                         "Home PC",
                         response.HomeNumber),
 
-                ContactMethod.FULL_NUMBER =>
+                Enums.ContactMethod.FULL_NUMBER =>
                     "Mobile phone",
 
-                ContactMethod.LOGIN_ACCOUNT_NUMBER =>
+                Enums.ContactMethod.LOGIN_ACCOUNT_NUMBER =>
                     "Numbers held against your account",
 
-                ContactMethod.EXTENSION_NUMBER =>
+                Enums.ContactMethod.EXTENSION_NUMBER =>
                     "Extension number",
 
                 _ => method.ToString()
@@ -455,16 +453,16 @@ namespace ZalsaTor.ViewModels
                 client.AgentType switch
                 {
                     "browser" =>
-                        ZalsaTor.Resources.Strings.Resources.Browser,
+                        Services.Strings.WebRtc.WebBrowser,
 
                     "desktop" =>
                         "desktop",
 
                     "" =>
-                        ZalsaTor.Resources.Strings.Resources.Unknown,
+                        Services.Strings.WebRtc.Unknown,
 
                     null =>
-                        ZalsaTor.Resources.Strings.Resources.Unknown,
+                        Services.Strings.WebRtc.Unknown,
 
                     _ =>
                         client.AgentType
@@ -472,8 +470,8 @@ namespace ZalsaTor.ViewModels
 
             string preferredText =
                 client.Preferred
-                    ? ZalsaTor.Resources.Strings.Resources.Preferred
-                    : ZalsaTor.Resources.Strings.Resources.Not_Preferred;
+                    ? Services.Strings.WebRtc.Preferred
+                    : Services.Strings.WebRtc.NotPreferred;
 
             return agentTypeLabel + " (" + preferredText + ")";
         }
@@ -603,9 +601,6 @@ namespace ZalsaTor.ViewModels
                 return;
             }
 
-            // Registration state is reset before cgr is overwritten with the new user id.
-            ResetRegistrationState();
-
             cgr = response.data.userId;
             // This throws when the user id is missing from userData, which aborts the rest of the
             // registration handling.
@@ -644,17 +639,17 @@ namespace ZalsaTor.ViewModels
 
             ObservableCollection<AgentStatusItem> statusSource = new();
 
-            // The fixed entries use ids 0 for log out and 100 for active. Break reasons follow in
-            // server order, so a break id of 0 or 100 would duplicate one of them.
+            // The fixed entries use the agent state codes: 100 (OFFLINE) to log out and 0
+            // (AVAILABLE) to go active. Break reasons follow in server order.
             statusSource.Add(new AgentStatusItem
             {
-                StatusId = 0,
+                StatusId = AgentState.OFFLINE,
                 Name = "Log Out",
                 IsSelected = false
             });
             statusSource.Add(new AgentStatusItem
             {
-                StatusId = 100,
+                StatusId = AgentState.AVAILABLE,
                 Name = "Go Active",
                 IsSelected = false
             });
@@ -696,16 +691,14 @@ namespace ZalsaTor.ViewModels
                 // thread.
                 dispatcherQueue.TryEnqueue(() =>
                 {
-                    PopulateDetails(serverNameFromResponse, autoAnswerFlag, queuesForUserToLogin ?? new List<Queue>());
-                    Agent.myOwnedItem = new Models.Data.MyOwnedStuff(allowOutBoundQueues);
-                    Agent.staticQueues = response.data.nonCallQueues;
-                    Agent.nonCallQueues = nonCallQueues;
-                    Agent.AgentStatusItems = statusSource;
+                    PopulateDetails(serverNameFromResponse, autoAnswerFlag, queuesForUserToLogin ?? nonCallQueues);
+                    Agent.myQueues = allowOutBoundQueues;
+                    Agent.StatusItems = statusSource;
 
-                    Agent.ClassificationData = ClsData;
-                    Agent.SmsOriginationAddressesData = originationAddressesData;
+                    Agent.CallClassifications = ClsData;
+                    Agent.SmsOriginationAddresses = originationAddressesData;
                     Agent.SmsQueues = messageSources;
-                    Agent.TextBlocks = textBlocksData;
+                    Agent.SmsTemplates = textBlocksData;
 
                 });
             }
@@ -741,6 +734,64 @@ namespace ZalsaTor.ViewModels
 
 
            
+        }
+
+        /// <summary>
+        /// The registered agent's user id, from the register response.
+        /// </summary>
+        private long cgr;
+
+        /// <summary>
+        /// Creates the agent on its first registration and fills in its name, auto-answer setting
+        /// and the queues it logs in to.
+        /// </summary>
+        private void PopulateDetails(string serverName, bool autoAnswer, List<Queue> queues)
+        {
+            Agent ??= new AgentModel();
+            Agent.agentname = serverName;
+            Agent.AutoAnswer = autoAnswer;
+            Agent.channelQueues = queues;
+            UpdateStatusBar();
+        }
+
+        /// <summary>
+        /// Refreshes the agent bar, whose status, channels and buttons all read from the agent.
+        /// </summary>
+        private void UpdateStatusBar()
+        {
+            OnPropertyChanged(nameof(Agent));
+            OnPropertyChanged(nameof(AgentStatusVisibility));
+            OnPropertyChanged(nameof(ChannelVisibility));
+            OnPropertyChanged(nameof(AreButtonsEnabled));
+        }
+
+        /// <summary>
+        /// Keeps the call history that the server sends and shows it through the history filters.
+        /// </summary>
+        private void ApplyCallHistoryResponse(CallHistoryResponse response)
+        {
+            if (Agent == null)
+            {
+                return;
+            }
+
+            Agent.callHistory.Clear();
+            foreach (var item in response.data?.statusInfo ?? new List<CallHistoryItem>())
+            {
+                Agent.callHistory.Add(item);
+            }
+
+            HistoryViewModel?.ApplyFilters();
+        }
+
+        /// <summary>
+        /// Leaves the contact-method choice and clears its error: the login page then shows the
+        /// wait for the login to finish, or the credentials again when no page is given.
+        /// </summary>
+        private void SetLoginStagePageError(PageType? page = null)
+        {
+            LoginContactMethodError = null;
+            LoginContactMethodState = page == PageType.Login ? LoginPageState.Connecting : LoginPageState.Credentials;
         }
 
         private string GetServerName(List<UserRegistrationData> userData, long userIdToCheck)
@@ -789,57 +840,14 @@ namespace ZalsaTor.ViewModels
                 return;
             }
 
-            var data = raw.data;
-            var live = data.live;
-
-            try
+            var live = raw.data.live;
+            // The live state is applied on the UI thread, because the agent, channels and call
+            // are bound to the view.
+            dispatcherQueue?.TryEnqueue(() =>
             {
-                if (dispatcherQueue != null)
-                {
-                    dispatcherQueue.TryEnqueue(() =>
-                    {
-                        // Only the first live entry is read, and it is assumed to be this agent.
-                        // An empty live list throws inside the dispatcher callback, outside this
-                        // try block.
-                        Agent.AgentState.StatusCode = live[0].StatusId;
-                        Agent.AgentState.StatusName = live[0].StatusName;
-                        Agent.AgentState.StatusType = live[0].StatusType;
-                        var queuesList = live[0].Queues;
-                        if (queuesList != null && queuesList.Count > 0)
-                        {
-                            // Try to query updated queue_status
-                            var agentQueueStatusFields = queuesList[0].Details[0].QueueStatusMatchFields;
-                            
-                          
-                            if (agentQueueStatusFields != null)
-                            {
-                                logger.Warn(Agent.AgentState.StatusCode.ToString());
-                                Agent.AgentState.QueueStatus = agentQueueStatusFields.QueueStatus;
-                                // Try parsing to update the QueueState
-                                AgentState.TryParseQueueState(agentQueueStatusFields.QueueStatus, out var parsedState);
-                                Agent.AgentState.QueueStatusState = parsedState;
-                                Agent.AgentState.ExtraDetail = agentQueueStatusFields.AgentStateExtraDetail;
-                            }
-                        }
-                        
-
-                        // On first Stats Refresh After Login, Seed Call stats for agent specifically
-                        if (live[0] != null)
-                        {
-                            Agent.StatsModel.ConfigureTotals(live[0]);
-
-                        }
-                    });
-                }
-                else
-                {
-                    logger.Warn("DispatcherQueue is null; cannot sync agent/queue lists.");
-                }
-            }
-            catch (Exception ex)
-            {
-                logger.Error($"HandleRawStatsRegisterResponse failed: {ex.Message}", ex);
-            }
+                ApplyLiveStatsContactMethod(live);
+                ApplyAgentLiveState(live.status, live.channelAvailability, live.call, live.outbound);
+            });
         }
 
             private void HandleRawAgentManagerEvent(AgentManagerEvent raw)
@@ -856,28 +864,54 @@ namespace ZalsaTor.ViewModels
                     return;
                 }
 
-                try
-                {
-                    if (dispatcherQueue != null)
-                    {
-                        dispatcherQueue.TryEnqueue(() =>
-                        {
-                        
+                dispatcherQueue?.TryEnqueue(() => ApplyAgentLiveState(raw.status, raw.channelAvailability, raw.call, raw.outbound));
+        }
 
-                            Agent.AgentState.StatusCode = raw.StateChangeEvent.NewStatus;
-                    
+        /// <summary>
+        /// Applies the agent's state as a stats or agent-manager event reports it: the status, the
+        /// channels and the call in progress. Runs on the UI thread.
+        /// </summary>
+        private void ApplyAgentLiveState(long status, List<Channel>? channels, Call? call, bool outbound)
+        {
+            if (Agent == null)
+            {
+                return;
+            }
 
-                        });
-                    }
-                else
+            Agent.agentState = (int)status;
+            if (channels != null)
+            {
+                Agent.myChannels.Clear();
+                foreach (var channel in channels)
                 {
-                    logger.Warn("DispatcherQueue is null; cannot sync agent/queue lists.");
+                    Agent.myChannels.Add(channel);
                 }
             }
-            catch (Exception ex)
+
+            if (call?.callId == null)
             {
-                logger.Error($"HandleRawAgentManagerEvent failed: {ex.Message}", ex);
+                // The call stays through wrap-up so that it can still be classified.
+                if (Agent.agentState != AgentState.WRAP_UP && Agent.agentState != AgentState.WAIT_FOR_CLASSIFICATION)
+                {
+                    Call = null;
+                }
+                return;
             }
+
+            if (Call?.incomingCallId != call.callId)
+            {
+                Call = new CallModel
+                {
+                    incomingCallId = call.callId,
+                    outBoundCall = outbound,
+                    queue = Agent.channelQueues?.FirstOrDefault(q => q.id == call.queueId)
+                            ?? new Queue { id = call.queueId, name = call.queueName },
+                    Cli = new ParsedPhoneNumber(call.callerInfo?.cli ?? string.Empty)
+                };
+            }
+
+            Call.Hold = call.holdStatus != 0;
+            Call.CallState = call.callState;
         }
 
         public void SaveChannelsState()
@@ -892,27 +926,19 @@ namespace ZalsaTor.ViewModels
             // this snapshot.
             _pendingChannels = Agent.myChannels.Select(c => new Channel
             {
-                VoiceId = c.VoiceId,
-                CallerNumber = c.CallerNumber,
-                State = c.State,
-                StateId = c.StateId,
-                StateLabel = c.StateLabel,
-                CallState = c.CallState,
-                Direction = c.Direction,
-                EventInfo = c.EventInfo,
-                CallType = c.CallType,
-                DialType = c.DialType,
-                DiscStatus = c.DiscStatus,
-                CampaignSubId = c.CampaignSubId,
-                RawAgentNo = c.RawAgentNo,
-                QueueId = c.QueueId,
-                NewChannel = c.NewChannel,
-                ServerId = c.ServerId,
-                Timestamp = c.Timestamp,
-                ClassificationData = c.ClassificationData,
-                CallingAddress = c.CallingAddress,
-                CalledAddress = c.CalledAddress,
-                CalledAddressAgentNo = c.CalledAddressAgentNo
+                id = c.id,
+                available = c.available,
+                queues = c.queues?.Select(q => new Queue
+                {
+                    id = q.id,
+                    type = q.type,
+                    name = q.name,
+                    description = q.description,
+                    agentIds = q.agentIds,
+                    allowOutbound = q.allowOutbound,
+                    Configuration = q.Configuration,
+                    available = q.available
+                }).ToList()
             }).ToList();
         }
 
@@ -938,46 +964,15 @@ namespace ZalsaTor.ViewModels
             });
         }
 
+        /// <summary>
+        /// Sends the channel and queue toggles made in the channels menu, then refreshes the status
+        /// bar.
+        /// </summary>
         public async Task ApplyQueueChangesAsync()
         {
-            // Run server reload off the UI thread so the UI stays responsive
-            var register = await Task.Run(() => _webSocketCommander.ReloadUserQueuesAsync());
+            await UpdateChannelQueuesAsync();
 
-            var queuesForUserToLogin = register.data.userData.FirstOrDefault(user => user.id == cgr)?.queues;
-
-          
-            var allowOutBoundQueues = new List<Queue>();
-            // Unlike registration, every owned queue is kept here, with no allowOutbound filter.
-            for (int i = 0; i < register.data.userOwnedItems.queues.Count; i++)
-            {
-                allowOutBoundQueues.Add(register.data.userOwnedItems.queues[i]);
-            }
-            var nonCallQueues = new List<Queue>();
-            if (register.data.nonCallQueues != null)
-            {
-                foreach (var q in register.data.nonCallQueues)
-                    nonCallQueues.Add(q);
-            }
-            if (register.data.callQueues != null)
-            {
-                foreach (var q in register.data.callQueues)
-                    nonCallQueues.Add(q);
-            }
-
-            // These assignments run on whatever thread resumed after the await, not through the
-            // dispatcher.
-            Agent.myOwnedItem = new Models.Data.MyOwnedStuff(allowOutBoundQueues);
-            Agent.staticQueues = register.data.nonCallQueues;
-            Agent.nonCallQueues = nonCallQueues;
-
-            dispatcherQueue?.TryEnqueue(() =>
-            {
-                PopulateDetails(
-                    _savedServerName,
-                    _savedAutoAnswerStatus,
-                    queuesForUserToLogin ?? register.data.userOwnedItems.queues);
-                UpdateStatusBar();
-            });
+            dispatcherQueue?.TryEnqueue(() => UpdateStatusBar());
         }
 
         /// <summary>
@@ -1008,40 +1003,23 @@ namespace ZalsaTor.ViewModels
         }
 
         /// <summary>
-        /// Initiates the GARRADEX login flow: connect to the websocket and let the server send contact-method options.
+        /// Initiates the GARRADEX login once the contact centre is connected, and again on Retry.
         /// </summary>
         public async Task InitiateGARRADEXLogin()
         {
             try
             {
-                if (Agent == null || LoginViewModel == null)
+                if (LoginViewModel == null)
                 {
-                    logger.Warn("InitiateGARRADEXLogin: Agent or LoginViewModel is null");
-                    return;
-                }
-
-                if (LoginViewModel.Username == null ||
-                    LoginViewModel.PasswordString == null)
-                {
-                    logger.Warn("InitiateGARRADEXLogin: Username or Password is null");
+                    logger.Warn("InitiateGARRADEXLogin: LoginViewModel is null");
                     return;
                 }
 
                 LoginViewModel.IsLoading = true;
-                ConnectionStatus = "Connecting to server…";
 
-                Agent.Username = LoginViewModel.Username;
-                Agent.PasswordOrPin = LoginViewModel.PasswordString;
-
-                // This short pause before connecting gives the UI a moment to show the loading
-                // state.
-                await Task.Delay(500);
-
-                logger.Info("Starting connection to webgateway and beginning login flow");
-                // This only starts the connection. The contact-method choice and registration
-                // arrive later as server messages, so loading is cleared here before they
-                // complete.
-                await _webSocketCommander.AttemptToConnectToServerURI(Agent);
+                logger.Info("Starting GARRADEX login");
+                // The outcome reaches the view through the GARRADEX connection status.
+                await InitialiseGARRADEX();
 
                 LoginViewModel.IsLoading = false;
 
@@ -1069,45 +1047,6 @@ namespace ZalsaTor.ViewModels
                 NavigationRequested?.Invoke(this, pageType);
                 logger.Info($"Navigation requested to {pageType}");
             }
-        }
-
-        /// <summary>
-        /// Asynchronously cleans up WebSocket and radio resources,
-        /// performing a graceful WebSocket shutdown before disposing.
-        /// </summary>
-        public async Task Logout()
-        {
-
-
-            // 1) Create an empty stats register request
-            var statsRegister = new Models.Data.StatsRegister
-            {
-                type = "request",
-                agents = Array.Empty<long>()
-            };
-
-          // An empty agent list unsubscribes from stats. A failure is only logged, and logout
-          // continues.
-          var unregerResponse= await _webSocketCommander.SendMessageAsyncLogout(statsRegister, true);
-
-            // Check if unregistration was successful
-            if (unregerResponse == true)
-            {
-                logger.Info("Successfully unregistered with server");
-            }
-            else
-            {
-                logger.Warn("Failed to unregister with server");
-            }
-
-            // When we are returning to the login page make sure to
-            // disconnect from the commander
-            await DisconnectAsync(finalDisconnect: true);
-
-            logger.Info("User Logged out.");
-
-            // Navigate to login page
-            NavigateToPage(PageType.LOGIN);
         }
 
         /// <summary>

@@ -6,9 +6,6 @@ using ZalsaTor.Enums;
 using ZalsaTor.Interfaces;
 using ZalsaTor.Models;
 using ZalsaTor.Models.Data;
-using ZalsaTor.Models.ExoPhoneService;
-using ZalsaTor.Models.Messages;
-using ZalsaTor.Pages;
 using ZalsaTor.Services;
 using ZalsaTor.Services.ConnectionStatus;
 using Microsoft.UI.Dispatching;
@@ -314,7 +311,6 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
                 OnPropertyChanged(nameof(IsContactMethodFlyoutOpen));
                 // The contact-method icon depends on whether the flyout is open, so both
                 // notifications are raised together.
-                OnPropertyChanged(nameof(ContactMethodIconSource));
             }
         }
     }
@@ -326,7 +322,6 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             _classificationData = value;
             OnPropertyChanged(nameof(SelectedClassification));
-            OnPropertyChanged(nameof(CharactersRemainingDisplay));
             OnPropertyChanged(nameof(CanCompleteCallButton));
             OnPropertyChanged(nameof(HasValidPrimary));
         }
@@ -339,7 +334,6 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             chv = value;
             OnPropertyChanged(nameof(SecondaryClassification));
-            OnPropertyChanged(nameof(CharactersRemainingDisplay));
             OnPropertyChanged(nameof(CanCompleteCallButton));
             OnPropertyChanged(nameof(HasValidSecondary));
             OnPropertyChanged(nameof(MessageLengthDisplay));

@@ -91,10 +91,6 @@ namespace ZalsaTor.ViewModels
                         // updated values.
                         HandleGARRADEXOutcomeStatus(status);
                         // Force the property‐changed notification:
-                        OnPropertyChanged(nameof(GARRADEXLoggedIn));
-                        OnPropertyChanged(nameof(InboundSMSText));
-                        OnPropertyChanged(nameof(AutoDistributeQueueNames));
-                        OnPropertyChanged(nameof(ButtonRowVisibility));
                     });
                 }
             }

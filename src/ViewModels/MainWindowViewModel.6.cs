@@ -2,8 +2,6 @@ using ZalsaTor.Enums;
 using ZalsaTor.Models;
 using ZalsaTor.Models.Data;
 using ZalsaTor.Services;
-using ZalsaTor.Services.Interface;
-using ZalsaTor.Utilities;
 using Microsoft.UI.Dispatching;
 using NLog;
 using System;

@@ -14,12 +14,29 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     }
 
     /// <summary>
-    /// Clears local session state first, then signs out of each remote service in turn; each
-    /// sign-out has its own catch so one failure never stops the others or the return to the login
-    /// page.
+    /// Unregisters from stats, clears local session state, then signs out of each remote service in
+    /// turn; each sign-out has its own catch so one failure never stops the others or the return to
+    /// the login page.
     /// </summary>
     public async Task Logout()
     {
+        // An empty agent list unsubscribes from stats. A failure is only logged, and logout
+        // continues.
+        var statsRegister = new Models.Data.StatsRegister
+        {
+            type = "request",
+            agents = Array.Empty<long>()
+        };
+        var unregerResponse = await _webSocketCommander.SendMessageAsyncLogout(statsRegister, true);
+        if (unregerResponse == true)
+        {
+            logger.Info("Successfully unregistered with server");
+        }
+        else
+        {
+            logger.Warn("Failed to unregister with server");
+        }
+
         this.UpdateStatusMessage(null);
         this.SetSessionState(SessionState.None);
         // Cancelled before the reconnect flag is reset so an in-flight operation cannot restart a
@@ -42,7 +59,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             logger.Info(
                 l.ls(599733677));
-            await this._webSocketService.DisconnectAsync(false);
+            // Logging out is a final disconnect: it clears the reconnect credentials.
+            await this._webSocketService.DisconnectAsync(true);
         }
         catch (Exception ex)
         {

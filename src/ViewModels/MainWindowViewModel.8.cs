@@ -1,4 +1,3 @@
-using ZalsaTor.ViewModels.PageViewModels;
 using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
@@ -6,13 +5,10 @@ using ZalsaTor.Models.Data;
 using ZalsaTor.Enums;
 using Microsoft.Extensions.DependencyInjection;
 
-using Patient = ZalsaTor.Models.Data.Patient;
-using QueueType = ZalsaTor.Enums.QueueType;
 using System.Runtime.InteropServices.JavaScript;
 using ZalsaTor.Models;
 using ZalsaTor.Models.Responses;
 using ZalsaTor.Interfaces;
-using ZalsaTor.Services.WebSocket;
 using ZalsaTor.Services.ConnectionStatus;
 using PhoneNumbers;
 using ZalsaTor.Services;

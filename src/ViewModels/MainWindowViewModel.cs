@@ -65,7 +65,7 @@ namespace ZalsaTor.ViewModels
         private ContactMethodResponse? _pendingContactMethod;
         private ContactMethodResponse? _pendingLoginContactMethod;
         private TaskCompletionSource<ContactMethodSelection?>? _loginContactMethodSelectionTcs;
-        private LoginContactMethodState _loginContactMethodState;
+        private LoginPageState _loginContactMethodState;
         private LoginContactMethodOption? _currentLoginContactMethodOption;
         private LoginWebRtcSessionOption? _currentLoginWebRtcSessionOption;
         private string _loginContactMethodHeadline = "Choose how to sign in";
@@ -180,7 +180,7 @@ namespace ZalsaTor.ViewModels
         /// event is raised for it.
         /// </summary>
         public bool LocalCall => _callService.IsActive;
-        public bool BottomBar => _currentPage != PageType.Hidden;
+        public bool BottomBar => _currentPage != PageType.None;
         private string login = "\"Login failed";
 
         public string appVersion
@@ -238,8 +238,9 @@ namespace ZalsaTor.ViewModels
             SearchViewModel = new SearchViewModel(garradexComms, this);
             HistoryViewModel = new HistoryViewModel(this);
 
+            AttachAgentServiceEvents();
             _connectionStatusManager.OnGARRADEXConnectionStatusChange += GARRADEXComms_ConnectionStatusChanged;
-            _connectionStatusManager.OnCcConnectionStatusChange += GARRADEXComms_ConnectionStatusChanged;
+            _connectionStatusManager.OnCcConnectionStatusChange += OnConnectionStatusChanged;
 
             // Runs before the commands exist, so it must not depend on any command field.
             ApplyLoginContactMethodSelectionState();
@@ -249,19 +250,17 @@ namespace ZalsaTor.ViewModels
 
             gpSystem = _garradexComms.gpSystem;
 
-            _queueCodeCheckCommand = new RelayCommand(ExecuteQueueCheckCode, CanExecuteQueueCheckCode);
-            SelectQueueCommand = new RelayCommand(ExecuteSelectQueue, CanExecuteSelectQueue);
-            SelectContactMethodCommand = new RelayCommand(OnChangeContactMethod, CanExecuteSelectContactMethod);
+            SelectContactMethodCommand = new RelayCommand(OnChangeContactMethod, CanSelectContactMethod);
             ContinueLoginContactMethodCommand = new RelayCommand(ConfirmLoginContactMethod);
             CancelLoginContactMethodCommand = new RelayCommand(_ => CancelContactMethodSelection());
 
-            MuteCommand = new RelayCommand(MuteMicrophone, CanExecuteMuteCommand);
-            HoldCommand = new RelayCommand(ToggleHoldAsync, CanExecuteHold);
-            TransferCommand = new RelayCommand(ExecuteTransfer, CanExecuteTransfer);
-            EndCallCommand = new RelayCommand(EndCurrentCallAsync);
-            AnswerCallCommand = new RelayCommand(AnswerCallAsync);
-            _selectStartupLocationCommand = new RelayCommand(SelectStartupLocation);
-            _cancelStartupLocationSelectionCommand = new RelayCommand(CancelStartupLocationSelection);
+            MuteCommand = new RelayCommand(async _ => await MuteMicrophone(), CanExecuteCallAction);
+            HoldCommand = new RelayCommand(async _ => await ToggleHoldAsync(), CanExecuteCallAction);
+            EndCallCommand = new RelayCommand(async _ => await EndCurrentCallAsync());
+            AnswerCallCommand = new RelayCommand(async _ => await AnswerCallAsync());
+            chd = new RelayCommand(OnStatusUpdateSentReceived);
+            chy = new RelayCommand(CompleteCommandExecute);
+            chz = new RelayCommand(ExtendWrapupExecute);
         }
 
         public event PropertyChangedEventHandler? PropertyChanged;
@@ -294,6 +293,17 @@ namespace ZalsaTor.ViewModels
         private void CancelContactMethodSelection()
         {
             _ = CancelAndResetAsync();
+        }
+
+        /// <summary>
+        /// Releases a login that waits for a contact-method choice and returns the login page to
+        /// the credentials.
+        /// </summary>
+        private Task CancelStartupLoginAndResetAsync()
+        {
+            _startupLoginCts?.Cancel();
+            dispatcherQueue?.TryEnqueue(() => CancelLoginStageChoice(null));
+            return Task.CompletedTask;
         }
 
         private async Task CancelAndResetAsync()
@@ -357,24 +367,14 @@ namespace ZalsaTor.ViewModels
                     // own. Each one must be raised here, or bindings keep showing the state of the
                     // previous call.
                     OnPropertyChanged(nameof(CallVisibility));
-                    OnPropertyChanged(nameof(OutGoingNumber));
                     OnPropertyChanged(nameof(SearchIconSource));
-                    OnPropertyChanged(nameof(CurrentStatusText));
-                    OnPropertyChanged(nameof(WrapupTime));
                     OnPropertyChanged(nameof(CallIconSource));
                     OnPropertyChanged(nameof(PatientIconSource));
                     OnPropertyChanged(nameof(AreButtonsEnabled));
                     OnPropertyChanged(nameof(SearchButtonEnabled));
                     OnPropertyChanged(nameof(PatientButtonEnabled));
                     OnPropertyChanged(nameof(RecentsButtonEnabled));
-                    OnPropertyChanged(nameof(IsCallTimerVisible));
                     OnPropertyChanged(nameof(CallHistoryIconSource));
-                    OnPropertyChanged(nameof(CallerIDVisibility));
-                    OnPropertyChanged(nameof(CallDiallingVisibility));
-                    OnPropertyChanged(nameof(IsCallerIDVisible));
-                    OnPropertyChanged(nameof(IsCallerIDNotAvailableVisible));
-                    OnPropertyChanged(nameof(CallerIDBackground));
-                    OnPropertyChanged(nameof(CallerIDTextColor));
                     (MuteCommand as RelayCommand)?.RaiseCanExecuteChanged();
                     (HoldCommand as RelayCommand)?.RaiseCanExecuteChanged();
                     (TransferCommand as RelayCommand)?.RaiseCanExecuteChanged();
@@ -385,17 +385,7 @@ namespace ZalsaTor.ViewModels
         }
         private void OnCallPropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            // The wrap-up branch matches the property name taken from the call service. It only
-            // fires if the call raises that same name.
-            if (e.PropertyName == nameof(CallModel.Status))
-            {
-                OnPropertyChanged(nameof(CurrentStatusText));
-            }
-            else if (e.PropertyName == nameof(_callService.WrapupTime))
-            {
-                OnPropertyChanged(nameof(WrapupTime));
-            }
-            else if (e.PropertyName == nameof(CallModel.CallState))
+            if (e.PropertyName == nameof(CallModel.CallState))
             {
                 // Only Connected and Closing act here. Other call states change nothing in this
                 // handler.
@@ -414,20 +404,14 @@ namespace ZalsaTor.ViewModels
                     _wrapupTime = _call.wrapupTimeLimit ?? 0;
                     _wrapupTimeElapsed = _call.wrapupTime ?? 0;
                     _wrapupExtension = _call.wrapupTimeExtension ?? 0;
-                    OnPropertyChanged(nameof(WrapupTimeVisibility));
                     // EndCurrentCallAsync runs on every transition to Closing, including calls ended
                     // from the other side, so the local end-of-call handling is never skipped.
                     EndCurrentCallAsync();
-                    OnPropertyChanged(nameof(IsCallerIDVisible));
-                    OnPropertyChanged(nameof(IsCallerIDNotAvailableVisible));
-                    OnPropertyChanged(nameof(CallerIDBackground));
-                    OnPropertyChanged(nameof(CallerIDTextColor));
                     OnPropertyChanged(nameof(AreButtonsEnabled));
                     OnPropertyChanged(nameof(SearchButtonEnabled));
                     OnPropertyChanged(nameof(PatientButtonEnabled));
                     OnPropertyChanged(nameof(RecentsButtonEnabled));
                     OnPropertyChanged(nameof(RecentsButtonEnabled));
-                    OnPropertyChanged(nameof(WrapUpForeground));
                 }
             }
         }
@@ -500,11 +484,7 @@ namespace ZalsaTor.ViewModels
                     }
 
                     OnPropertyChanged(nameof(Agent));
-                    OnPropertyChanged(nameof(ConnectingTime));
                     OnPropertyChanged(nameof(PatientIconSource));
-                    OnPropertyChanged(nameof(ContactMethodDisplayText));
-                    OnPropertyChanged(nameof(StatusText));
-                    OnPropertyChanged(nameof(StatusButtonForeground));
                 }
             }
         }
@@ -517,13 +497,6 @@ namespace ZalsaTor.ViewModels
             // together when it changes.
             if (e.PropertyName == nameof(AgentModel.agentState))
             {
-                OnPropertyChanged(nameof(WrapUpForeground));
-                OnPropertyChanged(nameof(StatusText));
-                OnPropertyChanged(nameof(StatusButtonForeground));
-                OnPropertyChanged(nameof(StatusButtonBackground));
-                OnPropertyChanged(nameof(TranscriptionModesVisibility));
-                OnPropertyChanged(nameof(ConnectingTimeVisibility));
-                OnPropertyChanged(nameof(IsCallTimerVisible));
                 OnPropertyChanged(nameof(AreButtonsEnabled));
                 OnPropertyChanged(nameof(SearchButtonEnabled));
                 OnPropertyChanged(nameof(PatientButtonEnabled));
@@ -542,7 +515,6 @@ namespace ZalsaTor.ViewModels
         private void HandleAgentContactMethodChanged()
         {
             OnPropertyChanged(nameof(ContactMethod));
-            OnPropertyChanged(nameof(SelectedContactMethod));
             UpdateContactMethodOptions();
             CancelContactMethodSelection();
         }
@@ -584,6 +556,36 @@ namespace ZalsaTor.ViewModels
             }
         }
 
+        /// <summary>
+        /// Marks the session's contact method as the chosen login option, so the next login offers
+        /// it first.
+        /// </summary>
+        private void ApplyLoginContactMethodSelectionState()
+        {
+            SelectedLoginContactMethodOption = LoginContactMethodOptions
+                .FirstOrDefault(option => option.Method == _sessionContactMethodSelection?.ContactMethod)
+                ?? SelectedLoginContactMethodOption;
+        }
+
+        /// <summary>
+        /// Writes a new number into the field of the contact-method response that shows it.
+        /// </summary>
+        private static void UpdateContactMethodNumber(ContactMethodResponse response, ZalsaTor.Enums.ContactMethod method, string number)
+        {
+            switch (method)
+            {
+                case ZalsaTor.Enums.ContactMethod.DEFAULT_NUMBER:
+                    response.DefaultNumber = number;
+                    break;
+                case ZalsaTor.Enums.ContactMethod.WORK_FROM_HOME_NUMBER:
+                    response.HomeNumber = number;
+                    break;
+                case ZalsaTor.Enums.ContactMethod.FULL_NUMBER:
+                    response.pstn = number;
+                    break;
+            }
+        }
+
         private void ApplySessionContactNumber()
         {
             if (ContactMethod != null)
@@ -613,7 +615,7 @@ namespace ZalsaTor.ViewModels
         /// </summary>
         public async Task SetContactMethodNumberAsync(ZalsaTor.Enums.ContactMethod contactMethod, string number)
         {
-            _webSocketCommander.SetSessionContactMethod(contactMethod, number);
+            _webSocketService.SetSessionContactMethod(contactMethod, number);
 
             if (ContactMethod != null)
             {

@@ -34,6 +34,14 @@ namespace ZalsaTor.Models.Data
         public const int HANDLING_SMS = 154;
         // ALL break reasons have a id of 1001 or more
         public const int BREAK_REASONS_START_VALUE = 1000;
+
+        // The states the view models test, under the codes above.
+        public const int LoggedOut = OFFLINE;
+        public const int LoggedIn = UNAVAILABLE;
+        public const int OnCall = ON_CALL;
+        public const int WrapUp = WRAP_UP;
+        public const int WebRtcCall = DIALLING;
+        public const int AGENT_STATE_WORK_READY = WRAP_UP;
         
 
         /// <summary>

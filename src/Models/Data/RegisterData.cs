@@ -88,6 +88,10 @@ public class SMSQueue
     public string description { get; set; }
     public string name { get; set; }
     public List<long> templates { get; set; }
+    /// <summary>
+    /// Set when the queue has been deleted; such queues are not offered.
+    /// </summary>
+    public DateTime? deletedAt { get; set; }
 }
 [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
 public class StatsData
@@ -118,6 +122,10 @@ public class TextBlock
     public long id { get; set; }
     public string name { get; set; }
     public int templateEditable { get; set; }
+    /// <summary>
+    /// 1 for blocks the chat sends by itself; those are not offered as SMS templates.
+    /// </summary>
+    public int autoChat { get; set; }
     public int templateEnabled { get; set; }
     public string text { get; set; }
     public string type { get; set; }
@@ -141,6 +149,11 @@ public class UserRegistrationData
     /// Defaults to false when userConfig is missing, so auto-answer needs an explicit opt-in.
     /// </summary>
     public bool autoAnswer => userConfig?.answerAutomaticallyOnWebRTC ?? false;
+
+    /// <summary>
+    /// The queues the agent logs in to.
+    /// </summary>
+    public List<Queue> queues { get; set; }
 
     [JsonProperty("userConfig")]
     [JsonConverter(typeof(AgentConfigurationConverter))]

@@ -11,5 +11,11 @@ namespace ZalsaTor.Models.Responses
         public string? AgentType { get; set; }
         public bool Preferred { get; set; }
         public int? DisplayId { get; set; }
+        public string? CallFlow { get; set; }
+        public string? ClientType { get; set; }
+        /// <summary>
+        /// "WebRTC" or "Browser" for clients that can take calls.
+        /// </summary>
+        public string Type { get; set; } = string.Empty;
     }
 }
