@@ -3,12 +3,11 @@ using ZalsaTor.Models.Requests;
 namespace ZalsaTor.Interfaces;
 
 /// <summary>
-/// Owns the WebRTC signalling socket; each message received comes with the server URL it arrived
-/// from.
+/// Owns the WebRTC signalling socket; each message received comes with its raw JSON.
 /// </summary>
 public interface IWebRTCWebSocketService : IDisposable
 {
-    event EventHandler<(WebRTCMessageBase message, string serverUrl)>? MessageReceived;
+    event EventHandler<(WebRTCMessageBase Message, string MessageData)>? MessageReceived;
     /// <summary>
     /// Marks this client as the one to use when more than one WebRTC client is present.
     /// </summary>

@@ -51,6 +51,16 @@ namespace ZalsaTor.Services
         public static string WebSocketwebRTCPath => m.msg("apiLeg.settings.WebSocketwebRTCPath");
 
         /// <summary>
+        /// Starts the debug log line that carries a message from the WebRTC socket's server.
+        /// </summary>
+        public static string ServerMessagesLogMessage => "Server message: ";
+
+        /// <summary>
+        /// Logged with an error raised while handling a WebRTC socket message.
+        /// </summary>
+        public static string WebCiareErrorMessage => "Error handling WebRTC socket message";
+
+        /// <summary>
         /// Controls the websocket library used on Windows 7.
         /// </summary>
         public static bool ForceWin7WebSocketLibrary

@@ -256,7 +256,7 @@ public class CallService : ICallService, INotifyPropertyChanged
 
         switch (receivedMessage.type)
         {
-            case WebSocketMessageTypes.AUTHENTICATION_RESPONSE:
+            case ZalsaTorMessageType.AuthenticationResponse:
                 var authenticationResponse = JsonConvert.DeserializeObject<AuthenticationResponse>(responseJson);
                 if (authenticationResponse != null)
                 {
@@ -283,7 +283,7 @@ public class CallService : ICallService, INotifyPropertyChanged
                         }
                 }
                 break;
-            case WebSocketMessageTypes.CREATE_CALL:
+            case ZalsaTorMessageType.CreateCall:
                 var createCall = JsonConvert.DeserializeObject<WebRTCCreateCall>(responseJson);
 
                 if (createCall != null)
@@ -312,7 +312,7 @@ public class CallService : ICallService, INotifyPropertyChanged
                     _logger.Info($"Call created for: {createCall.callId}");
                 }
                 break;
-            case WebSocketMessageTypes.REQUEST_END:
+            case ZalsaTorMessageType.RequestEnd:
                 _logger.Info("Received request end");
                 if (_currentCall != null)
                 {
