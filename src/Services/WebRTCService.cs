@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using ZalsaTor.Enums;
 using ZalsaTor.Interfaces;
 
+using NAudio.Codecs;
 using NAudio.Wave;
 
 using SIPSorcery.Media;
@@ -771,6 +772,22 @@ namespace ZalsaTor.Services
             catch (Exception ex)
             {
             }
+        }
+
+        /// <summary>
+        /// Decodes a G.711 µ-law payload into the 16-bit little-endian linear PCM that
+        /// bufferedProvider plays: one byte in, two bytes out per sample.
+        /// </summary>
+        public static byte[] ToLinearMuLaw(byte[] muLaw)
+        {
+            var linearPcm = new byte[muLaw.Length * 2];
+            for (int i = 0; i < muLaw.Length; i++)
+            {
+                short sample = MuLawDecoder.MuLawToLinearSample(muLaw[i]);
+                linearPcm[2 * i] = (byte)sample;
+                linearPcm[2 * i + 1] = (byte)(sample >> 8);
+            }
+            return linearPcm;
         }
 
         /// <summary>
