@@ -188,6 +188,7 @@ public class CallService : ICallService, INotifyPropertyChanged
         if (_currentCall != null)
         {
             await _currentCall.DeclineCall();
+            await _currentCall.EndCall();
 
             _currentCall = null;
 
@@ -204,6 +205,7 @@ public class CallService : ICallService, INotifyPropertyChanged
         if (_currentCall != null)
         {
             await _currentCall.HangupCall();
+            await _currentCall.EndCall();
 
             _currentCall = null;
 
