@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 
 using ZalsaTor.Enums;
 using ZalsaTor.Interfaces;
+using ZalsaTor.Models.Requests;
 
 using NAudio.Codecs;
 using NAudio.Wave;
@@ -211,10 +212,20 @@ namespace ZalsaTor.Services
         /// <summary>
         /// Handle new ICE candidate
         /// </summary>
-        private void OnIceCandidateGenerated(RTCIceCandidate? candidate)
+        private async void OnIceCandidateGenerated(RTCIceCandidate? candidate)
         {
             // Forward ICE candidate to subscribers
             this.onLocalIceCandidate?.Invoke(candidate.candidate, (int)candidate.sdpMLineIndex, candidate.sdpMid);
+
+            // Then to the server, for the current call session.
+            await this._commander.SendMessageAsync(new WebRTCIceCandidateRequest
+            {
+                type = ZalsaTorMessageType.IceCandidate,
+                callId = this._sessionCallId,
+                candidate = candidate.candidate,
+                sdpMlineIndex = candidate.sdpMLineIndex,
+                sdpMid = candidate.sdpMid
+            });
         }
 
         /// <summary>
@@ -302,7 +313,8 @@ namespace ZalsaTor.Services
         /// <param name="sdp">The SDP (Session Description Protocol) offer from the remote peer.</param>
         /// <remarks>
         /// This method:
-        /// 1. Stores the call id and remote SDP for the session
+        /// 1. Stores the call id and remote SDP for the session; with no remote SDP it opens the
+        ///    call itself through InitCallAsync and stops here
         /// 2. Applies the remote offer and creates the local answer
         /// 3. Answers immediately for outbound or auto-answered calls
         /// 4. Otherwise moves to Ringing and starts the ring tone
@@ -313,6 +325,12 @@ namespace ZalsaTor.Services
             // null.
             _sessionCallId = callId ?? string.Empty;
             _sessionRemoteSdp = sdp ?? string.Empty;
+
+            if (_sessionRemoteSdp.Length == 0)
+            {
+                await InitCallAsync();
+                return;
+            }
 
             // The remote offer must be applied before createAnswer, because the answer is built
             // from the negotiated remote description.
@@ -590,7 +608,7 @@ namespace ZalsaTor.Services
         /// 3. Sets the offer as the local description
         /// 4. Raises OnLocalSdp and sends the SDP via WebSocket to the signaling server
         /// </remarks>
-        private async void InitCallAsync()
+        private async Task InitCallAsync()
         {
             // Restart ICE before creating the offer so candidate gathering starts up front.
             this.peerConnection!.restartIce();

@@ -12,5 +12,6 @@ namespace ZalsaTor.Models.Requests
         /// The server ends the call with the same cleardown message the client sends.
         /// </summary>
         public const string RequestEnd = "callCleardown";
+        public const string IceCandidate = "iceCandidate";
     }
 }
