@@ -188,6 +188,7 @@ public class CallService : ICallService, INotifyPropertyChanged
         if (_currentCall != null)
         {
             await _currentCall.DeclineCall();
+            await _currentCall.EndCall();
 
             _currentCall = null;
 
@@ -204,6 +205,7 @@ public class CallService : ICallService, INotifyPropertyChanged
         if (_currentCall != null)
         {
             await _currentCall.HangupCall();
+            await _currentCall.EndCall();
 
             _currentCall = null;
 
@@ -256,7 +258,7 @@ public class CallService : ICallService, INotifyPropertyChanged
 
         switch (receivedMessage.type)
         {
-            case WebSocketMessageTypes.AUTHENTICATION_RESPONSE:
+            case ZalsaTorMessageType.AuthenticationResponse:
                 var authenticationResponse = JsonConvert.DeserializeObject<AuthenticationResponse>(responseJson);
                 if (authenticationResponse != null)
                 {
@@ -283,7 +285,7 @@ public class CallService : ICallService, INotifyPropertyChanged
                         }
                 }
                 break;
-            case WebSocketMessageTypes.CREATE_CALL:
+            case ZalsaTorMessageType.CreateCall:
                 var createCall = JsonConvert.DeserializeObject<WebRTCCreateCall>(responseJson);
 
                 if (createCall != null)
@@ -312,7 +314,7 @@ public class CallService : ICallService, INotifyPropertyChanged
                     _logger.Info($"Call created for: {createCall.callId}");
                 }
                 break;
-            case WebSocketMessageTypes.REQUEST_END:
+            case ZalsaTorMessageType.RequestEnd:
                 _logger.Info("Received request end");
                 if (_currentCall != null)
                 {

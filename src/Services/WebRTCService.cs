@@ -10,7 +10,9 @@ using System.Threading.Tasks;
 
 using ZalsaTor.Enums;
 using ZalsaTor.Interfaces;
+using ZalsaTor.Models.Requests;
 
+using NAudio.Codecs;
 using NAudio.Wave;
 
 using SIPSorcery.Media;
@@ -210,10 +212,20 @@ namespace ZalsaTor.Services
         /// <summary>
         /// Handle new ICE candidate
         /// </summary>
-        private void OnIceCandidateGenerated(RTCIceCandidate? candidate)
+        private async void OnIceCandidateGenerated(RTCIceCandidate? candidate)
         {
             // Forward ICE candidate to subscribers
             this.onLocalIceCandidate?.Invoke(candidate.candidate, (int)candidate.sdpMLineIndex, candidate.sdpMid);
+
+            // Then to the server, for the current call session.
+            await this._commander.SendMessageAsync(new WebRTCIceCandidateRequest
+            {
+                type = ZalsaTorMessageType.IceCandidate,
+                callId = this._sessionCallId,
+                candidate = candidate.candidate,
+                sdpMlineIndex = candidate.sdpMLineIndex,
+                sdpMid = candidate.sdpMid
+            });
         }
 
         /// <summary>
@@ -301,7 +313,8 @@ namespace ZalsaTor.Services
         /// <param name="sdp">The SDP (Session Description Protocol) offer from the remote peer.</param>
         /// <remarks>
         /// This method:
-        /// 1. Stores the call id and remote SDP for the session
+        /// 1. Stores the call id and remote SDP for the session; with no remote SDP it opens the
+        ///    call itself through InitCallAsync and stops here
         /// 2. Applies the remote offer and creates the local answer
         /// 3. Answers immediately for outbound or auto-answered calls
         /// 4. Otherwise moves to Ringing and starts the ring tone
@@ -312,6 +325,12 @@ namespace ZalsaTor.Services
             // null.
             _sessionCallId = callId ?? string.Empty;
             _sessionRemoteSdp = sdp ?? string.Empty;
+
+            if (_sessionRemoteSdp.Length == 0)
+            {
+                await InitCallAsync();
+                return;
+            }
 
             // The remote offer must be applied before createAnswer, because the answer is built
             // from the negotiated remote description.
@@ -589,7 +608,7 @@ namespace ZalsaTor.Services
         /// 3. Sets the offer as the local description
         /// 4. Raises OnLocalSdp and sends the SDP via WebSocket to the signaling server
         /// </remarks>
-        private async void InitCallAsync()
+        private async Task InitCallAsync()
         {
             // Restart ICE before creating the offer so candidate gathering starts up front.
             this.peerConnection!.restartIce();
@@ -771,6 +790,22 @@ namespace ZalsaTor.Services
             catch (Exception ex)
             {
             }
+        }
+
+        /// <summary>
+        /// Decodes a G.711 µ-law payload into the 16-bit little-endian linear PCM that
+        /// bufferedProvider plays: one byte in, two bytes out per sample.
+        /// </summary>
+        public static byte[] ToLinearMuLaw(byte[] muLaw)
+        {
+            var linearPcm = new byte[muLaw.Length * 2];
+            for (int i = 0; i < muLaw.Length; i++)
+            {
+                short sample = MuLawDecoder.MuLawToLinearSample(muLaw[i]);
+                linearPcm[2 * i] = (byte)sample;
+                linearPcm[2 * i + 1] = (byte)(sample >> 8);
+            }
+            return linearPcm;
         }
 
         /// <summary>
