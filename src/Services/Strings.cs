@@ -67,6 +67,9 @@ public static class Strings
         public const string Version = "Version";
         public const string CloseConfirmationTitle = "Confirmation";
         public const string CloseConfirmationMessage = "Do you want to close ZalsaTor?";
+        public const string ShutdownGARRADEXTitle = "Shutting down...";
+        public const string ErrorHandlerTitle = "Shutting down after an error";
+        public const string ShutdownGARRADEXCompleteTitle = "Shut down";
     }
     public static class WebRtc
     {

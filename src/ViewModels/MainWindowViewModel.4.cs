@@ -18,6 +18,15 @@ namespace ZalsaTor.ViewModels;
 
 public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 {
+    private bool cfo;
+    private CancellationTokenSource? cid;
+    private ICommand chq;
+    private bool cht;
+    private string chv;
+    private int chw;
+    private ICommand chy;
+    private ICommand chz;
+
     public event EventHandler<PageType>? NavigationRequested;
 
     public event EventHandler<int>? PageUpdateSizeRequested;
@@ -56,7 +65,6 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
         if (disposing)
         {
-            cif(null);
             StopRegistrationMonitorAsync();
             cid?.Dispose();
             cid = null;
@@ -72,7 +80,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
                 _wrapupTimer = null;
             }
 
-            cik();
+            DetachAgentServiceEvents();
 
             _webSocketService?.Dispose();
         }
@@ -170,7 +178,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     private async void AgentCommandExecute(object parameter)
     {
-        await cig(parameter);
+        await ChangeContactMethodAsync(parameter);
     }
 
     private bool CanExecuteAgentAction(object parameter) => Agent != null;
@@ -190,9 +198,9 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         return new ContactMethodOption
         {
             Method = method,
-            DisplayName = cif(method, cfw),
+            DisplayName = GetContactMethodDisplayName(method),
             IconSource = GetContactMethodIconGlyph(method),
-            IconSourceSelected = cif(method),
+            IconSourceSelected = GetContactMethodIconGlyph(method),
             IsSelected = Agent?.ContactMethod == method
         };
     }
@@ -252,14 +260,14 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     public string AnswerCallIconSource => "Assets/btnAnswerCall.png";
 
     public Visibility CallControlsVisibility =>
-        Agent?.agentState == FusionWebSocketClient.AgentStates.Interaction ? Visibility.Visible : Visibility.Collapsed;
+        Agent?.agentState == AgentState.ON_CALL ? Visibility.Visible : Visibility.Collapsed;
 
     /// <summary>
     /// A forced agent state is shown with the same wrap-up panel as a normal wrap-up.
     /// </summary>
     public Visibility WrapupVisibility =>
-        Agent?.agentState == FusionWebSocketClient.AgentStates.Wrapup ||
-        Agent?.agentState == FusionWebSocketClient.AgentStates.AgentForced
+        Agent?.agentState == AgentState.WRAP_UP ||
+        Agent?.agentState == AgentState.WAIT_FOR_CLASSIFICATION
             ? Visibility.Visible
             : Visibility.Collapsed;
 
@@ -268,8 +276,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     /// during an interaction.
     /// </summary>
     public Visibility EndCallControlsVisibility =>
-        Agent?.agentState == FusionWebSocketClient.AgentStates.Interaction ||
-        Agent?.agentState == FusionWebSocketClient.AgentStates.Ringing ||
+        Agent?.agentState == AgentState.ON_CALL ||
+        Agent?.agentState == AgentState.ALERTING ||
         _callService?.IncomingCall == true
             ? Visibility.Visible
             : Visibility.Collapsed;
@@ -290,8 +298,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     {
         get
         {
-            if (Agent?.agentState == FusionWebSocketClient.AgentStates.Wrapup ||
-                Agent?.agentState == FusionWebSocketClient.AgentStates.AgentForced)
+            if (Agent?.agentState == AgentState.WRAP_UP ||
+                Agent?.agentState == AgentState.WAIT_FOR_CLASSIFICATION)
                 return "WRAPPING UP";
             // With no call loaded, the title falls back to "INCOMING CALL".
             if (Call?.outBoundCall != true)
@@ -466,20 +474,6 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
 
     #region Registration Monitoring Methods
-
-    private void StartRegistrationMonitorAsync()
-    {
-        // Cancel any existing monitoring
-        cid?.Cancel();
-        // Each run gets a new token source; the previous run is cancelled first so only one
-        // monitor loop is active.
-        cid = new CancellationTokenSource();
-
-        var token = cid.Token;
-
-        // Launch monitoring in background thread to avoid UI freezing
-        _ = Task.Run(async () => await MonitorRegistrationStatus(token), token);
-    }
 
     private void StopRegistrationMonitorAsync()
     {

@@ -1,6 +1,8 @@
 using ZalsaTor.Enums;
 using ZalsaTor.Models.Responses;
 using ZalsaTor.Services;
+using ZalsaTor.Services.ConnectionStatus;
+using ZalsaTor.Services.GARRADEXCommunicationsBase;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -12,6 +14,10 @@ namespace ZalsaTor.ViewModels
 {
     public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     {
+        private int _isHandlingGARRADEX;
+        private bool? _capabilitiesOverride;
+        private CancellationTokenSource _presenceCts = new();
+
         #region Central Apis
 
         /// <summary>
@@ -32,7 +38,7 @@ namespace ZalsaTor.ViewModels
                 // Local state changes only after the service call succeeds. On failure the
                 // previous method stays and the error is only logged.
                 await _contactMethodService.SetContactMethodAsync(contactMethod, default);
-                UpdateContactMethodState(contactMethod, null);
+                SetContactMethodNumber(contactMethod, null);
                 Agent.ContactMethod = contactMethod;
             }
             catch (Exception ex)
@@ -77,7 +83,7 @@ namespace ZalsaTor.ViewModels
                 if (dispatcherQueue != null)
                 {
                     // TryEnqueue only queues the work on the UI thread and does not wait for it.
-                    dispatcherQueue.TryEnqueue(OnGARRADEXLogonStarting);
+                    dispatcherQueue.TryEnqueue(ResetGpConnection);
                 }
 
                 var status = await _garradexComms.InitialiseGARRADEXAsync();
@@ -98,6 +104,23 @@ namespace ZalsaTor.ViewModels
             {
                 // Guard - reset the flag
                 Interlocked.Exchange(ref _isHandlingGARRADEX, 0);
+            }
+        }
+
+        /// <summary>
+        /// Reports the result of the GARRADEX login as its connection status, with the reason
+        /// shown to the agent when it failed.
+        /// </summary>
+        private void HandleGARRADEXOutcomeStatus(GARRADEXOutcome outcome)
+        {
+            gpSystem = _garradexComms.gpSystem;
+            _connectionStatusManager.GARRADEXConnectionStatusChanged(outcome.success
+                ? GARRADEXConnectionStatus.Initialised
+                : GARRADEXConnectionStatus.InitialisationFailed);
+            if (!outcome.success)
+            {
+                // Queued after the status handler's own update, which clears the message.
+                dispatcherQueue.TryEnqueue(() => ErrorMessageGARRADEX = outcome.extraExplanationForUser);
             }
         }
 
@@ -192,21 +215,6 @@ namespace ZalsaTor.ViewModels
         public async Task AnswerCallAsync()
         {
             await _callService.AnswerCall();
-        }
-
-        private async void OnActionRequested(object parameter)
-        {
-            await HandleActionAsync(parameter);
-        }
-
-        private async void OnOptionSelected(object parameter)
-        {
-            await HandleOptionSelectedAsync(parameter);
-        }
-
-        private async void OnItemInvoked(object parameter)
-        {
-            await HandleItemInvokedAsync(parameter);
         }
 
         private async Task ProcessCommand()

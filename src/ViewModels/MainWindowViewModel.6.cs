@@ -16,6 +16,8 @@ namespace ZalsaTor.ViewModels
     public partial class MainWindowViewModel : INotifyPropertyChanged
         , IDisposable
     {
+        private int logoutRequestedByUser;
+
         private async Task LogoutInternal(bool user)
         {
             // Capture the current error before Logout runs, so it can be restored afterwards for a
@@ -40,9 +42,9 @@ namespace ZalsaTor.ViewModels
                 List<Queue> queuesChanged = new List<Queue>();
                 foreach (Channel channel in this._pendingChannels)
                 {
-                    // Channels and queues are matched by name, so a name missing on either side is
-                    // skipped and nothing is sent for it.
-                    Channel final = this.Agent.myChannels.FirstOrDefault<Channel>((Func<Channel, bool>)(e => e.name == channel.name));
+                    // Channels are matched by id and queues by name, so one missing on either side
+                    // is skipped and nothing is sent for it.
+                    Channel final = this.Agent.myChannels.FirstOrDefault<Channel>((Func<Channel, bool>)(e => e.id == channel.id));
                     if (final != null && final.available != channel.available)
                         channelChanged = true;
                     if (final?.queues != null && channel.queues != null)
@@ -157,7 +159,7 @@ namespace ZalsaTor.ViewModels
                 await this._contactMethodService.SetContactMethodNumberAsync(contactMethod, phone_Number);
                 // The number is confirmed locally only after the API call succeeds; on failure the
                 // agent's ContactMethod keeps its old value.
-                this.SetContactMethodStatusConfirmed(contactMethod, phone_Number);
+                this.SetContactMethodNumber(contactMethod, phone_Number);
                 this.Agent.ContactMethod = contactMethod;
             }
             catch (Exception ex)
@@ -192,15 +194,15 @@ namespace ZalsaTor.ViewModels
 
         private async Task ShutdownAsync(bool exit)
         {
-            this.ConnectionStatus = ZalsaTorResources.ShutdownGARRADEXTitle;
+            this.ConnectionStatus = Strings.MainWindow.ShutdownGARRADEXTitle;
             // Steps run in order and none is guarded, so an exception stops the rest and
             // IsConnected stays true.
-            await this.ShutdownGARRADEX(ZalsaTorResources.ErrorHandlerTitle);
+            await this.ShutdownGARRADEX(Strings.MainWindow.ErrorHandlerTitle);
             await this._webSocketService.DisconnectAsync(exit);
             this._authenticationService.Disconnect();
             await this._callService.StopService();
             this.IsConnected = false;
-            this.ConnectionStatus = ZalsaTorResources.ShutdownGARRADEXCompleteTitle;
+            this.ConnectionStatus = Strings.MainWindow.ShutdownGARRADEXCompleteTitle;
             if (exit)
             {
                 this.LoginTime = new DateTime?();

@@ -8,10 +8,8 @@ namespace ZalsaTor.ViewModels;
 
 public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 {
-    private async void ExecuteCommand(object parameter)
-    {
-        await this.ExecuteCommandAsync(parameter);
-    }
+    private int _reconnectState;
+    private bool _startingService;
 
     /// <summary>
     /// Unregisters from stats, clears local session state, then signs out of each remote service in
@@ -37,8 +35,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             logger.Warn("Failed to unregister with server");
         }
 
-        this.UpdateStatusMessage(null);
-        this.SetSessionState(SessionState.None);
+        this.ClearSessionContactMethodOverride();
         // Cancelled before the reconnect flag is reset so an in-flight operation cannot restart a
         // reconnect after logout.
         this.CancelPendingOperations();
@@ -98,7 +95,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     /// </summary>
     private async Task toggleStartUpService()
     {
-        if (this.Agent?.ContactMethod == ContactMethod.WEB_RTC)
+        if (this.Agent?.ContactMethod == Enums.ContactMethod.WEB_RTC)
         {
             // The _startingService flag blocks a second start while an earlier one is still
             // awaiting; finally always clears it, even when start fails.
@@ -110,7 +107,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
                 this._callService.AutoAnswerIncomingCalls = this.Agent?.AutoAnswer ?? false;
                 try
                 {
-                    bool flag = await this.GetStartupFlagAsync();
+                    bool flag = await this.PerformCallCapabilitiesSetup();
                     await this._callService.StartService(flag);
                 }
                 catch (Exception ex)
@@ -135,6 +132,17 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
                 MainWindowViewModel.logger.Error(l.ls(599722104) + ex.Message, ex);
             }
         }
+    }
+
+    /// <summary>
+    /// Stops the work that runs in the background for the session: the history polling and a
+    /// login waiting for a contact-method choice.
+    /// </summary>
+    private void CancelPendingOperations()
+    {
+        this._presenceCts.Cancel();
+        this._startupLoginCts?.Cancel();
+        this._loginContactMethodCountdownCts?.Cancel();
     }
 
     private async Task MuteMicrophone()
