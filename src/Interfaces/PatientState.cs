@@ -6,5 +6,9 @@ namespace ZalsaTor.Interfaces;
 public enum PatientState
 {
     Alive,
-    Deceased
+    Deceased,
+    /// <summary>
+    /// Registered and not deceased, as EMIS reports a living patient.
+    /// </summary>
+    Current
 }
