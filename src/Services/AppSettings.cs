@@ -73,6 +73,11 @@ namespace ZalsaTor.Services
         public static int TppReceiveTimeoutMillis => 45_000;
 
         /// <summary>
+        /// Host of the TPP service that TPPSocket connects to, unless the "TppHost" setting names one.
+        /// </summary>
+        public static string TppHost => "Unknown";
+
+        /// <summary>
         /// Agent type reported by the client.
         /// </summary>
         public static string AgentType => m.msg("apiLeg.settings.AgentType");
@@ -185,6 +190,7 @@ namespace ZalsaTor.Services
         public const string KeyEmisNum = "EmisTestNumber";
         public const string KeyTppNum = "TppTestNumber";
         public const string KeyDevNum = "DevTestNumber";
+        public const string KeyTppHost = "TppHost";
 
         /// <summary>
         /// Used when the settings file does not name them.

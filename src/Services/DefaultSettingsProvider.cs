@@ -325,6 +325,8 @@ namespace ZalsaTor.Services
             set => throw new NotSupportedException("This setting is read-only in this build");
         }
 
+        public string TppHost => GetValue(AppSettings.KeyTppHost) as string ?? AppSettings.TppHost;
+
         public bool IsHttps
         {
             // Always true, whatever the config holds.

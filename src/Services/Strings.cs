@@ -141,4 +141,42 @@ public static class Strings
         public const string Busy = "Teams: Busy";
         public const string DND = "Teams: DND";
     }
+
+    // GP-system link (EmisComms, TPPComms)
+    public const string EMIS = "EMIS";
+    public const string EmisOrgTokenKey = "EmisOrgToken";
+    public const string GP = "GP: ";
+    public const string PatientDeceased = "Patient is deceased, DBID: ";
+    public const string GetMatchedPatient = "GetMatchedPatient retcode: ";
+    public const string MatchedPatients = ", matched patients: ";
+    public const string AwaitingAPIGetPAtientAppointment = "Awaiting GetPatientAppointments";
+    public const string RetCodeFromGetPatientApp = "retcode from GetPatientAppointments: ";
+    public const string frmEmisRetCodeFromGetPatientApp = ", appointments: ";
+    public const string GetPatientAppointsFailed = "GetPatientAppointments failed: ";
+    public const string WarningFormatException = "Could not convert `";
+    public const string cannotConvert = " to an int";
+
+    /// <summary>
+    /// Stand-ins for the hidden one-letter strings: each hands back its own key.
+    /// </summary>
+    public static string a => nameof(a);
+    public static string b => nameof(b);
+    public static string c => nameof(c);
+    public static string d => nameof(d);
+    public static string e => nameof(e);
+    public static string f => nameof(f);
+    public static string g => nameof(g);
+    public static string h => nameof(h);
+    public static string i => nameof(i);
+    public static string j => nameof(j);
+    public static string k => nameof(k);
+    public static string l => nameof(l);
+    public static string m => nameof(m);
+    public static string n => nameof(n);
+    public static string o => nameof(o);
+    public static string p => nameof(p);
+    public static string q => nameof(q);
+    public static string r => nameof(r);
+    public static string s => nameof(s);
+    public static string y => nameof(y);
 }

@@ -5,6 +5,8 @@ namespace ZalsaTor.Services.TPPCommunications;
 
 public class DefaultTPPSocketProvider : ITPPSocketProvider
 {
+    private readonly string _host = new DefaultSettingsProvider().TppHost;
+
     /// <summary>
     /// Ensures the message ends with exactly one platform newline before handing it to TPPSocket,
     /// which needs line-terminated messages.
@@ -18,6 +20,6 @@ public class DefaultTPPSocketProvider : ITPPSocketProvider
             message += Environment.NewLine;
         }
 
-        return TPPSocket.TPPConnect(message, receiveTimeout);
+        return TPPSocket.TPPConnect(message, receiveTimeout, _host);
     }
 }

@@ -12,7 +12,7 @@ namespace ZalsaTor.Services.TPPCommunications
         /// or "SocketException" on failure. Callers must tell a reply from these codes by comparing
         /// the returned string.
         /// </summary>
-        public static string TPPConnect(string message, int _ReceiveTimeout)
+        public static string TPPConnect(string message, int _ReceiveTimeout, string host)
         {
             byte[] bytes;
             TcpClient tcpClient;
@@ -25,7 +25,7 @@ namespace ZalsaTor.Services.TPPCommunications
             str1 = string.Empty;
             try
             {
-                tcpClient = new TcpClient("Unknown", 40700);
+                tcpClient = new TcpClient(host, 40700);
                 try
                 {
                     // ASCII encoding turns any non-ASCII character in the message into '?', so
