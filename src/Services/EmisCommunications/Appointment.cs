@@ -1,5 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
+using ZalsaTor.Services.GARRADEXCommunicationsBase;
 
 namespace ZalsaTor.Services.EmisCommunications
 {

@@ -67,6 +67,77 @@ namespace ZalsaTor.Services.EmisCommunications
             return tcs.Task;
         }
 
+        // Each tuple holds the out values of the matching call on the COM object, in order; the
+        // last two are always its error and its outcome code.
+        public Task<(dynamic? InitializeWithID, dynamic? GpDetails, dynamic? GetSiteLogoUrl, dynamic? GetSessionParameter, dynamic? GetSiteDetails, dynamic? GetRecentlyAccessedPatientSummaryCodedDataByIDPersistSessionData, string patientIdResult)> InitializeWithIDAsync(int applicationType, string environmentEndpoint, string uci, string volumeGroup, string databaseName, string supplierID)
+        {
+            return Invoke<(dynamic?, dynamic?, dynamic?, dynamic?, dynamic?, dynamic?, string)>(() =>
+            {
+                _pac!.InitializeWithID(applicationType, environmentEndpoint, uci, volumeGroup, databaseName, supplierID,
+                    out var cdb, out var productName, out var version, out var loginID, out var error, out var outcome, out var sessionID);
+                return (cdb, productName, version, loginID, error, outcome, sessionID?.ToString() ?? string.Empty);
+            });
+        }
+
+        public Task<(int PatientID, dynamic? PinData, dynamic? GetCurrentPatientParamData)> GetCurrentPatientIdAsync(string sessionID)
+        {
+            return Invoke<(int, dynamic?, dynamic?)>(() =>
+            {
+                _pac!.GetCurrentPatientID(sessionID, out var patientId, out var error, out var outcome);
+                return (patientId, error, outcome);
+            });
+        }
+
+        public Task<(dynamic? GetPatientParam, dynamic? PinData, dynamic? PatientDemosData)> GetPatientDemographicsAsync(string sessionID, int patientId)
+        {
+            return Invoke<(dynamic?, dynamic?, dynamic?)>(() =>
+            {
+                _pac!.GetPatientDemographics(sessionID, patientId, out var demographicRecord, out var error, out var outcome);
+                return (demographicRecord, error, outcome);
+            });
+        }
+
+        public Task<(dynamic? GetMatchPatients, dynamic? PinData, dynamic? MatchPatientData)> GetMatchedPatientAsync(string sessionID, string searchString)
+        {
+            return Invoke<(dynamic?, dynamic?, dynamic?)>(() =>
+            {
+                _pac!.GetMatchedPatient(sessionID, searchString, out var matches, out var error, out var outcome);
+                return (matches, error, outcome);
+            });
+        }
+
+        public Task<(dynamic? SwapPatientData, dynamic? GetSiteDetailsData)> SwapPatientAsync(string sessionID, int patientID)
+        {
+            return Invoke<(dynamic?, dynamic?)>(() =>
+            {
+                _pac!.SwapPatient(sessionID, patientID, out var error, out var outcome);
+                return (error, outcome);
+            });
+        }
+
+        public Task<(dynamic? PatientAppointments, dynamic? PinData, dynamic? GetCurrentPatient)> GetPatientAppointmentsAsync(string sessionId, string patientId, string startDate, string endDate)
+        {
+            return Invoke<(dynamic?, dynamic?, dynamic?)>(() =>
+            {
+                _pac!.GetPatientAppointments(sessionId, patientId, startDate, endDate, out var appointments, out var error, out var outcome);
+                return (appointments, error, outcome);
+            });
+        }
+
+        public Task<(dynamic? GetPatientParam, dynamic? PinData, dynamic? PatientRecordData)> GetPatientCodedRecordAsync(string sessionID, int patientId)
+        {
+            return Invoke<(dynamic?, dynamic?, dynamic?)>(() =>
+            {
+                _pac!.GetMedicalRecord(sessionID, patientId, out var medicalRecord, out var error, out var outcome);
+                return (medicalRecord, error, outcome);
+            });
+        }
+
+        public Task<(dynamic? ReleaseSessionData, dynamic? LogoutData)> LogoutAsync()
+        {
+            return Invoke(PerformLogout);
+        }
+
         public void Dispose()
         {
             _queue.CompleteAdding();

@@ -1,4 +1,5 @@
 #if WINDOWS
+using ZalsaTor.Services.GARRADEXCommunicationsBase;
 namespace ZalsaTor.Services.EmisCommunications
 {
     [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute()]

@@ -1,6 +1,5 @@
 using ZalsaTor.Interfaces;
 using ZalsaTor.Models.Data;
-using ZalsaTor.Models.Hl7Tables;
 using ZalsaTor.Models.Responses;
 using ZalsaTor.Services.GARRADEXCommunicationsBase;
 using Newtonsoft.Json;
@@ -11,11 +10,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Windows.Storage;
-using Event = ZalsaTor.Models.Hl7Tables.Event;
-using CodedRecord = ZalsaTor.Models.Data.CodedRecord;
-using EventType = ZalsaTor.Models.Data.EventType;
 using GARRADEXOutcome = ZalsaTor.Services.GARRADEXCommunicationsBase.GARRADEXOutcome;
-using Person = ZalsaTor.Models.Data.Person;
 
 namespace ZalsaTor.Services.EmisCommunications;
 
@@ -55,7 +50,7 @@ public class EmisComms : GARRADEXComms, INHSComms
         DetailsAPIRequest = Constants.EmisDetails;
     }
 
-    private static readonly NLog.ILogger _logger = ZalsaTor.Logger.GenLogger;
+    private static readonly NLog.ILogger _logger = Logger.GenLogger;
 
     // just Emis comms app ID since we dont get one from the messages
     private const int AcitApiId = 2;
@@ -617,7 +612,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (evt.AuthorID != null)
                             {
-                                event0.AuthorID = new IdentificationCode
+                                event0.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = evt.AuthorID.DBID,
                                     RefID = evt.AuthorID.RefID,
@@ -699,7 +694,7 @@ public class EmisComms : GARRADEXComms, INHSComms
                             };
                             if (consult.UserID != null)
                             {
-                                addCons.UserID = new IdentificationCode
+                                addCons.UserID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = consult.UserID.DBID,
                                     RefID = consult.UserID.RefID,
@@ -709,7 +704,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (consult.LocationID != null)
                             {
-                                addCons.LocationID = new IdentificationCode
+                                addCons.LocationID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = consult.LocationID.DBID,
                                     RefID = consult.LocationID.RefID,
@@ -719,7 +714,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (consult.LocationTypeID != null)
                             {
-                                addCons.LocationTypeID = new IdentificationCode
+                                addCons.LocationTypeID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = consult.LocationTypeID.DBID,
                                     RefID = consult.LocationTypeID.RefID,
@@ -758,7 +753,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                                     if (element.Header != null)
                                     {
-                                        elementToAdd.Header = new ConsultationHeader
+                                        elementToAdd.Header = new Services.GARRADEXCommunicationsBase.ConsultationHeader
                                         {
                                             Term = element.Header.Term
                                         };
@@ -844,7 +839,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
             if (dairy.AuthorID != null)
             {
-                dairi.AuthorID = new IdentificationCode
+                dairi.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                 {
                     DBID = dairy.AuthorID.DBID,
                     RefID = dairy.AuthorID.RefID,
@@ -970,7 +965,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
             if (location.LocationTypeID != null)
             {
-                loc.LocationTypeID = new IdentificationCode
+                loc.LocationTypeID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                 {
                     DBID = location.LocationTypeID.DBID,
                     RefID = location.LocationTypeID.RefID,
@@ -1044,7 +1039,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         if (evt.AuthorID != null)
         {
-            event0.AuthorID = new IdentificationCode
+            event0.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
             {
                 DBID = evt.AuthorID.DBID,
                 RefID = evt.AuthorID.RefID,

@@ -2,7 +2,6 @@ using AdysTech.CredentialManager;
 using ZalsaTor.Interfaces;
 using ZalsaTor.Models.Data;
 using ZalsaTor.Models.Responses;
-using ZalsaTor.Resources;
 using ZalsaTor.Services.GARRADEXCommunicationsBase;
 using NLog;
 using Newtonsoft.Json;
