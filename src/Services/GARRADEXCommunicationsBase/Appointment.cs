@@ -215,9 +215,22 @@ namespace ZalsaTor.Services.GARRADEXCommunicationsBase
         }
     }
 
+    /// <summary>
+    /// How App reaches the GP system: Dispatch hands out one INHSComms for all the systems named.
+    /// </summary>
+    public enum GARRADEXCommChannel
+    {
+        Dispatch
+    }
+
     public abstract class CommsFactory
     {
         public abstract INHSComms GetGARRADEXComms(string GARRADEXProvider);
+
+        public INHSComms Create(GARRADEXCommChannel channel, IEnumerable<string> GARRADEXProviders)
+        {
+            return new GARRADEXDispatch(GARRADEXProviders.Select(GetGARRADEXComms).ToList());
+        }
     }
 
     public class ConcreteCommsFactory : CommsFactory
