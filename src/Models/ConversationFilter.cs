@@ -18,7 +18,7 @@ namespace ZalsaTor.Models
         /// Groups messages by ConversationId in input order; the last message in the list wins, so
         /// callers must pass messages oldest first.
         /// </summary>
-        public List<ConversationMessage> ConversationList(List<Services.SipSorcery.WebRtcService.Message> messages)
+        public List<ConversationMessage> ConversationList(List<Message> messages)
         {
             if (messages == null || messages.Count == 0)
             {
