@@ -12,6 +12,7 @@ namespace ZalsaTor.Models
         private string? _title;
         private string? _dateOfBirth;
         private string? _status;
+        private string? _phoneNumber;
         private string? _firstNames;
         private string? _familyName;
         private bool _isLoadingPatient;
@@ -42,6 +43,15 @@ namespace ZalsaTor.Models
         {
             get => _status;
             set => _status = value;
+        }
+
+        /// <summary>
+        /// The number the patient was matched with.
+        /// </summary>
+        public string? PhoneNumber
+        {
+            get => _phoneNumber;
+            set => _phoneNumber = value;
         }
 
         /// <summary>

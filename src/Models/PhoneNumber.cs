@@ -8,6 +8,11 @@ namespace ZalsaTor.Models
     /// </summary>
     public class PhoneNumber : INotifyPropertyChanged
     {
+        /// <summary>
+        /// The region a number without a country code is read in: libphonenumber's code for the UK.
+        /// </summary>
+        public const string UK_Alpha3 = "GB";
+
         private string? _label;
         private ParsedPhoneNumber? _number;
 

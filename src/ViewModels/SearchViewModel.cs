@@ -40,9 +40,11 @@ public class SearchViewModel : INotifyPropertyChanged
                 _isLoading = value;
                 NotifyIsLoadingChanged();
                 OnPropertyChanged(nameof(IsLoading));
+                OnPropertyChanged(nameof(IsNotLoading));
             }
         }
     }
+    public bool IsNotLoading => !IsLoading;
     public event EventHandler<bool>? IsLoadingChanged;
 
     private void NotifyIsLoadingChanged()
@@ -89,7 +91,7 @@ public class SearchViewModel : INotifyPropertyChanged
 
         // A successful call can still report ID 0, meaning no patient is selected, so demographics
         // are never requested for 0.
-        if (currentPatientIDResult.garradexData.currentPatientId == 0)
+        if (currentPatientIDResult.garradexData.currentPatientId == "0")
         {
             patient.IsLoadingPatient = false;
             _parentViewModel.ErrorMessageGARRADEX = "GARRADEX records using the record have currently indicated that they don't have a patient selected, either close records or log out from the system and try again.";
@@ -234,6 +236,7 @@ public class SearchViewModel : INotifyPropertyChanged
                         FamilyName = patient.FamilyName,
                         DateOfBirth = patient.DateOfBirth,
                         Status = patient.Status.ToString(),
+                        PhoneNumber = Number,
                     });
                 }
             }

@@ -1,4 +1,3 @@
-using ZalsaTor.Library;
 using ZalsaTor.Models;
 using ZalsaTor.ViewModels;
 using Microsoft.UI.Dispatching;
@@ -48,13 +47,13 @@ public sealed partial class SearchPage : Page
 
     private async void MainViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
-        // Only TotalPatients changes drive a refresh; other main view model properties are
+        // Only Call changes drive a refresh; other main view model properties are
         // ignored.
-        if (e.PropertyName == nameof(this.MainViewModel.TotalPatients))
+        if (e.PropertyName == nameof(this.MainViewModel.Call))
         {
-            // Lets the bindings on RstPatientsVisibility re-evaluate, since that property depends
+            // Lets the bindings on SearchSectionVisibility re-evaluate, since that property depends
             // on state held by the main view model.
-            this.ViewModel.OnPropertyChanged(nameof(ZalsaTor.ViewModels.SearchViewModel.RstPatientsVisibility));
+            this.ViewModel.OnPropertyChanged(nameof(ZalsaTor.ViewModels.SearchViewModel.SearchSectionVisibility));
 
             if (this.MainViewModel.Call != null)
             {
