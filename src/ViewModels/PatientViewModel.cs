@@ -100,6 +100,7 @@ public class PatientViewModel : INotifyPropertyChanged
                         break;
                 }
                 OnPropertyChanged(nameof(ActiveSegment));
+                OnPropertyChanged(nameof(ActiveSegmentIndex));
                 OnPropertyChanged(nameof(ContentArea1));
                 OnPropertyChanged(nameof(ContentArea2));
             }
@@ -115,12 +116,28 @@ public class PatientViewModel : INotifyPropertyChanged
             {
                 _journalSegment = value;
                 OnPropertyChanged(nameof(JournalSegment));
+                OnPropertyChanged(nameof(JournalSegmentIndex));
                 OnPropertyChanged(nameof(RemindersNoResultsVisibility));
                 OnPropertyChanged(nameof(AllergiesNoResultsVisibility));
                 OnPropertyChanged(nameof(AllegeriesAlertVisibility));
                 OnPropertyChanged(nameof(ReferralsNoResultsVisibility));
             }
         }
+    }
+
+    /// <summary>
+    /// The segments as the index of the page's tabs, which follow the order of their enums.
+    /// </summary>
+    public int ActiveSegmentIndex
+    {
+        get => (int)ActiveSegment;
+        set => ActiveSegment = (PatientSegment)value;
+    }
+
+    public int JournalSegmentIndex
+    {
+        get => (int)JournalSegment;
+        set => JournalSegment = (JournalSegment)value;
     }
 
     public Queue? SelectedQueue
@@ -696,8 +713,8 @@ public class PatientViewModel : INotifyPropertyChanged
                     return;
                 }
 
-                var appointments = result.garradexData.patientAppointments.Appointments
-                    .Select(a => a with { HolderDetails = a.HolderDetails.Where(h => h.Relationship == "Main" || h.Relationship == "Shared").ToList() });
+                // Each slot keeps the holders the GP system lists for it.
+                var appointments = result.garradexData.patientAppointments.Appointments;
                 // A new collection is assigned before filling, so a non-null Appointments marks
                 // the data as loaded and LoadAppointmentsIfNeeded will not fetch it again.
                 ParentViewModel.Patient.Appointments = new System.Collections.ObjectModel.ObservableCollection<Appointment>();

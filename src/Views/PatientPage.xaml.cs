@@ -94,8 +94,8 @@ namespace ZalsaTor.Views
 
         private async void OnLoaded59(object sender, RoutedEventArgs e)
         {
-            string SelectedQueue = ViewModel.SelectedQueue;
-            string SelectedPhoneNumber = ViewModel.SelectedPhoneNumber;
+            var SelectedQueue = ViewModel.SelectedQueue;
+            var SelectedPhoneNumber = ViewModel.SelectedPhoneNumber;
 
             await ViewModel.MakeCall();
         }
