@@ -289,7 +289,7 @@ public class HistoryViewModel : INotifyPropertyChanged
         // Get selected filters
         List<string> selectedFilters = RecentFilters
             .Where(item => item.IsSelected)
-            .Select(item => item.Name)
+            .Select(item => item.Title)
             .ToList();
 
         // If no filters are selected, show all calls
@@ -341,7 +341,7 @@ public class HistoryViewModel : INotifyPropertyChanged
 
         // Filter the callHistory collection based on allowedCallOutcomes
         List<CallHistoryItem> filteredCallHistory = ParentViewModel.Agent.callHistory
-            .Where(item => allowedCallOutcomes.Contains(item.callInfo.callOutcome))
+            .Where(item => allowedCallOutcomes.Contains(item.outcome))
             .ToList();
 
         // Update the LocalCallHistory with the filtered results
