@@ -112,6 +112,7 @@ public class SearchViewModel : INotifyPropertyChanged
         var patient2 = new PatientModel
         {
             Id = patientRecord.DBID,
+            DateOfBirth = patientRecord.DateOfBirth,
             FirstNames = patientRecord.FirstNames,
             LastName = patientRecord.FamilyName,
             Address = new Address
