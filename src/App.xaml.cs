@@ -8,6 +8,7 @@ namespace ZalsaTor {
     using ZalsaTor.Services;
     using ZalsaTor.Services.ConnectionStatus;
     using ZalsaTor.ViewModels;
+    using GARRADEXCommunicationsBase = ZalsaTor.Services.GARRADEXCommunicationsBase;
     public partial class App : global::Microsoft.UI.Xaml.Application {
         /// <summary>
         /// Runs before InitializeComponent, so a second launch hands off its activation and exits
@@ -96,6 +97,14 @@ namespace ZalsaTor {
 
             // Build the service provider
             _serviceProvider = serviceCollection.BuildServiceProvider();
+        }
+
+        /// <summary>
+        /// The GP systems the app can reach; the connection details that arrive after login pick
+        /// the surgery's one.
+        /// </summary>
+        private static IEnumerable<string> CreateDefaultConfiguration() {
+            return new[] { "EMIS", "TPP" };
         }
 
         public T GetService<T>() where T : class {

@@ -8,7 +8,9 @@ using ZalsaTor.Enums;
 using ZalsaTor.Models;
 using ZalsaTor.Models.Data;
 using ZalsaTor.Models.Responses;
-using ZalsaTor.Services.Strings;
+using static ZalsaTor.Services.Strings;
+using static ZalsaTor.Services.Strings.WebRtc;
+using static ZalsaTor.Services.Strings.MainWindow;
 using ZalsaTor.ViewModels;
 using ZalsaTor.Views;
 using Microsoft.UI;
@@ -19,6 +21,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using WinRT.Interop;
 using Application = Microsoft.UI.Xaml.Application;
+using TextBlock = Microsoft.UI.Xaml.Controls.TextBlock;
 
 namespace ZalsaTor;
 
@@ -179,7 +182,7 @@ public sealed partial class MainWindow
                 if (!ViewModel.Call.outBoundCall && _preCallPage == PageType.Patient || !ViewModel.Call.outBoundCall && _preCallPage == PageType.History)
                     activeTargetHeight = (int)(262 * scale);
 
-                // The first argument is passed where UpdateLayout expects a width.
+                // targetLogicalHeight holds the 820 unit width of the page frame.
                 UpdateLayout(targetLogicalHeight, activeTargetHeight);
             }
             else
@@ -199,8 +202,7 @@ public sealed partial class MainWindow
                     var resizeHeight = (int)(820 * scale);
                     baseHeight = Math.Max(persistedHeight, Math.Min(baseHeight, persistedHeightQueueView));
                     resizeHeight = Math.Max(targetLogicalHeightQueueView, Math.Min(resizeHeight, logicalMax));
-                    // The argument order is reversed here compared with the other UpdateLayout
-                    // calls in this handler.
+                    // resizeHeight holds the 820 unit width, baseHeight the height.
                     UpdateLayout(resizeHeight, baseHeight);
                 }
             }
@@ -353,7 +355,7 @@ public sealed partial class MainWindow
 
         var okButton = new Button
         {
-            Content = OkButton,
+            Content = OK,
             HorizontalAlignment = HorizontalAlignment.Right,
             FontSize = 16,
             FontFamily = (FontFamily)Application.Current.Resources[Font.OpenSansSemibold],
@@ -401,7 +403,7 @@ public sealed partial class MainWindow
         // Prefer an explicit display ID when available; otherwise use the client ID.
         var name = info.DisplayId != null ? WebRtc.SessionWithDisplayId(info.DisplayId.Value) : info.ClientId;
         return info.Preferred
-            ? WebRtc.SessionWithState(name, Selected)
+            ? WebRtc.SessionWithState(name, PreferredSuffix)
             : name;
     }
 
@@ -419,13 +421,13 @@ public sealed partial class MainWindow
         // spaced form of the name.
         var agentDisplay = preferred?.AgentType switch
         {
-            CallFlow => Browser,
+            CallFlow => WebBrowser,
             CallFlowClient => CallFlowClient,
             null or "" => Unknown,
             _ => ToCamelCase(preferred!.AgentType!)
         };
 
-        var selectedText = preferred?.Preferred == true ? Default : NotDefault;
+        var selectedText = preferred?.Preferred == true ? Preferred : NotPreferred;
         return WebRtc.SessionWithState(agentDisplay, selectedText);
     }
 
@@ -642,7 +644,7 @@ public sealed partial class MainWindow
                  {
                      Content = numberInput,
                      PrimaryButtonText = SaveChanges,
-                     CloseButtonText = ButtonCancel,
+                     CloseButtonText = Cancel,
                      DefaultButton = ContentDialogButton.Primary,
                      XamlRoot = Content.XamlRoot
                  };
@@ -699,10 +701,10 @@ private async void OnWindowClosing(AppWindow sender, AppWindowClosingEventArgs a
 
     var dialog = new ContentDialog
     {
-        Title = RegistrationWarning,
-        Content = WarningMessage,
-        PrimaryButtonText = ConfirmDialog,
-        CloseButtonText = ButtonCancel,
+        Title = CloseConfirmationTitle,
+        Content = CloseConfirmationMessage,
+        PrimaryButtonText = Yes,
+        CloseButtonText = Cancel,
         XamlRoot = this.Content.XamlRoot
     };
 

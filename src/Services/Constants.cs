@@ -16,4 +16,10 @@ public static class Constants
     public const string DateFormat = "dd/MM/yyyy";
 
     public const string ovfd = " overflows an int";
+
+    /// <summary>
+    /// Start of the Windows credential name under which the login is remembered; the Windows user
+    /// name follows it.
+    /// </summary>
+    public const string CredentialTargetBase = "ZalsaTor:";
 }

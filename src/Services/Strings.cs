@@ -70,6 +70,16 @@ public static class Strings
         public const string ShutdownGARRADEXTitle = "Shutting down...";
         public const string ErrorHandlerTitle = "Shutting down after an error";
         public const string ShutdownGARRADEXCompleteTitle = "Shut down";
+        public const string EnterFullPhoneNumber = "Enter the full phone number";
+        public const string SaveChanges = "Save changes";
+        /// <summary>
+        /// Region the full-number dialog parses numbers in.
+        /// </summary>
+        public const string USA = "US";
+        /// <summary>
+        /// Key of the status menu item style in App.xaml.
+        /// </summary>
+        public const string StatusFlyoutItem = "StatusFlyoutItem";
     }
     public static class WebRtc
     {
@@ -82,6 +92,18 @@ public static class Strings
         public const string Session = "WebRTC session";
         public const string Preferred = "Preferred";
         public const string NotPreferred = "Not preferred";
+        public const string SelectionGroupName = "WebRtcPreference";
+        public const string ShortHold = "Short Hold";
+        public const string AgentHardphonePreference = "Where should calls ring?";
+        public const string AgentHardphonePreferenceText = "Another session can take your calls. Choose it, or put it on a short hold and take calls here.";
+        /// <summary>
+        /// Agent types of the other WebRTC clients, in the order they are preferred.
+        /// </summary>
+        public const string CallFlow = "CallFlow";
+        public const string CallFlowClient = "CallFlowClient";
+        public const string TelephonyInterfaceClient = "TelephonyInterfaceClient";
+        public const string PresenceClient = "PresenceClient";
+        public const string TelephonyClient = "TelephonyClient";
         public const string Unknown = "Unknown";
         public const string Active = "Active";
         public const string PreferredSuffix = "preferred";

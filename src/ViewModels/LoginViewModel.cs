@@ -118,9 +118,9 @@ namespace ZalsaTor.ViewModels
         private void Vm_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             // Check if the event is triggered by a property change
-            if (e.PropertyName == "MainConnectionStatus")
+            if (e.PropertyName == nameof(MainWindowViewModel.horizonConnected))
             {
-                // Every "MainConnectionStatus" change that comes with horizonConnected set to true
+                // Every horizonConnected change that comes with horizonConnected set to true
                 // starts another clinical system login, not just the first one.
                 if(ParentViewModel.horizonConnected == true)
                 {
@@ -135,7 +135,7 @@ namespace ZalsaTor.ViewModels
             }
             // The loading state ends whenever the GP connection status settles as either true or
             // false. While gpConnected is null, loading stays on.
-            if (e.PropertyName == "GpConnectionStatus")
+            if (e.PropertyName == nameof(MainWindowViewModel.gpConnected))
             {
                 if(ParentViewModel.gpConnected == false)
                 {
@@ -226,7 +226,7 @@ namespace ZalsaTor.ViewModels
 
         private void ExecuteRetry(object? parameter)
         {
-            // Loading is cleared again by the next "GpConnectionStatus" change.
+            // Loading is cleared again by the next gpConnected change.
             IsLoading = true;
             LoginToGARRADEX();
         }

@@ -90,6 +90,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
                 OnPropertyChanged(nameof(AgentStatusVisibility));
                 OnPropertyChanged(nameof(IsAgentAvailable));
                 OnPropertyChanged(nameof(ChannelVisibility));
+                OnPropertyChanged(nameof(horizonConnectionColor));
             }
         }
     }
@@ -170,6 +171,11 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             if (SetProperty(ref _currentPage, value, nameof(CurrentPage)))
             {
                 // Notify when properties dependent on CurrentPage change
+                OnPropertyChanged(nameof(SearchIconSource));
+                OnPropertyChanged(nameof(PatientIconSource));
+                OnPropertyChanged(nameof(CallHistoryIconSource));
+                OnPropertyChanged(nameof(SearchButtonEnabled));
+                OnPropertyChanged(nameof(PatientButtonEnabled));
             }
         }
     }

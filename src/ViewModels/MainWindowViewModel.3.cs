@@ -12,6 +12,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Windows.Graphics;
 using Windows.UI;
@@ -311,7 +312,7 @@ namespace ZalsaTor.ViewModels
                             "Please enter a full phone number.");
 
                     ParsedPhoneNumber parsedNumber =
-                        new ParsedPhoneNumber(LoginContactMethodFullNumber, "DEFAULT_REGION");
+                        new ParsedPhoneNumber(LoginContactMethodFullNumber);
 
                     if (!parsedNumber.IsValid)
                         throw new InvalidOperationException(
@@ -729,6 +730,11 @@ namespace ZalsaTor.ViewModels
 
                 _webSocketCommander.SendMessageAsync(statsData, false);
 
+                // The call history is asked for now and every two minutes while the session lasts.
+                _presenceCts.Cancel();
+                _presenceCts = new CancellationTokenSource();
+                _ = RunHistoryAsync();
+
 
             }
 
@@ -846,6 +852,7 @@ namespace ZalsaTor.ViewModels
             dispatcherQueue?.TryEnqueue(() =>
             {
                 ApplyLiveStatsContactMethod(live);
+                _ = toggleStartUpService();
                 ApplyAgentLiveState(live.status, live.channelAvailability, live.call, live.outbound);
             });
         }

@@ -396,14 +396,16 @@ namespace ZalsaTor.ViewModels
                 else if (_call?.CallState == ZalsaTor.Enums.CallState.Closing)
                 {
                     // Closing ends the local call timer first, then copies the wrap-up limit,
-                    // elapsed time and extension from the call, then calls EndCurrentCallAsync. The
-                    // wrap-up display is then refreshed from those copied values.
+                    // elapsed time and extension from the call, starts the wrap-up countdown, then
+                    // calls EndCurrentCallAsync. The wrap-up display is then refreshed from those
+                    // copied values.
                     OnCallEnded();
                     // Null wrap-up values from the call count as 0, so the wrap-up timer starts
                     // from zero rather than failing.
                     _wrapupTime = _call.wrapupTimeLimit ?? 0;
                     _wrapupTimeElapsed = _call.wrapupTime ?? 0;
                     _wrapupExtension = _call.wrapupTimeExtension ?? 0;
+                    StartCountdown();
                     // EndCurrentCallAsync runs on every transition to Closing, including calls ended
                     // from the other side, so the local end-of-call handling is never skipped.
                     EndCurrentCallAsync();
@@ -501,6 +503,8 @@ namespace ZalsaTor.ViewModels
                 OnPropertyChanged(nameof(SearchButtonEnabled));
                 OnPropertyChanged(nameof(PatientButtonEnabled));
                 OnPropertyChanged(nameof(RecentsButtonEnabled));
+                OnPropertyChanged(nameof(WrapupVisibility));
+                OnPropertyChanged(nameof(SecondClassificationVisibility));
             }
             else if (e.PropertyName == nameof(AgentModel.ContactMethod))
             {
@@ -515,8 +519,11 @@ namespace ZalsaTor.ViewModels
         private void HandleAgentContactMethodChanged()
         {
             OnPropertyChanged(nameof(ContactMethod));
+            NotifyContactMethodDisplayChanged();
             UpdateContactMethodOptions();
             CancelContactMethodSelection();
+            // The softphone runs only while the agent's contact method is WebRTC.
+            _ = toggleStartUpService();
         }
 
         private void UpdateContactMethodOptions()

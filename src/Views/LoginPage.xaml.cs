@@ -1,9 +1,5 @@
 using ZalsaTor.Models.Data;
-using ZalsaTor.Utilities;
 using ZalsaTor.ViewModels;
-using ZalsaTor.Extensions;
-using ZalsaTor.Runtime;
-using ZalsaTor.Resources.Strings;
 using NLog;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
