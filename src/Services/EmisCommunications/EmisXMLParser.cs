@@ -25,9 +25,8 @@ namespace ZalsaTor.Services.EmisCommunications
             XmlDocument document = new XmlDocument();
             document.LoadXml((string)demograhicRecord);
             XmlNamespaceManager manager = new XmlNamespaceManager(document.NameTable);
-            // The prefix registered is "dataType", but the XPath uses "ns1". An undefined prefix
-            // makes the selection throw, and that lands in the catch block.
-            manager.AddNamespace("dataType", document.DocumentElement.NamespaceURI);
+            // The XPath below reads the document's namespace through the "ns1" prefix.
+            manager.AddNamespace("ns1", document.DocumentElement.NamespaceURI);
             XmlNode xmlNode;
             Registration registration;
             try
@@ -76,11 +75,9 @@ namespace ZalsaTor.Services.EmisCommunications
             var manager = new XmlNamespaceManager(document.NameTable);
             if (document.DocumentElement != null)
             {
-                manager.AddNamespace("dataType", document.DocumentElement.NamespaceURI);
+                manager.AddNamespace("ns1", document.DocumentElement.NamespaceURI);
                 try
                 {
-                    // Uses the ns1 prefix, which is not registered on this manager, so an
-                    // exception here is handled by the catch below.
                     var appointmentRecord = document.SelectSingleNode("ns1:RegistrationAppointmentRecord", manager);
                     if (appointmentRecord == null)
                     {
@@ -113,8 +110,7 @@ namespace ZalsaTor.Services.EmisCommunications
         }
         
         /// <summary>
-        /// Same flow as appointments. This XPath has no prefix, so it only matches elements with no
-        /// namespace under report/results.
+        /// Same flow as appointments, for the MedicalRecord element that CodedRecord maps.
         /// </summary>
         public CodedRecord ParseCodedRecordXml(object? codedRecordObject)
         {
@@ -140,10 +136,10 @@ namespace ZalsaTor.Services.EmisCommunications
             var manager = new XmlNamespaceManager(document.NameTable);
             if (document.DocumentElement != null)
             {
-                manager.AddNamespace("dataType", document.DocumentElement.NamespaceURI);
+                manager.AddNamespace("ns1", document.DocumentElement.NamespaceURI);
                 try
                 {
-                    var codedRecord = document.SelectSingleNode("report/results/ehrFormatEventList", manager);
+                    var codedRecord = document.SelectSingleNode("ns1:MedicalRecord", manager);
                     if (codedRecord == null)
                     {
                         Log.Error("Failed to read patient coded record");
@@ -181,12 +177,12 @@ namespace ZalsaTor.Services.EmisCommunications
             XmlDocument document = new XmlDocument();
             document.LoadXml((string)matches);
             XmlNamespaceManager manager = new XmlNamespaceManager(document.NameTable);
-            manager.AddNamespace("dataType", document.DocumentElement.NamespaceURI);
+            manager.AddNamespace("ns1", document.DocumentElement.NamespaceURI);
             try
             {
-                // SelectNodes with the undefined ns1 prefix throws. Any error stops the loop and
-                // leaves patients added so far in the list.
-                foreach (XmlNode xmlNode in document.SelectNodes("ns1:RegistrationDetails", manager))
+                // Each match is a RegistrationDetails element, at any depth under the root. Any
+                // error stops the loop and leaves patients added so far in the list.
+                foreach (XmlNode xmlNode in document.SelectNodes("//ns1:RegistrationDetails", manager))
                 {
                     XmlNodeReader reader = new XmlNodeReader(xmlNode);
                     var xmlSerializer = new XmlSerializer(typeof(Patient), xmlNode.NamespaceURI);

@@ -54,6 +54,41 @@ namespace ZalsaTor.Services.EmisCommunications
 	}
 
 	/// <summary>
+	/// XML mapping for the locations of a medical record; it carries the EMIS IdentificationCode
+	/// and Address, whose XML type names the shared DTOs would clash with.
+	/// </summary>
+	[XmlType(Namespace = "http://www.e-mis.com/emisopen/MedicalRecord")]
+	[ExcludeFromCodeCoverage]
+	public class LocationList
+	{
+		[XmlElement("Location")]
+		public List<Location> Locations { get; set; }
+	}
+
+	[XmlType(Namespace = "http://www.e-mis.com/emisopen/MedicalRecord")]
+	[ExcludeFromCodeCoverage]
+	public class Location
+	{
+		public string DBID { get; set; }
+
+		public string RefID { get; set; }
+
+		public string GUID { get; set; }
+
+		public int FileStatus { get; set; }
+
+		public string LocationName { get; set; }
+
+		public IdentificationCode LocationTypeID { get; set; }
+
+		public Address Address { get; set; }
+
+		public string Telephone2 { get; set; }
+
+		public string Email { get; set; }
+	}
+
+	/// <summary>
 	/// The system that produced a medical record; nothing of it is read.
 	/// </summary>
 	[XmlType(Namespace = "http://www.e-mis.com/emisopen/MedicalRecord")]
