@@ -316,9 +316,8 @@ public class EmisComms : GARRADEXComms, INHSComms
                 garradexOutcome.success = outcome.success;
             }
 
-            // Logs the patient list held by the outcome object, not the list built on garradexOutcome.
             StoreLog(Strings.GetMatchedPatient + idResult+ Strings.MatchedPatients +
-                               Utils.EditPatientsDetails(outcome.garradexData.patientSearch));
+                               Utils.EditPatientsDetails(garradexOutcome.garradexData.patientSearch));
 
         }
         catch (Exception e1)
