@@ -528,11 +528,13 @@ public class EmisComms : GARRADEXComms, INHSComms
             var codedRecord = outcome.garradexData.codedRecord;
 
             // Apply filters
+            var alertsFiltered = _patientAlertFilter.PatientAlerts(codedRecord);
             var repsFiltered = _patientReminderFilter.PatientReminders(codedRecord);
             var allergiesFiltered = _patientAllergyFilter.PatientAllergy(codedRecord);
             var referralsFiltered = _patientReferralFilter.PatientReferrals(codedRecord);
 
             // Convert to ObservableCollection for UI binding
+            pj.Alerts = new ObservableCollection<string>(alertsFiltered);
             pj.Reminders = new ObservableCollection<string>(repsFiltered);
             pj.Allergies = new ObservableCollection<string>(allergiesFiltered);
             pj.Referrals = new ObservableCollection<string>(referralsFiltered);
