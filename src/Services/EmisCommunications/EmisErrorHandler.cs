@@ -43,7 +43,7 @@ namespace ZalsaTor.Services.EmisCommunications
             else
             {
                 emisOutcome.success = false;
-                emisOutcome.emisErrorDetails = CreateErrorDetailsBasedOnErrorType(emisError.errorType, errorDescriptionFromEmis, extraExplanationForUser);
+                emisOutcome.emisErrorDetails = CreateErrorDetailsBasedOnErrorType(emisError.errorType, errorDescriptionFromEmis, emisError.extraExplanationForUser);
             }
 
 
@@ -147,11 +147,11 @@ namespace ZalsaTor.Services.EmisCommunications
             }
 
             // The explanation is appended only when non-empty. With "42" the result ends in "
-            // (Explanation: 42". A null explanation is not equal to Empty and would also be
+            // (Explanation: 42)". A null explanation is not equal to Empty and would also be
             // appended.
             if (extraExplanationForUser != string.Empty)
             {
-                return errorDescriptionForUser + $" (Explanation: {extraExplanationForUser}";
+                return errorDescriptionForUser + $" (Explanation: {extraExplanationForUser})";
             }
             else
             {
