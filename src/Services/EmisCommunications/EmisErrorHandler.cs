@@ -74,6 +74,9 @@ namespace ZalsaTor.Services.EmisCommunications
                 case Interfaces.GARRADEXRequest.GetMatchedPatients:
                     emisError = EmisErrorParser.ParseGetMatchedPatientError(outcome, ExtraExplanation);
                     break;
+                case Interfaces.GARRADEXRequest.GetPatientAppointments:
+                    emisError = EmisErrorParser.ParseGetPatientAppointmentsError(outcome, ExtraExplanation);
+                    break;
                 case Interfaces.GARRADEXRequest.LogoutGARRADEX:
                     emisError = EmisErrorParser.ParseLogOutError(outcome, ExtraExplanation);
                     break;
@@ -134,6 +137,9 @@ namespace ZalsaTor.Services.EmisCommunications
                     break;
                 case EmisErrorType.NoPatientsFound:
                     errorDescriptionForUser = "No patients found in GARRADEX";
+                    break;
+                case EmisErrorType.NoAppointmentsFound:
+                    errorDescriptionForUser = "No appointments found in GARRADEX";
                     break;
                 case EmisErrorType.GetCurrentPatientAccessDenied:
                 case EmisErrorType.GetPatientDemographicAccessDenied:

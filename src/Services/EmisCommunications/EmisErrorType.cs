@@ -63,6 +63,7 @@ public enum EmisErrorType
     /// </summary>
     PatientIsDeceased,
     NoPatientsFound,
+    NoAppointmentsFound,
     SwapPatientFailed,
     /// <summary>
     /// A swap was attempted while the clinical client was not running.

@@ -218,6 +218,34 @@ namespace ZalsaTor.Services.EmisCommunications.EmisErrors
         }
 
         /// <summary>
+        /// Appointments use the standard outcome codes; no result (an empty window) gets its own
+        /// user message, like an empty search.
+        /// </summary>
+        public static EmisErrorTypeAndExplanation ParseGetPatientAppointmentsError(int? outcome, string extraExplanationForUser)
+        {
+            EmisErrorTypeAndExplanation emisErrorTypeAndExplanation = new EmisErrorTypeAndExplanation();
+
+            EmisErrorType emisError = EmisErrorType.NoError;
+
+            switch (outcome)
+            {
+                case EmisOutcomeValues.Success:
+                    break;
+                case EmisOutcomeValues.NoResult:
+                    emisError = EmisErrorType.NoAppointmentsFound;
+                    break;
+                default:
+                    emisError = EmisErrorType.GetPatientAppointmentsFailed;
+                    extraExplanationForUser = outcome.ToString();
+                    break;
+            }
+
+            emisErrorTypeAndExplanation.errorType = emisError;
+            emisErrorTypeAndExplanation.extraExplanationForUser = extraExplanationForUser;
+            return emisErrorTypeAndExplanation;
+        }
+
+        /// <summary>
         /// Logout always reports success whatever code is passed; the outcome is never read.
         /// </summary>
         public static EmisErrorTypeAndExplanation ParseLogOutError(int? outcome, string extraExplanationForUser)
