@@ -42,6 +42,7 @@ namespace ZalsaTor.Services.TPPCommunications
         }
 
         private string _patientSearch;
+        private string _patientSearchId;
 
         private string _patientSearch_Set
         {
@@ -322,9 +323,9 @@ namespace ZalsaTor.Services.TPPCommunications
         public override async Task<GARRADEXOutcome> GetPatientAppointmentsAsync(string patientId)
         {
             GARRADEXOutcome outcomeStructure = new GARRADEXOutcome();
-            // When a cached raw response exists, it is parsed directly and no request is sent.
-            // patientId is then used only for logging.
-            string rawResponse = _patientSearch_Set;
+            // When the cached raw response is this patient's, it is parsed directly and no request
+            // is sent.
+            string rawResponse = _patientSearchId == patientId ? _patientSearch_Set : null;
             TPPXmlParser xmlparser = new TPPXmlParser();
             TPPErrorResponse errorResponse = null;
 
@@ -338,6 +339,7 @@ namespace ZalsaTor.Services.TPPCommunications
                 // Stores this response so a later appointment or journal call reuses it until a
                 // demographic fetch clears it.
                 _patientSearch_Set = response;
+                _patientSearchId = patientId;
                 rawResponse = _patientSearch_Set;
             }
 
@@ -359,9 +361,9 @@ namespace ZalsaTor.Services.TPPCommunications
             PatientJournal PatientJournal = new PatientJournal();
             GARRADEXOutcome outcomeStructure = new GARRADEXOutcome();
 
-            // Uses the same cached raw response as the appointment call. When it is set, no
-            // journal request is made.
-            string rawResponse = _patientSearch_Set;
+            // Uses the same cached raw response as the appointment call. When it is this
+            // patient's, no journal request is made.
+            string rawResponse = _patientSearchId == patientId ? _patientSearch_Set : null;
             TPPXmlParser xmlparser = new TPPXmlParser();
             TPPErrorResponse errorResponse = null;
 
@@ -373,6 +375,7 @@ namespace ZalsaTor.Services.TPPCommunications
                 string requestMessage = requestCreator.TPPGetPatientJournal(patientId);
                 var response = await Task.Run(() => TPPSocketRequest(requestMessage));
                 _patientSearch_Set = response;
+                _patientSearchId = patientId;
                 rawResponse = _patientSearch_Set; 
             }
 
