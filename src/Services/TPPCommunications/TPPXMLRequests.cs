@@ -80,11 +80,10 @@ namespace ZalsaTor.Services.TPPCommunications
                     (object) new XElement((XName) "DeviceID", (object) this._DeviceID),
                     (object) new XElement((XName) "DeviceVersion", (object) this._DeviceVersion),
                     (object) new XElement((XName) "GPITFRequest", (object) this._RequestTimestamp),
-                    (object) new XElement((XName) "PatientMatchingService", (object) "GetSinglePatient"),
+                    (object) new XElement((XName) "PatientMatchingService", (object) "SwitchPatient"),
                     (object) new XElement((XName) "Parameters", (object) Parameters.main),
                     (object) new XElement((XName) "ParameterValues",
                         new object[]{ (object) new XElement((XName) "GARRADEXNumber", (object) xnsNo), 
-                        (object) new XElement((XName) "BornAt", (object) string.Empty),
                         (object) new XElement((XName) "BornAt", (object) new XElement((XName) "Postcode",
                             (object) string.Empty))})});
 
