@@ -96,6 +96,9 @@ public static class Logger
     {                                               // where windows.storage cannot be found (only in testing project).  Trick is to try windows.storage auto fetch and catch
         try                                         // the exception and resolve using System.Environment
         {
+            // Off Windows the call cannot load, and trying leaves a WinRT module whose finalizer
+            // fails later and ends the process.
+            if (!OperatingSystem.IsWindows()) return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             return ApplicationData.Current.LocalFolder.Path;
         }
         catch (Exception)
