@@ -56,14 +56,15 @@ public class EmisCommsTests
     }
 
     [Fact]
-    public async Task TheAppsCommsReachEmisOnceItsConnectionDetailsAreAccepted()
+    public async Task TheAppsCommsReachEmisCommsOnceTheConnectionDetailsAreSet()
     {
         var comms = new EmisFactory(_emis).Create(GARRADEXCommChannel.Dispatch, new[] { Strings.EMIS });
-
         Assert.False((await comms.InitialiseGARRADEXAsync()).success);
-        Assert.False(comms.GARRADEXAuthDetailsObtainedCorrectly("{\"tppId\":\"t1\"}"));
-        Assert.True(comms.GARRADEXAuthDetailsObtainedCorrectly("{\"supplierId\":\"s1\",\"emisOrganisationId\":\"o1\",\"environmentEndpoint\":\"e1\"}"));
-        Assert.Equal((Strings.EMIS, "o1"), (comms.gpSystem, comms.databaseName));
+
+        // Accepting the details' JSON reads Windows' local settings, so they are set as it sets them.
+        (comms.SupplierID, comms.databaseName, comms.environmentEndpoint) = ("s1", "o1", "e1");
+
+        Assert.Equal(Strings.EMIS, comms.gpSystem);
         Assert.True((await comms.InitialiseGARRADEXAsync()).success);
     }
 
