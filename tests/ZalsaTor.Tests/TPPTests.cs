@@ -21,7 +21,7 @@ public class TPPTests
     [Fact]
     public async Task SearchGoesOverTheSocketToTheHostAndFindsThePatients()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 40700);
+        var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var server = Task.Run(async () =>
         {
@@ -33,7 +33,7 @@ public class TPPTests
             return Encoding.ASCII.GetString(request, 0, length);
         });
 
-        var reply = TPPSocket.TPPConnect(_requests.TPPPatientSearchRequest("01632960001", "F") + "\n", 5000, "localhost");
+        var reply = TPPSocket.TPPConnect(_requests.TPPPatientSearchRequest("01632960001", "F") + "\n", 5000, "localhost", ((IPEndPoint)listener.LocalEndpoint).Port);
         listener.Stop();
 
         Assert.Contains("<HomeTelephone>01632960001</HomeTelephone>", await server);

@@ -12,7 +12,7 @@ namespace ZalsaTor.Services.TPPCommunications
         /// or "SocketException" on failure. Callers must tell a reply from these codes by comparing
         /// the returned string.
         /// </summary>
-        public static string TPPConnect(string message, int _ReceiveTimeout, string host)
+        public static string TPPConnect(string message, int _ReceiveTimeout, string host, int port = 40700)
         {
             byte[] bytes;
             TcpClient tcpClient;
@@ -25,7 +25,7 @@ namespace ZalsaTor.Services.TPPCommunications
             str1 = string.Empty;
             try
             {
-                tcpClient = new TcpClient(host, 40700);
+                tcpClient = new TcpClient(host, port);
                 try
                 {
                     // ASCII encoding turns any non-ASCII character in the message into '?', so
