@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Text.RegularExpressions;
+using ZalsaTor.Models.Data;
 
 namespace ZalsaTor
 {
