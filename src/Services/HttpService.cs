@@ -33,7 +33,7 @@ namespace ZalsaTor.Services
             // rejected before a request is created.
             if (!IsValidUrl(url)) 
             {
-                throw new ArgumentException(nameof(url), $"Invalid {nameof(url)} provided");
+                throw new ArgumentException($"Invalid {nameof(url)} provided", nameof(url));
             }
 
             // request.Timeout covers connecting and waiting for headers; the body read below is
@@ -51,7 +51,7 @@ namespace ZalsaTor.Services
         {
             if (!IsValidUrl(url)) 
             {
-                throw new ArgumentException(nameof(url), "Invalid URL provided");
+                throw new ArgumentException("Invalid URL provided", nameof(url));
             }
 
             var agentType = _settingsProvider.AgentType;

@@ -135,9 +135,8 @@ public static class Logger
             _ => string.Empty
         };
 
-        // The origin strings already end in ": ", so an entry looks like "CALL: : message"; an
-        // unknown source gives ": message".
-        _LoggerConsult?.Info(origin + ": " + message);
+        // The origin strings already end in ": ", so an entry looks like "CALL: message".
+        _LoggerConsult?.Info(origin + message);
     }
 
     public static void WriteLogSeparatorLine()
