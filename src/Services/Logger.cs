@@ -98,7 +98,7 @@ public static class Logger
         {
             return ApplicationData.Current.LocalFolder.Path;
         }
-        catch (InvalidOperationException)
+        catch (Exception)
         {
             return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
         }
