@@ -76,14 +76,14 @@ public class WebSocketCommander : IWebSocketCommander
     public async Task SendToggleChannelAsync(List<Channel> channels)
     {
 
-        // Each channel maps to its technology name and concurrency limit; an empty list sends an
+        // Each channel maps to its id and availability; an empty list sends an
         // empty availability list, and a null list throws before anything is sent.
         var message = new ChannelToggleRequest()
         {
             channelAvailability = channels.Select(c => new ChannelAvailabilityDto
             {
-                channel = c.technologyName,
-                maxConcurrent = c.maxConcurrentContacts
+                id = c.id,
+                available = c.available
 
             }).ToList(),
         };
@@ -108,6 +108,7 @@ public class WebSocketCommander : IWebSocketCommander
     {
         var message = new ToogleMuteCallRequest()
         {
+            type = "muteCall",
             callId = callID,
             mute = state,
         };
@@ -117,14 +118,14 @@ public class WebSocketCommander : IWebSocketCommander
 
     public async Task SendHoldCallAsync(string callID)
     {
-        var message = new HoldCallRequest { callId = callID };
+        var message = new HoldCallRequest { type = "holdCall", callId = callID };
         _logger.Info($"call is on hold, call id = {callID}");
         await SendMessageAsync(message).ConfigureAwait(false);
     }
 
     public async Task SendUnHoldCallAsync(string callID)
     {
-        var message = new UnHoldCallRequest { callId = callID };
+        var message = new UnHoldCallRequest { type = "unholdCall", callId = callID };
         _logger.Info($"call is unhold, call id = {callID}");
         await SendMessageAsync(message).ConfigureAwait(false);
     }
