@@ -63,7 +63,7 @@ public class WebSocketCommanderTests
 
         JObject json = Only();
         Assert.Equal("channelToggle", (string?)json["type"]);
-        Assert.Equal(JArray.Parse("[{\"id\":0,\"available\":true},{\"id\":4,\"available\":false}]"), json["channelAvailability"], JToken.EqualityComparer);
+        Assert.True(JToken.DeepEquals(JArray.Parse("[{\"id\":0,\"available\":true},{\"id\":4,\"available\":false}]"), json["channelAvailability"]));
     }
 
     [Fact]

@@ -1,0 +1,161 @@
+using System.Collections.Specialized;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using ZalsaTor.Enums;
+using ZalsaTor.Interfaces;
+using ZalsaTor.Models;
+using ZalsaTor.Services;
+
+namespace ZalsaTor.Tests;
+
+/// <summary>
+/// Settings as the shipped file gives them, pointed at this machine; IsHttps is false because the
+/// test server speaks plain http.
+/// </summary>
+internal class LocalSettings : ISettingsProvider
+{
+    public StringCollection? Domains { get; set; }
+    public string? DiscoveryEndpoint { get; set; }
+    public int DiscoveryTimeout { get; set; } = 5000;
+    public int DiscoveryRetries { get; set; } = 1;
+    public int LoginTimeout { get; set; } = 5000;
+    public int LoginRetries { get; set; } = 1;
+    public int ConnectRetryTimeSeconds => AppSettings.ConnectRetryTimeSeconds;
+    public int MaxConsecutiveFailures => AppSettings.MaxConsecutiveFailures;
+    public int ReconnectGiveUpMillis => AppSettings.ReconnectGiveUpMillis;
+    public int WatchdogStallSeconds => AppSettings.WatchdogStallSeconds;
+    public int LoginWatchdogMillis => AppSettings.LoginWatchdogMillis;
+    public int GarradexInitialiseTimeoutMillis => AppSettings.GarradexInitialiseTimeoutMillis;
+    public int ContactMethodSelectionTimeoutMillis => AppSettings.ContactMethodSelectionTimeoutMillis;
+    public int NetworkLossGraceMillis => AppSettings.NetworkLossGraceMillis;
+    public string? SavedDomainJson { get; set; }
+    public string? DiscoveredDomainsJson { get; set; }
+    public string? RememberedContactMethodsJson { get; set; }
+    public string? DiscoveryEndpointPostfix { get; set; }
+    public string? AgentType { get; set; } = AppSettings.DefaultAgentType;
+    public string? WebRtcRegistrationSystem { get; set; }
+    public string? ContactCentreName { get; set; }
+    public string? LogLevel { get; set; }
+    public bool TestMode { get; set; }
+    public string? EmisTestNumber { get; set; }
+    public string? TppTestNumber { get; set; }
+    public string? DevTestNumber { get; set; }
+    public bool IsHttps { get; set; }
+    public Version? WarningClientVersion { get; set; }
+    public Version? MinimumClientVersion { get; set; }
+}
+
+/// <summary>
+/// A contact-centre server on 127.0.0.1 at a port free at run time: GET answers discovery with
+/// this server as the only domain, POST answers the login with what Login decides from the body.
+/// </summary>
+internal sealed class LoginServer : IDisposable
+{
+    private readonly HttpListener _listener = new();
+    public string Host { get; }
+    public Func<JObject, (HttpStatusCode Status, string Json)> Login { get; set; } = _ => (HttpStatusCode.Forbidden, "{}");
+    public List<JObject> LoginBodies { get; } = new();
+
+    public LoginServer()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        Host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        _listener.Prefixes.Add($"http://{Host}/");
+        _listener.Start();
+        _ = ServeAsync();
+    }
+
+    private async Task ServeAsync()
+    {
+        while (_listener.IsListening)
+        {
+            HttpListenerContext context;
+            try { context = await _listener.GetContextAsync(); }
+            catch (Exception) { return; }
+            (HttpStatusCode status, string json) = (HttpStatusCode.OK, $"{{\"zalsator\":{{\"domains\":[{{\"domain\":\"{Host}/\"}}]}}}}");
+            if (context.Request.HttpMethod == "POST")
+            {
+                JObject body = JObject.Parse(new StreamReader(context.Request.InputStream).ReadToEnd());
+                lock (LoginBodies) LoginBodies.Add(body);
+                (status, json) = Login(body);
+            }
+            byte[] bytes = Encoding.UTF8.GetBytes(json);
+            context.Response.StatusCode = (int)status;
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(bytes);
+            context.Response.Close();
+        }
+    }
+
+    public void Dispose() => _listener.Close();
+}
+
+public class EndpointManagerTests : IDisposable
+{
+    private readonly LoginServer _server = new();
+    private readonly LocalSettings _settings = new();
+    private readonly EndpointManager _manager;
+
+    public EndpointManagerTests()
+    {
+        _settings.Domains = new StringCollection { _server.Host };
+        _settings.DiscoveryEndpoint = $"http://{_server.Host}/discovery";
+        _manager = new EndpointManager(new HttpService(_settings), _settings);
+    }
+
+    public void Dispose() => _server.Dispose();
+
+    [Fact]
+    public void LoginFindsTheDiscoveredDomainAndSavesIt()
+    {
+        _server.Login = _ => (HttpStatusCode.OK, "{\"token\":\"tok-1\",\"loginTime\":1000}");
+
+        EndPointResult result = _manager.FindWorkingEndpointAndLogin("agent", "secret", "acme", CancellationToken.None);
+
+        Assert.True(result.IsSuccess);
+        Assert.Equal("tok-1", result.LoginResponse!.token);
+        Assert.NotNull(result.HttpWebRequest);
+        Assert.Equal(_server.Host + "/", _manager.SavedDomain!.Domain);
+        Assert.Contains(_server.Host, _settings.DiscoveredDomainsJson);
+        JObject body = Assert.Single(_server.LoginBodies);
+        Assert.Equal("agent", (string?)body["username"]);
+        Assert.Equal("secret", (string?)body["password"]);
+        Assert.Equal("acme", (string?)body["organisationPostfix"]);
+        Assert.True((bool)body["supportsContactMethodPrompt"]!);
+    }
+
+    [Fact]
+    public void AServerAskingForAContactMethodGetsItOnTheNextLogin()
+    {
+        _server.Login = body => body["contactMethod"] == null
+            ? (HttpStatusCode.OK, "{\"requestContactMethod\":true,\"contactMethods\":{\"WEB_RTC\":true,\"FULL_NUMBER\":false}}")
+            : (HttpStatusCode.OK, "{\"token\":\"tok-2\",\"loginTime\":1000}");
+
+        EndPointResult asked = _manager.FindWorkingEndpointAndLogin("agent", "secret", "acme", CancellationToken.None);
+
+        Assert.False(asked.IsSuccess);
+        Assert.True(asked.IsContactMethodRequired);
+        Assert.True(asked.ContactMethodResponse!.ContactMethods[ContactMethod.WEB_RTC]);
+        Assert.NotNull(_manager.SavedDomain);
+
+        EndPointResult loggedIn = _manager.FindWorkingEndpointAndLogin("agent", "secret", "acme", ContactMethod.FULL_NUMBER, "07400123456", CancellationToken.None);
+
+        Assert.Equal("tok-2", loggedIn.LoginResponse!.token);
+        Assert.Equal("07400123456", (string?)_server.LoginBodies[1]["contactNumber"]);
+    }
+
+    [Fact]
+    public void ARefusedLoginThrowsTheServersForbiddenAndSavesNoDomain()
+    {
+        WebException refused = Assert.Throws<WebException>(() => _manager.FindWorkingEndpointAndLogin("agent", "wrong", "acme", CancellationToken.None));
+
+        Assert.Equal(WebExceptionStatus.ProtocolError, refused.Status);
+        Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response!).StatusCode);
+        Assert.Null(_manager.SavedDomain);
+    }
+}
