@@ -96,6 +96,8 @@ public static class Logger
     {                                               // where windows.storage cannot be found (only in testing project).  Trick is to try windows.storage auto fetch and catch
         try                                         // the exception and resolve using System.Environment
         {
+            // Off Windows WinRT is not even asked: its failed start would crash the process later, from a finalizer.
+            if (!OperatingSystem.IsWindows()) return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             return ApplicationData.Current.LocalFolder.Path;
         }
         catch (Exception)

@@ -49,6 +49,17 @@ internal class LocalSettings : ISettingsProvider
 }
 
 /// <summary>
+/// The version an unpackaged app reports, the assembly's, without the WinRT Package.Current call
+/// that ApplicationVersionProvider tries first (its finalizer crashes the test host here).
+/// </summary>
+internal class AssemblyVersionProvider : IApplicationVersionProvider
+{
+    private readonly ApplicationVersionProvider _parser = new();
+    public Version GetRunningVersion() => typeof(EndpointManager).Assembly.GetName().Version!;
+    public Version TryParseOrNull(string versionString, string versionName, NLog.ILogger logger) => _parser.TryParseOrNull(versionString, versionName, logger);
+}
+
+/// <summary>
 /// A contact-centre server on 127.0.0.1 at a port free at run time: GET answers discovery with
 /// this server as the only domain, POST answers the login with what Login decides from the body.
 /// </summary>
@@ -105,7 +116,8 @@ public class EndpointManagerTests : IDisposable
     {
         _settings.Domains = new StringCollection { _server.Host };
         _settings.DiscoveryEndpoint = $"http://{_server.Host}/discovery";
-        _manager = new EndpointManager(new HttpService(_settings), _settings);
+        var versions = new AssemblyVersionProvider();
+        _manager = new EndpointManager(new HttpService(_settings, versions), _settings, versions);
     }
 
     public void Dispose() => _server.Dispose();
