@@ -96,7 +96,8 @@ public static class Logger
     {                                               // where windows.storage cannot be found (only in testing project).  Trick is to try windows.storage auto fetch and catch
         try                                         // the exception and resolve using System.Environment
         {
-            // Off Windows WinRT is not even asked: its failed start would crash the process later, from a finalizer.
+            // Off Windows the call cannot load, and trying leaves a WinRT module whose finalizer
+            // fails later and ends the process.
             if (!OperatingSystem.IsWindows()) return Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             return ApplicationData.Current.LocalFolder.Path;
         }
@@ -137,8 +138,9 @@ public static class Logger
             _ => string.Empty
         };
 
-        // The origin strings already end in ": ", so an entry looks like "CALL: message".
-        _LoggerConsult?.Info(origin + message);
+        // The origin strings already end in ": ", so an entry looks like "CALL: : message"; an
+        // unknown source gives ": message".
+        _LoggerConsult?.Info(origin + ": " + message);
     }
 
     public static void WriteLogSeparatorLine()

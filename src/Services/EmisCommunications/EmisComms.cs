@@ -1,6 +1,5 @@
 using ZalsaTor.Interfaces;
 using ZalsaTor.Models.Data;
-using ZalsaTor.Models.Hl7Tables;
 using ZalsaTor.Models.Responses;
 using ZalsaTor.Services.GARRADEXCommunicationsBase;
 using Newtonsoft.Json;
@@ -11,11 +10,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Windows.Storage;
-using Event = ZalsaTor.Models.Hl7Tables.Event;
-using CodedRecord = ZalsaTor.Models.Data.CodedRecord;
-using EventType = ZalsaTor.Models.Data.EventType;
 using GARRADEXOutcome = ZalsaTor.Services.GARRADEXCommunicationsBase.GARRADEXOutcome;
-using Person = ZalsaTor.Models.Data.Person;
 
 namespace ZalsaTor.Services.EmisCommunications;
 
@@ -55,7 +50,7 @@ public class EmisComms : GARRADEXComms, INHSComms
         DetailsAPIRequest = Constants.EmisDetails;
     }
 
-    private static readonly NLog.ILogger _logger = ZalsaTor.Logger.GenLogger;
+    private static readonly NLog.ILogger _logger = Logger.GenLogger;
 
     // just Emis comms app ID since we dont get one from the messages
     private const int AcitApiId = 2;
@@ -321,9 +316,8 @@ public class EmisComms : GARRADEXComms, INHSComms
                 garradexOutcome.success = outcome.success;
             }
 
-            // Logs the patient list held by the outcome object, not the list built on garradexOutcome.
             StoreLog(Strings.GetMatchedPatient + idResult+ Strings.MatchedPatients +
-                               Utils.EditPatientsDetails(outcome.garradexData.patientSearch));
+                               Utils.EditPatientsDetails(garradexOutcome.garradexData.patientSearch));
 
         }
         catch (Exception e1)
@@ -534,11 +528,13 @@ public class EmisComms : GARRADEXComms, INHSComms
             var codedRecord = outcome.garradexData.codedRecord;
 
             // Apply filters
+            var alertsFiltered = _patientAlertFilter.PatientAlerts(codedRecord);
             var repsFiltered = _patientReminderFilter.PatientReminders(codedRecord);
             var allergiesFiltered = _patientAllergyFilter.PatientAllergy(codedRecord);
             var referralsFiltered = _patientReferralFilter.PatientReferrals(codedRecord);
 
             // Convert to ObservableCollection for UI binding
+            pj.Alerts = new ObservableCollection<string>(alertsFiltered);
             pj.Reminders = new ObservableCollection<string>(repsFiltered);
             pj.Allergies = new ObservableCollection<string>(allergiesFiltered);
             pj.Referrals = new ObservableCollection<string>(referralsFiltered);
@@ -617,7 +613,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (evt.AuthorID != null)
                             {
-                                event0.AuthorID = new IdentificationCode
+                                event0.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = evt.AuthorID.DBID,
                                     RefID = evt.AuthorID.RefID,
@@ -699,7 +695,7 @@ public class EmisComms : GARRADEXComms, INHSComms
                             };
                             if (consult.UserID != null)
                             {
-                                addCons.UserID = new IdentificationCode
+                                addCons.UserID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = consult.UserID.DBID,
                                     RefID = consult.UserID.RefID,
@@ -709,7 +705,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (consult.LocationID != null)
                             {
-                                addCons.LocationID = new IdentificationCode
+                                addCons.LocationID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = consult.LocationID.DBID,
                                     RefID = consult.LocationID.RefID,
@@ -719,7 +715,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (consult.LocationTypeID != null)
                             {
-                                addCons.LocationTypeID = new IdentificationCode
+                                addCons.LocationTypeID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = consult.LocationTypeID.DBID,
                                     RefID = consult.LocationTypeID.RefID,
@@ -758,7 +754,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                                     if (element.Header != null)
                                     {
-                                        elementToAdd.Header = new ConsultationHeader
+                                        elementToAdd.Header = new Services.GARRADEXCommunicationsBase.ConsultationHeader
                                         {
                                             Term = element.Header.Term
                                         };
@@ -844,7 +840,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
             if (dairy.AuthorID != null)
             {
-                dairi.AuthorID = new IdentificationCode
+                dairi.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                 {
                     DBID = dairy.AuthorID.DBID,
                     RefID = dairy.AuthorID.RefID,
@@ -970,7 +966,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
             if (location.LocationTypeID != null)
             {
-                loc.LocationTypeID = new IdentificationCode
+                loc.LocationTypeID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                 {
                     DBID = location.LocationTypeID.DBID,
                     RefID = location.LocationTypeID.RefID,
@@ -1044,7 +1040,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         if (evt.AuthorID != null)
         {
-            event0.AuthorID = new IdentificationCode
+            event0.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
             {
                 DBID = evt.AuthorID.DBID,
                 RefID = evt.AuthorID.RefID,
