@@ -96,7 +96,7 @@ namespace ZalsaTor
         /// </summary>
         public event EventHandler<MessageReceivedEventArgs>? MessageReceived;
 
-        public event Func<ContactMethodResponse, Task<ContactMethodSelection>>? ContactMethodSelectionRequested;
+        public event Func<ContactMethodResponse, Task<ContactMethodSelection?>?>? ContactMethodSelectionRequested;
 
         public WebSocketService(IConnectionStatusManager connectionManager, IEndpointManager endpointManager, INHSComms garradexComms, IAuthenticationService authenticationService)
         {
@@ -1166,9 +1166,9 @@ namespace ZalsaTor
                     }
                     else if (receiveTask.IsFaulted || heartbeatTask.IsFaulted || refreshTask.IsFaulted)
                     {
-                        // Exception is null for the loops that did not fault. This relies on the
-                        // Flatten and IsReportableException path coping with those entries.
-                        AggregateException errors = new AggregateException(new Exception[] { receiveTask.Exception!, heartbeatTask.Exception!, refreshTask.Exception! }).Flatten();
+                        // Exception is null for the loops that did not fault, and AggregateException
+                        // refuses null entries, so only the faulted loops are collected.
+                        AggregateException errors = new AggregateException(new[] { receiveTask.Exception, heartbeatTask.Exception, refreshTask.Exception }.OfType<Exception>()).Flatten();
                         foreach (Exception ex in errors.InnerExceptions.Where(IsReportableException))
                         {
                             switch (ex)
