@@ -170,4 +170,15 @@ public class EndpointManagerTests : IDisposable
         Assert.Equal(HttpStatusCode.Forbidden, ((HttpWebResponse)refused.Response!).StatusCode);
         Assert.Null(_manager.SavedDomain);
     }
+
+    [Fact]
+    public void AConfiguredDomainThatMakesNoUrlIsRefusedAsTheUrlArgument()
+    {
+        _settings.DiscoveryEndpoint = null;
+        _settings.Domains = new StringCollection { "no such host" };
+
+        ArgumentException bad = Assert.Throws<ArgumentException>(() => _manager.FindWorkingEndpointAndLogin("agent", "secret", "acme", CancellationToken.None));
+
+        Assert.Equal("url", bad.ParamName);
+    }
 }
