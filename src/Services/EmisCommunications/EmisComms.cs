@@ -316,9 +316,8 @@ public class EmisComms : GARRADEXComms, INHSComms
                 garradexOutcome.success = outcome.success;
             }
 
-            // Logs the patient list held by the outcome object, not the list built on garradexOutcome.
             StoreLog(Strings.GetMatchedPatient + idResult+ Strings.MatchedPatients +
-                               Utils.EditPatientsDetails(outcome.garradexData.patientSearch));
+                               Utils.EditPatientsDetails(garradexOutcome.garradexData.patientSearch));
 
         }
         catch (Exception e1)
@@ -529,11 +528,13 @@ public class EmisComms : GARRADEXComms, INHSComms
             var codedRecord = outcome.garradexData.codedRecord;
 
             // Apply filters
+            var alertsFiltered = _patientAlertFilter.PatientAlerts(codedRecord);
             var repsFiltered = _patientReminderFilter.PatientReminders(codedRecord);
             var allergiesFiltered = _patientAllergyFilter.PatientAllergy(codedRecord);
             var referralsFiltered = _patientReferralFilter.PatientReferrals(codedRecord);
 
             // Convert to ObservableCollection for UI binding
+            pj.Alerts = new ObservableCollection<string>(alertsFiltered);
             pj.Reminders = new ObservableCollection<string>(repsFiltered);
             pj.Allergies = new ObservableCollection<string>(allergiesFiltered);
             pj.Referrals = new ObservableCollection<string>(referralsFiltered);

@@ -43,7 +43,7 @@ namespace ZalsaTor.Services.EmisCommunications
             else
             {
                 emisOutcome.success = false;
-                emisOutcome.emisErrorDetails = CreateErrorDetailsBasedOnErrorType(emisError.errorType, errorDescriptionFromEmis, extraExplanationForUser);
+                emisOutcome.emisErrorDetails = CreateErrorDetailsBasedOnErrorType(emisError.errorType, errorDescriptionFromEmis, emisError.extraExplanationForUser);
             }
 
 
@@ -73,6 +73,9 @@ namespace ZalsaTor.Services.EmisCommunications
                     break;
                 case Interfaces.GARRADEXRequest.GetMatchedPatients:
                     emisError = EmisErrorParser.ParseGetMatchedPatientError(outcome, ExtraExplanation);
+                    break;
+                case Interfaces.GARRADEXRequest.GetPatientAppointments:
+                    emisError = EmisErrorParser.ParseGetPatientAppointmentsError(outcome, ExtraExplanation);
                     break;
                 case Interfaces.GARRADEXRequest.LogoutGARRADEX:
                     emisError = EmisErrorParser.ParseLogOutError(outcome, ExtraExplanation);
@@ -135,6 +138,9 @@ namespace ZalsaTor.Services.EmisCommunications
                 case EmisErrorType.NoPatientsFound:
                     errorDescriptionForUser = "No patients found in GARRADEX";
                     break;
+                case EmisErrorType.NoAppointmentsFound:
+                    errorDescriptionForUser = "No appointments found in GARRADEX";
+                    break;
                 case EmisErrorType.GetCurrentPatientAccessDenied:
                 case EmisErrorType.GetPatientDemographicAccessDenied:
                 case EmisErrorType.GetMatchedPatientAccessDenied:
@@ -147,11 +153,11 @@ namespace ZalsaTor.Services.EmisCommunications
             }
 
             // The explanation is appended only when non-empty. With "42" the result ends in "
-            // (Explanation: 42". A null explanation is not equal to Empty and would also be
+            // (Explanation: 42)". A null explanation is not equal to Empty and would also be
             // appended.
             if (extraExplanationForUser != string.Empty)
             {
-                return errorDescriptionForUser + $" (Explanation: {extraExplanationForUser}";
+                return errorDescriptionForUser + $" (Explanation: {extraExplanationForUser})";
             }
             else
             {
