@@ -19,6 +19,11 @@ public interface IWebSocketCommander
     Task SendMessageAsync(object message, bool outdialRequest = false);
 
     /// <summary>
+    /// Sends a message while logging out; returns whether it went out.
+    /// </summary>
+    Task<bool> SendMessageAsyncLogout(object message, bool outdialRequest = false);
+
+    /// <summary>
     /// Sends a request to exit wrap-up state for a specific call.
     /// </summary>
     /// <param name="callID">The identifier of the call to exit wrap-up.</param>

@@ -32,6 +32,23 @@ public class WebSocketCommander : IWebSocketCommander
         await _webSocketService.SendMessageInternalAsync(message, outdialRequest).ConfigureAwait(false);
     }
 
+    /// <summary>
+    /// A failed send is only logged, so the logout that sends it goes on.
+    /// </summary>
+    public async Task<bool> SendMessageAsyncLogout(object message, bool outdialRequest = false)
+    {
+        try
+        {
+            await SendMessageAsync(message, outdialRequest).ConfigureAwait(false);
+            return true;
+        }
+        catch (Exception ex)
+        {
+            _logger.Warn(ex, "Message not sent while logging out");
+            return false;
+        }
+    }
+
     public async Task ExitWrapupAsync(string callID)
     {
         // Leaving wrap-up reuses the disconnect request shape but with type "disconnect", while

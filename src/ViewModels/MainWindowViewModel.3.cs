@@ -1022,6 +1022,14 @@ namespace ZalsaTor.ViewModels
                     return;
                 }
 
+                // The connection sets the GP system up once its details arrive; only a link that is
+                // not up is tried again.
+                if (gpConnected == true)
+                {
+                    LoginViewModel.IsLoading = false;
+                    return;
+                }
+
                 LoginViewModel.IsLoading = true;
 
                 logger.Info("Starting GARRADEX login");
