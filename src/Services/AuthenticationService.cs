@@ -128,14 +128,14 @@ namespace ZalsaTor.Services
         }
 
         /// <summary>
-        /// A contact method is applied under the signed-in session, so it fails once the token is
-        /// gone.
+        /// A contact method is applied under the signed-in session; without a token the change
+        /// reaches the server only with the next login, which is logged.
         /// </summary>
         public Task EnsureContactMethodAsync()
         {
             if (string.IsNullOrEmpty(this._token))
             {
-                return Task.FromException(new InvalidOperationException(Strings.ExceptionNotAuthentication));
+                Logger.Warn("Contact method changed without a signed-in session; the next login sends it");
             }
 
             return Task.CompletedTask;

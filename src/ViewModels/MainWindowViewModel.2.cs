@@ -757,11 +757,11 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
         _authenticationService.ClearToken();
 
-        CurrentPage = PageType.Login;
         // A fresh LoginViewModel replaces the old one, so no credentials or loading state carry
-        // over into the new server session.
+        // over into the new server session; the login page shown next takes it.
         LoginViewModel = new LoginViewModel(_webSocketService, _authenticationService, this, _settingsProvider);
         SetLoginStagePageError();
+        NavigateToPage(PageType.Login);
     }
 
     private Task<ContactMethodSelection?> WebSocketService_ContactMethodSelectionRequested(ContactMethodResponse response)

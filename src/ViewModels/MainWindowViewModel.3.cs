@@ -701,6 +701,14 @@ namespace ZalsaTor.ViewModels
                     Agent.SmsQueues = messageSources;
                     Agent.SmsTemplates = textBlocksData;
 
+                    // Registration ends the login: the login page goes back to its credentials and
+                    // the window to the agent bar.
+                    SetLoginStagePageError();
+                    if (CurrentPage == PageType.Login)
+                    {
+                        NavigateToPage(PageType.None);
+                    }
+
                 });
             }
             else

@@ -633,6 +633,9 @@ namespace ZalsaTor.ViewModels
                 // the contact method is checked.
                 await _authenticationService.EnsureContactMethodAsync();
             }
+
+            // The server keeps the agent's contact method and number.
+            await SetContactMethodStatus(contactMethod, number);
         }
 
         /// <summary>
