@@ -624,6 +624,10 @@ namespace ZalsaTor.ViewModels
         {
             _webSocketService.SetSessionContactMethod(contactMethod, number);
 
+            // The server keeps the agent's contact method and number; once it has them they are
+            // the session's choice, which the login selection state below reads.
+            await SetContactMethodStatus(contactMethod, number);
+
             if (ContactMethod != null)
             {
                 UpdateContactMethodNumber(ContactMethod, contactMethod, number);
@@ -633,9 +637,6 @@ namespace ZalsaTor.ViewModels
                 // the contact method is checked.
                 await _authenticationService.EnsureContactMethodAsync();
             }
-
-            // The server keeps the agent's contact method and number.
-            await SetContactMethodStatus(contactMethod, number);
         }
 
         /// <summary>
