@@ -893,7 +893,6 @@ namespace ZalsaTor.ViewModels
                 return;
             }
 
-            Agent.agentState = (int)status;
             if (channels != null)
             {
                 Agent.myChannels.Clear();
@@ -905,6 +904,7 @@ namespace ZalsaTor.ViewModels
 
             if (call?.callId == null)
             {
+                Agent.agentState = (int)status;
                 // The call stays through wrap-up so that it can still be classified.
                 if (Agent.agentState != AgentState.WRAP_UP && Agent.agentState != AgentState.WAIT_FOR_CLASSIFICATION)
                 {
@@ -926,7 +926,10 @@ namespace ZalsaTor.ViewModels
             }
 
             Call.Hold = call.holdStatus != 0;
+            // The call's state goes before the agent's: a call that closes runs its end-of-call
+            // steps with the agent still in the call, and the agent then stays in wrap-up.
             Call.CallState = call.callState;
+            Agent.agentState = (int)status;
         }
 
         public void SaveChannelsState()

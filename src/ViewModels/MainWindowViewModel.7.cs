@@ -150,7 +150,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         if (this.Call == null)
             return;
 
-        // Sends the inverse of the current mute state, so each call toggles it.
+        // Sends the inverse of the current mute state and keeps it, so each press toggles it.
         await this._webSocketCommander.SendToggleMuteCallAsync(!this.Call.Mute, this.Call.incomingCallId);
+        ToggleMute();
     }
 }

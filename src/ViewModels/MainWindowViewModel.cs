@@ -366,6 +366,8 @@ namespace ZalsaTor.ViewModels
                     // These properties are all computed from Call and have no setters of their
                     // own. Each one must be raised here, or bindings keep showing the state of the
                     // previous call.
+                    OnPropertyChanged(nameof(Call));
+                    OnPropertyChanged(nameof(CallDisplay));
                     OnPropertyChanged(nameof(CallVisibility));
                     OnPropertyChanged(nameof(SearchIconSource));
                     OnPropertyChanged(nameof(CallIconSource));
