@@ -37,8 +37,17 @@ namespace ZalsaTor
                 if (endPoint.IsContactMethodRequired)
                 {
                     Func<ContactMethodResponse, Task<ContactMethodSelection?>?>? handler = ContactMethodSelectionRequested;
-                    ContactMethodSelection? chosen = handler == null ? null
-                        : await WithTimeoutAsync(_ => handler(endPoint.ContactMethodResponse!) ?? Task.FromResult<ContactMethodSelection?>(null), settings.ContactMethodSelectionTimeoutMillis, token, "Contact method selection").ConfigureAwait(false);
+                    ContactMethodSelection? chosen = null;
+                    try
+                    {
+                        chosen = handler == null ? null
+                            : await WithTimeoutAsync(_ => handler(endPoint.ContactMethodResponse!) ?? Task.FromResult<ContactMethodSelection?>(null), settings.ContactMethodSelectionTimeoutMillis, token, "Contact method selection").ConfigureAwait(false);
+                    }
+                    catch (TimeoutException ex)
+                    {
+                        // A choice not made in time ends the logon as a cancelled choice does.
+                        _logger.Warn(ex.Message);
+                    }
                     if (chosen == null)
                     {
                         _logger.Info("No contact method chosen; logon ended");

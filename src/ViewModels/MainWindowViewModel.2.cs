@@ -283,11 +283,11 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     }
 
     /// <summary>
-    /// The credentials panel is hidden while horizon is known to be disconnected. A null value,
-    /// meaning not yet known, still shows it.
+    /// The credentials panel is hidden once horizon is connected, when only the GP system's retry
+    /// is left. Not yet known, and after a failed, refused or reset logon, it shows.
     /// </summary>
     public Visibility LoginCredentialsVisibility =>
-        LoginContactMethodState == LoginPageState.Credentials && horizonConnected != false
+        LoginContactMethodState == LoginPageState.Credentials && horizonConnected != true
             ? Visibility.Visible
             : Visibility.Collapsed;
 
@@ -627,6 +627,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         // number tracks live stats.
         if (_pendingContactMethodSelection || Agent.ContactMethod == contactMethod)
         {
+            _pendingContactMethodSelection = false;
             if (ContactMethod != null)
             {
                 ContactMethod.pstn = liveStats.agent.pstn;

@@ -544,8 +544,9 @@ namespace ZalsaTor.ViewModels
         }
 
         /// <summary>
-        /// Stores the session override and re-enables the contact-method prompt, which
-        /// ClearSessionContactMethodOverride suppresses again.
+        /// Stores the session override, for the next live stats to apply to the agent, and
+        /// re-enables the contact-method prompt, which ClearSessionContactMethodOverride suppresses
+        /// again.
         /// </summary>
         private void SetContactMethodNumber(ZalsaTor.Enums.ContactMethod method, string number)
         {
@@ -555,6 +556,7 @@ namespace ZalsaTor.ViewModels
                 ContactNumber = number,
             };
             _suppressContactMethodPrompt = false;
+            _pendingContactMethodSelection = true;
             _webSocketService.SetSessionContactMethod(method, number);
 
             // Only FULL_NUMBER copies the number into pstn. The other methods keep only the

@@ -1,12 +1,15 @@
 using System.Collections.Specialized;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using ZalsaTor.Enums;
 using ZalsaTor.Interfaces;
 using ZalsaTor.Models;
+using ZalsaTor.Models.Responses;
 using ZalsaTor.Services;
 
 namespace ZalsaTor.Tests;
@@ -29,7 +32,7 @@ internal class LocalSettings : ISettingsProvider
     public int WatchdogStallSeconds => AppSettings.WatchdogStallSeconds;
     public int LoginWatchdogMillis => AppSettings.LoginWatchdogMillis;
     public int GarradexInitialiseTimeoutMillis => AppSettings.GarradexInitialiseTimeoutMillis;
-    public int ContactMethodSelectionTimeoutMillis => AppSettings.ContactMethodSelectionTimeoutMillis;
+    public int ContactMethodSelectionTimeoutMillis { get; set; } = AppSettings.ContactMethodSelectionTimeoutMillis;
     public int NetworkLossGraceMillis => AppSettings.NetworkLossGraceMillis;
     public string? SavedDomainJson { get; set; }
     public string? DiscoveredDomainsJson { get; set; }
@@ -180,5 +183,24 @@ public class EndpointManagerTests : IDisposable
         ArgumentException bad = Assert.Throws<ArgumentException>(() => _manager.FindWorkingEndpointAndLogin("agent", "secret", "acme", CancellationToken.None));
 
         Assert.Equal("url", bad.ParamName);
+    }
+
+    [Fact]
+    public async Task AContactMethodPromptLeftUnansweredEndsTheLogonAsACancelledChoiceDoes()
+    {
+        _server.Login = _ => (HttpStatusCode.OK, "{\"requestContactMethod\":true,\"contactMethods\":{\"WEB_RTC\":true}}");
+        _settings.ContactMethodSelectionTimeoutMillis = 300;
+        // Taken without its constructor, which subscribes to Windows' network events.
+        var service = (WebSocketService)RuntimeHelpers.GetUninitializedObject(typeof(WebSocketService));
+        foreach (var (field, value) in new (string, object)[] { ("_endpointManager", _manager), ("_authenticationService", new AuthenticationService()), ("_contactMethodLock", new object()), ("_username", "agent"), ("_password", "secret"), ("_companyId", "acme") })
+            typeof(WebSocketService).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, value);
+        service.ContactMethodSelectionRequested += _ => new TaskCompletionSource<ContactMethodSelection?>().Task;
+
+        var logon = (Task)typeof(WebSocketService).GetMethod("LogonAsync", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(service, [CancellationToken.None])!;
+        await logon;
+
+        // Fatal and not timed out: the connection loop resets to the login page, which ends the prompt.
+        object result = logon.GetType().GetProperty("Result")!.GetValue(logon)!;
+        Assert.Equal((true, false), ((bool)result.GetType().GetProperty("Fatal")!.GetValue(result)!, (bool)result.GetType().GetProperty("TimedOut")!.GetValue(result)!));
     }
 }
