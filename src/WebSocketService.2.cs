@@ -102,28 +102,42 @@ namespace ZalsaTor
 
         /// <summary>
         /// Fetches the GP-system connection details with the session token and hands them to the
-        /// GP-system link, which is then initialised unless it already is.
+        /// GP-system link, which is then initialised unless it already is. Each GP system has its
+        /// own details path: the link names the next one when a system refuses its details, until
+        /// the first path comes round again.
         /// </summary>
         private async Task<(bool Obtained, HttpStatusCode StatusCode, bool TimedOut)> GetConnectionDetailsAsync(CancellationToken token)
         {
-            string details;
-            try
+            string firstPath = _garradexComms.DetailsAPIRequest;
+            bool accepted;
+            do
             {
-                AuthenticatedApiClient apiClient = new AuthenticatedApiClient(_endpointManager, _authenticationService);
-                details = await WithTimeoutAsync(ct => apiClient.GetAsync(_garradexComms.DetailsAPIRequest, ct), AppSettings.LogonTimeoutMillis, token, "Connection details").ConfigureAwait(false);
+                string? details = null;
+                try
+                {
+                    AuthenticatedApiClient apiClient = new AuthenticatedApiClient(_endpointManager, _authenticationService);
+                    details = await WithTimeoutAsync(ct => apiClient.GetAsync(_garradexComms.DetailsAPIRequest, ct), AppSettings.LogonTimeoutMillis, token, "Connection details").ConfigureAwait(false);
+                }
+                catch (TimeoutException ex)
+                {
+                    _logger.Warn(ex.Message);
+                    return (false, HttpStatusCode.OK, true);
+                }
+                catch (WebException ex) when ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
+                {
+                    // The server serves no details on this system's path.
+                    _logger.Info("No connection details at " + _garradexComms.DetailsAPIRequest);
+                }
+                catch (WebException ex)
+                {
+                    _logger.Warn(ex, "Connection details request failed");
+                    return (false, (ex.Response as HttpWebResponse)?.StatusCode ?? HttpStatusCode.OK, ex.Status == WebExceptionStatus.Timeout);
+                }
+                accepted = _garradexComms.GARRADEXAuthDetailsObtainedCorrectly(details);
             }
-            catch (TimeoutException ex)
-            {
-                _logger.Warn(ex.Message);
-                return (false, HttpStatusCode.OK, true);
-            }
-            catch (WebException ex)
-            {
-                _logger.Warn(ex, "Connection details request failed");
-                return (false, (ex.Response as HttpWebResponse)?.StatusCode ?? HttpStatusCode.OK, ex.Status == WebExceptionStatus.Timeout);
-            }
+            while (!accepted && _garradexComms.DetailsAPIRequest != firstPath);
 
-            if (!_garradexComms.GARRADEXAuthDetailsObtainedCorrectly(details))
+            if (!accepted)
             {
                 _connectionStatusManager.GARRADEXConnectionStatusChanged(GARRADEXConnectionStatus.MissingConnectionDetails);
                 return (false, HttpStatusCode.OK, false);

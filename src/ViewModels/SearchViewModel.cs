@@ -170,8 +170,8 @@ public class SearchViewModel : INotifyPropertyChanged
         _parentViewModel.NavigateToPage(PageType.Patient);
     }
     /// <summary>
-    /// A null SearchNumber does nothing. An empty or unparsable entry still runs a search with the
-    /// local form of the number.
+    /// A null SearchNumber does nothing. A phone number is searched in its local form, any other
+    /// entry (a name) as typed.
     /// </summary>
     public async Task Search()
     {
@@ -188,7 +188,7 @@ public class SearchViewModel : INotifyPropertyChanged
 
             var parsedNumber = new ParsedPhoneNumber(SearchNumber, PhoneNumber.UK_Alpha3);
             if (!parsedNumber.IsValid)
-                await SearchByNumber(parsedNumber.Local);
+                await SearchByNumber(SearchNumber);
             else
                 await SearchByNumber(parsedNumber.Local);
         }

@@ -1,8 +1,11 @@
 using System.Collections.Specialized;
 using System.Net;
 using System.Net.Sockets;
+using System.Net.Security;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -11,6 +14,10 @@ using ZalsaTor.Interfaces;
 using ZalsaTor.Models;
 using ZalsaTor.Models.Responses;
 using ZalsaTor.Services;
+using ZalsaTor.Services.ConnectionStatus;
+using ZalsaTor.Services.EmisCommunications;
+using ZalsaTor.Services.GARRADEXCommunicationsBase;
+using ZalsaTor.Services.TPPCommunications;
 
 namespace ZalsaTor.Tests;
 
@@ -109,6 +116,51 @@ internal sealed class LoginServer : IDisposable
     public void Dispose() => _listener.Close();
 }
 
+/// <summary>
+/// The contact-centre API over TLS on 127.0.0.1 (the app's API client always asks https), with a
+/// self-signed certificate: each GET on a path it serves gets its JSON, any other path a 404.
+/// </summary>
+internal sealed class ApiServer : IDisposable
+{
+    private readonly TcpListener _listener = new(IPAddress.Loopback, 0);
+    private readonly X509Certificate2 _certificate;
+    public Dictionary<string, string> Paths { get; } = new();
+    public List<string> Asked { get; } = new();
+    public string Host => "127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port;
+
+    public ApiServer()
+    {
+        using var key = RSA.Create(2048);
+        _certificate = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        _listener.Start();
+        _ = ServeAsync();
+    }
+
+    private async Task ServeAsync()
+    {
+        while (true)
+        {
+            TcpClient client;
+            try { client = await _listener.AcceptTcpClientAsync(); }
+            catch (Exception) { return; }
+            using (client)
+            using (var tls = new SslStream(client.GetStream()))
+            {
+                await tls.AuthenticateAsServerAsync(_certificate);
+                var reader = new StreamReader(tls);
+                string path = (await reader.ReadLineAsync())!.Split(' ')[1];
+                while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
+                lock (Asked) Asked.Add(path);
+                string status = Paths.TryGetValue(path, out string? json) ? "200 OK" : "404 Not Found";
+                json ??= "{}";
+                await tls.WriteAsync(Encoding.UTF8.GetBytes($"HTTP/1.1 {status}\r\nContent-Type: application/json\r\nContent-Length: {Encoding.UTF8.GetByteCount(json)}\r\nConnection: close\r\n\r\n{json}"));
+            }
+        }
+    }
+
+    public void Dispose() => _listener.Stop();
+}
+
 public class EndpointManagerTests : IDisposable
 {
     private readonly LoginServer _server = new();
@@ -185,22 +237,69 @@ public class EndpointManagerTests : IDisposable
         Assert.Equal("url", bad.ParamName);
     }
 
+    /// <summary>
+    /// WebSocketService over the endpoint manager and the given services, taken without its
+    /// constructor, which subscribes to Windows' network events.
+    /// </summary>
+    private WebSocketService Service(params (string Field, object Value)[] fields)
+    {
+        var service = (WebSocketService)RuntimeHelpers.GetUninitializedObject(typeof(WebSocketService));
+        foreach (var (field, value) in fields.Append(("_endpointManager", _manager)))
+            typeof(WebSocketService).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, value);
+        return service;
+    }
+
+    private static async Task<object> Run(WebSocketService service, string method)
+    {
+        var task = (Task)typeof(WebSocketService).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(service, [CancellationToken.None])!;
+        await task;
+        return task.GetType().GetProperty("Result")!.GetValue(task)!;
+    }
+
+    private class TppSurgeryFactory : CommsFactory
+    {
+        // TPPComms reads the Windows Credential Manager when built, so it is taken without its
+        // constructor, with the details path and name that the constructor gives it.
+        public override INHSComms GetGARRADEXComms(string GARRADEXProvider)
+        {
+            if (GARRADEXProvider == Strings.EMIS) return new EmisComms(new FakeEmis());
+            var tpp = (TPPComms)RuntimeHelpers.GetUninitializedObject(typeof(TPPComms));
+            (tpp.DetailsAPIRequest, tpp.gpSystem) = (Strings.l, Strings.o);
+            return tpp;
+        }
+    }
+
     [Fact]
     public async Task AContactMethodPromptLeftUnansweredEndsTheLogonAsACancelledChoiceDoes()
     {
         _server.Login = _ => (HttpStatusCode.OK, "{\"requestContactMethod\":true,\"contactMethods\":{\"WEB_RTC\":true}}");
         _settings.ContactMethodSelectionTimeoutMillis = 300;
-        // Taken without its constructor, which subscribes to Windows' network events.
-        var service = (WebSocketService)RuntimeHelpers.GetUninitializedObject(typeof(WebSocketService));
-        foreach (var (field, value) in new (string, object)[] { ("_endpointManager", _manager), ("_authenticationService", new AuthenticationService()), ("_contactMethodLock", new object()), ("_username", "agent"), ("_password", "secret"), ("_companyId", "acme") })
-            typeof(WebSocketService).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(service, value);
+        var service = Service(("_authenticationService", new AuthenticationService()), ("_contactMethodLock", new object()), ("_username", "agent"), ("_password", "secret"), ("_companyId", "acme"));
         service.ContactMethodSelectionRequested += _ => new TaskCompletionSource<ContactMethodSelection?>().Task;
 
-        var logon = (Task)typeof(WebSocketService).GetMethod("LogonAsync", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(service, [CancellationToken.None])!;
-        await logon;
+        object result = await Run(service, "LogonAsync");
 
         // Fatal and not timed out: the connection loop resets to the login page, which ends the prompt.
-        object result = logon.GetType().GetProperty("Result")!.GetValue(logon)!;
         Assert.Equal((true, false), ((bool)result.GetType().GetProperty("Fatal")!.GetValue(result)!, (bool)result.GetType().GetProperty("TimedOut")!.GetValue(result)!));
+    }
+
+    [Fact]
+    public async Task ATppSurgerysDetailsComeFromTppsOwnPathAndTppGetsTheLink()
+    {
+        using var api = new ApiServer();
+        api.Paths["/" + AppSettings.APIPath + Strings.l] = "{\"tppId\":\"tpp-1\"}";
+        _settings.SavedDomainJson = $"{{\"domain\":\"{api.Host}/\"}}";
+        ServicePointManager.ServerCertificateValidationCallback = (_, _, _, _) => true;
+        var authentication = new AuthenticationService();
+        authentication.SetAuthenticatedSession("agent", "t", DateTime.Now, null!, new LoginResponse());
+        INHSComms link = new TppSurgeryFactory().Create(GARRADEXCommChannel.Dispatch, ["EMIS", "TPP"]);
+        // TPP's start goes through the Credential Manager too, so the link counts as started.
+        var status = new ConnectionStatusManager { GARRADEXConnectionStatus = GARRADEXConnectionStatus.Initialised };
+
+        var (obtained, _, _) = ((bool, HttpStatusCode, bool))await Run(Service(("_authenticationService", authentication), ("_garradexComms", link), ("_connectionStatusManager", status)), "GetConnectionDetailsAsync");
+
+        Assert.True(obtained);
+        Assert.Equal(["/" + AppSettings.APIPath + Constants.EmisDetails, "/" + AppSettings.APIPath + Strings.l], api.Asked);
+        Assert.Equal(Strings.o, link.gpSystem);
     }
 }

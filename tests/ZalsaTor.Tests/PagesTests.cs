@@ -15,8 +15,8 @@ using PhoneNumber = ZalsaTor.Models.PhoneNumber;
 namespace ZalsaTor.Tests;
 
 /// <summary>
-/// A GP system holding patient records: it finds them by telephone number, swaps the open record
-/// and reports which one is open.
+/// A GP system holding patient records: it finds them by telephone number or family name, swaps
+/// the open record and reports which one is open.
 /// </summary>
 internal sealed class GpSystem : INHSComms
 {
@@ -33,7 +33,7 @@ internal sealed class GpSystem : INHSComms
     public Task<GARRADEXOutcome> GetMatchedPatientsAsync(string search)
     {
         var outcome = new GARRADEXOutcome { success = true };
-        foreach (var r in Records.Where(r => r.Mobile == search.Replace(" ", "")))
+        foreach (var r in Records.Where(r => r.Mobile == search.Replace(" ", "") || r.FamilyName == search))
             outcome.garradexData.patientSearch.Add(new Patient(r.DBID, "", r.FirstNames, r.FamilyName, r.DateOfBirth));
         return Task.FromResult(outcome);
     }
@@ -124,6 +124,16 @@ public class PagesTests
         Assert.Equal(PageType.Patient, _main.CurrentPage);
         Assert.Equal(("101", "01/02/1960", "LS1 1AA"), (_main.Patient!.Id, _main.Patient.DateOfBirth, _main.Patient.Address!.PostCode));
         Assert.Equal("+447400123456", Assert.Single(_main.Patient.PhoneNumbers!).Number!.E164);
+    }
+
+    [Fact]
+    public async Task ASearchForANameAsksTheGpSystemForThatName()
+    {
+        var search = new SearchViewModel(_gp, _main) { SearchNumber = "Jones" };
+
+        await search.Search();
+
+        Assert.Equal("Bob Jones", Assert.Single(search.Patients).FullName);
     }
 
     [Fact]

@@ -4,8 +4,9 @@ using ZalsaTor.Models.Data;
 
 /// <summary>
 /// The single INHSComms of the Dispatch channel. Which GP system a surgery uses is known only once
-/// its connection details arrive after login: the system whose comms accept them gets every later
-/// call. Until then the first system answers.
+/// its connection details arrive after login, each system's from its own path: the systems are
+/// asked in turn, and the one that accepts its details gets every later call. Until then the
+/// system to ask answers, the first one at the start.
 /// </summary>
 public class GARRADEXDispatch : INHSComms
 {
@@ -18,11 +19,18 @@ public class GARRADEXDispatch : INHSComms
         _comms = systems[0];
     }
 
+    /// <summary>
+    /// The details come from the path of the system asked now. When it refuses them, or its path
+    /// served none (null), the next system is asked next.
+    /// </summary>
     public bool GARRADEXAuthDetailsObtainedCorrectly(string? authDetailsJson)
     {
-        var comms = _systems.Find(system => system.GARRADEXAuthDetailsObtainedCorrectly(authDetailsJson));
-        _comms = comms ?? _comms;
-        return comms != null;
+        if (authDetailsJson != null && _comms.GARRADEXAuthDetailsObtainedCorrectly(authDetailsJson))
+        {
+            return true;
+        }
+        _comms = _systems[(_systems.IndexOf(_comms) + 1) % _systems.Count];
+        return false;
     }
 
     public double clickToDialOriginalHeight { get => _comms.clickToDialOriginalHeight; set => _comms.clickToDialOriginalHeight = value; }
