@@ -108,6 +108,7 @@ namespace ZalsaTor
         /// </summary>
         private async Task<(bool Obtained, HttpStatusCode StatusCode, bool TimedOut)> GetConnectionDetailsAsync(CancellationToken token)
         {
+            AuthenticatedApiClient apiClient = new AuthenticatedApiClient(_endpointManager, _authenticationService);
             string firstPath = _garradexComms.DetailsAPIRequest;
             bool accepted;
             do
@@ -115,7 +116,6 @@ namespace ZalsaTor
                 string? details = null;
                 try
                 {
-                    AuthenticatedApiClient apiClient = new AuthenticatedApiClient(_endpointManager, _authenticationService);
                     details = await WithTimeoutAsync(ct => apiClient.GetAsync(_garradexComms.DetailsAPIRequest, ct), AppSettings.LogonTimeoutMillis, token, "Connection details").ConfigureAwait(false);
                 }
                 catch (TimeoutException ex)
