@@ -229,7 +229,7 @@ namespace ZalsaTor
                         ActivateActionButton();
 
 
-                    }, m_cts.Token, uiScheduler);
+                    }, null, m_cts.Token, TaskContinuationOptions.None, uiScheduler);
                 // Blocks until the UI continuation has run. If the token is cancelled during the
                 // delay, the continuation is cancelled and Wait throws.
                 c.Wait();

@@ -383,9 +383,9 @@ public sealed partial class MainWindow
 
         void OnClosed(object s, WindowEventArgs e)
         {
-            // Closing without OK returns true only if Short Hold is checked, the reverse of OK.
+            // Closing without OK returns the choice shown, as OK does.
             // TrySetResult keeps whichever result came first, so after OK this adds nothing.
-            tcs.TrySetResult(continueRadio.IsChecked == true);
+            tcs.TrySetResult(continueRadio.IsChecked != true);
         }
 
         okButton.Click += OnOk;

@@ -127,8 +127,8 @@ namespace ZalsaTor
             // Any agent state outside this list closes the pop-up on the next tick.
             long[] statesToShowScreenPop = { 1, 2, 3, 4, 50 }; // wrapup state included because we always want to show the patient that was on the call, even afterwards
 
-            // The token source is created lazily and nothing here cancels it, so the loop only
-            // ends with the process.
+            // The token source is created lazily; CloseScreenPop cancels it, so the loop ends when
+            // this screen pop is closed (the next call opens a new one).
             if (m_cts == null)
             {
                 m_cts = new CancellationTokenSource();
@@ -165,7 +165,7 @@ namespace ZalsaTor
 
                         if (!statesToShowScreenPop.Contains(m_context.agentState))
                         {
-                            router.CloseScreenPop(false);
+                            CloseScreenPop(false);
                         }
                     }, m_cts.Token, uiScheduler)
                     // without this line, this thread never checks the result, and so,
@@ -234,7 +234,19 @@ namespace ZalsaTor
         private void BackButton_Click(object sender, RoutedEventArgs e)
         {
             // Close screenpop back down to toaster
-            router.CloseScreenPop(true);
+            CloseScreenPop(true);
+        }
+
+        /// <summary>
+        /// Closes this screen pop for good: its polling loop ends and it stops handling the
+        /// connection manager's status changes, which outlive it.
+        /// </summary>
+        private void CloseScreenPop(bool ignoreThisCall)
+        {
+            router.CloseScreenPop(ignoreThisCall);
+            m_cts?.Cancel();
+            connectionManager.OnGARRADEXConnectionStatusChange -= OnGARRADEXConnectionStatusChanged;
+            connectionManager.OnCcConnectionStatusChange -= OnCcConnectionStatusChanged;
         }
 
         // called when selecting different row

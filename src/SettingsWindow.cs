@@ -20,9 +20,9 @@ namespace ZalsaTor
             ComboBoxLogonAddress.Items.Add("Gold");
             ComboBoxLogonAddress.Items.Add("Hoplon");
             endpointManager = ((App)Application.Current).EndpointManager;
-            // Setting the index fires SelectionChanged, so opening this window always saves Live
-            // as the domain, whatever was saved before.
-            ComboBoxLogonAddress.SelectedIndex = 0;
+            // Selecting the saved domain's entry (Live when none is saved) fires SelectionChanged,
+            // which saves that same domain again, so opening this window keeps the prior choice.
+            ComboBoxLogonAddress.SelectedItem = endpointManager?.SavedDomain?.Description ?? "Live";
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)

@@ -138,9 +138,9 @@ public static class Logger
             _ => string.Empty
         };
 
-        // The origin strings already end in ": ", so an entry looks like "CALL: : message"; an
-        // unknown source gives ": message".
-        _LoggerConsult?.Info(origin + ": " + message);
+        // The origin strings already end in ": ", so an entry looks like "CALL: message"; an
+        // unknown source gives the message alone.
+        _LoggerConsult?.Info(origin + message);
     }
 
     public static void WriteLogSeparatorLine()

@@ -132,17 +132,19 @@ namespace ZalsaTor.Services
         
         /// <summary>
         /// Shows the new window before hiding the old one and waits 200 ms so the screen is never
-        /// empty; async void means callers do not wait and activeForm changes only after the delay.
+        /// empty; async void means callers do not wait. activeForm changes at once, so a later switch
+        /// within the delay hides this window and not the one it shows.
         /// </summary>
         async void SwitchToWindow(Window window)
         {
-
-            Styling.SetStartPosition(window, activeForm);
+            var previousForm = activeForm;
+            activeForm = window;
+            Styling.SetStartPosition(window, previousForm);
             window.Show();
             await Task.Delay(200); // Wait a bit so app doesn't appear to be flickering between windows
             
-            activeForm.Hide();
-            activeForm = window;
+            if (previousForm != activeForm)
+                previousForm.Hide();
         }
 
         public void CloseScreenPop(bool ignoreThisCall = false)

@@ -61,7 +61,7 @@ namespace ZalsaTor.Services
                 dwData = IntPtr.Zero,
                 // our data
                 lpData = message,
-                cbData = messageArray.Length + 1
+                cbData = messageArray.Length + 2
             };
 
             var result = SendMessage(hwnd, WM_COPYDATA, IntPtr.Zero, ref copyDataStruct);

@@ -295,9 +295,9 @@ public class HistoryViewModel : INotifyPropertyChanged
         // If no filters are selected, show all calls
         if (selectedFilters.Count == 0)
         {
-            // With no filter selected, this reads Agent.callHistory without the null check used in
-            // LoadData. It throws if the agent or its history is null.
-            LocalCallHistory = new ObservableCollection<CallHistoryItem>(ParentViewModel.Agent.callHistory);
+            // With no filter selected, the list is the agent's whole history, empty when the agent
+            // or its history is null, as in LoadData.
+            LocalCallHistory = new ObservableCollection<CallHistoryItem>(ParentViewModel?.Agent?.callHistory ?? Enumerable.Empty<CallHistoryItem>());
             return;
         }
 

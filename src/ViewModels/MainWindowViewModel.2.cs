@@ -91,6 +91,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
                 OnPropertyChanged(nameof(IsAgentAvailable));
                 OnPropertyChanged(nameof(ChannelVisibility));
                 OnPropertyChanged(nameof(horizonConnectionColor));
+                OnPropertyChanged(nameof(LoginCredentialsVisibility));
             }
         }
     }
@@ -653,6 +654,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     private void AgentChannels_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         OnPropertyChanged(nameof(IsAgentAvailable));
+        OnPropertyChanged(nameof(ChannelVisibility));
     }
 
     private void GARRADEXComms_ConnectionStatusChanged(object? sender, GARRADEXConnectionStatusChangeEventArgs e)
@@ -761,6 +763,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         // A fresh LoginViewModel replaces the old one, so no credentials or loading state carry
         // over into the new server session; the login page shown next takes it.
         LoginViewModel = new LoginViewModel(_webSocketService, _authenticationService, this, _settingsProvider);
+        OnPropertyChanged(nameof(LoginViewModel));
         SetLoginStagePageError();
         NavigateToPage(PageType.Login);
     }

@@ -667,12 +667,11 @@ namespace ZalsaTor.ViewModels
             }
 
 
-            List<ClassificationData> rawClassificationData = response.data.classificationData ;
+            List<ClassificationData> rawClassificationData = response.data.classificationData ?? new List<ClassificationData>();
 
 
             ObservableCollection<ClassificationData> ClsData = new ObservableCollection<ClassificationData>();
-            // This throws if the server omits classificationData, because the list is not
-            // null-guarded like the others.
+            // A server that omits classificationData leaves the list empty, as the others are.
             foreach (var item in rawClassificationData)
             {
                 ClsData.Add(item);

@@ -149,15 +149,18 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     /// </summary>
     private void OnTimerElapsed(object? sender, System.Timers.ElapsedEventArgs e)
     {
-        if (!_callStartTime.HasValue) return;
+        // Read once: the call may end, clearing it, while this runs on the pool thread.
+        var callStartTime = _callStartTime;
+        if (!callStartTime.HasValue) return;
 
-        var elapsed = DateTime.Now - _callStartTime.Value;
-        var timerText = elapsed.Minutes.ToString(l.ls(599727246)) + l.ls(599727281) +
+        var elapsed = DateTime.Now - callStartTime.Value;
+        var timerText = ((int)elapsed.TotalMinutes).ToString(l.ls(599727246)) + l.ls(599727281) +
                         elapsed.Seconds.ToString(l.ls(599727246));
 
         if (dispatcherQueue != null)
         {
-            dispatcherQueue.TryEnqueue(() => CallTimer = timerText);
+            // A call that ended before this runs keeps its reset timer.
+            dispatcherQueue.TryEnqueue(() => { if (_callStartTime == callStartTime) CallTimer = timerText; });
             return;
         }
 
@@ -419,7 +422,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         _wrapupTimer.Stop();
     }
 
-    private void CompleteCommandExecute(object parameter)
+    private async void CompleteCommandExecute(object parameter)
     {
         if (Call is null) return;
 
@@ -435,8 +438,19 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         _wrapupTimer?.Stop();
         // With no classification selected, 0 is sent as the classification id.
         var classificationId = (int)(SelectedClassification?.id ?? 0L);
-        _webSocketCommander.ClassifyCall(Call.incomingCallId, classificationId).ConfigureAwait(false);
-        _webSocketCommander.ExitTimedStatus(Call.incomingCallId, classificationId, SecondaryClassification).ConfigureAwait(false);
+        try
+        {
+            // The classification goes out before the exit from wrap-up; a send that fails keeps
+            // the form as it is, with the failure shown.
+            await _webSocketCommander.ClassifyCall(Call.incomingCallId, classificationId);
+            await _webSocketCommander.ExitTimedStatus(Call.incomingCallId, classificationId, SecondaryClassification);
+        }
+        catch (Exception ex)
+        {
+            logger.Error("Failed to complete the call: " + ex.Message, ex);
+            ErrorMessage = ex.Message;
+            return;
+        }
         // Clearing both selections also raises the change notifications that re-evaluate
         // CanCompleteCallButton for the next wrap-up.
         SelectedClassification = null;
@@ -454,6 +468,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         _wrapupTime += _wrapupExtension;
         TimerExtend -= 1;
         TimerText = TimeSpan.FromSeconds(_wrapupTime).ToString(@"m\:ss");
+        // A countdown that already stopped at zero runs again for the added time.
+        _wrapupTimer?.Start();
         _webSocketCommander.ExtendAgentStatustime(Call.outBoundCall ? l.ls(599727257) : l.ls(599727339)).ConfigureAwait(false);
     }
 

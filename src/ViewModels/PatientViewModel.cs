@@ -74,7 +74,7 @@ public class PatientViewModel : INotifyPropertyChanged
                 // Leaving the SMS segment shrinks the page by the same 218 that entering it added,
                 // and only if this view model grew it, so the two requests stay paired and the
                 // window size does not drift.
-                if (_activeSegment == PatientSegment.SMS && ParentViewModel.Call == null && IsSmsAvailable && _smsPanelVisible)
+                if (_activeSegment == PatientSegment.SMS && _smsPanelVisible)
                 {
                     ParentViewModel.RaisePageUpdateSizeRequested(-218);
                     _smsPanelVisible = false;
@@ -858,7 +858,7 @@ public class PatientViewModel : INotifyPropertyChanged
 
         if (e.PropertyName == nameof(MainWindowViewModel.AreButtonsEnabled))
         {
-            OnPropertyChanged(nameof(CanSendSms));
+            OnPropertyChanged(nameof(CanCallButton));
         }
     }
 

@@ -103,7 +103,7 @@ public class SearchViewModel : INotifyPropertyChanged
         if (!result.success)
         {
             patient.IsLoadingPatient = false;
-            _parentViewModel.ErrorMessageGARRADEX = result.extraExplanationForUser;
+            _parentViewModel.ErrorMessageGARRADEX = result.extraExplanationForUser ?? "GARRADEX records were likely changed by another user while you were using ZalsaTor. It is recommended to close the program and reopen it to ensure you always have updated records.";
             return;
         }
 

@@ -18,6 +18,7 @@ public sealed partial class SearchPage : Page
     /// resize the window only once.
     /// </summary>
     private bool isPatientListExpanded;
+    private bool isPatientListExpandedInCall;
     private readonly MainWindowViewModel mainViewModel;
     private readonly SearchViewModel viewModel;
 
@@ -101,11 +102,15 @@ public sealed partial class SearchPage : Page
         if (this.ViewModel.Patients.Count == 0)
         {
             //Atualiza o tamanho da janela para exibição padrão de de-chamada
-            if (this.MainViewModel.Call != null)
+            if (!this.isPatientListExpanded)
+            {
+                // A clear of a list that never grew the window leaves it as it is.
+            }
+            else if (this.isPatientListExpandedInCall)
             {
                 // Shrink amounts mirror the grow amounts below (204 in a call, 160 outside one),
                 // so an expand followed by a clear returns the window to its starting size,
-                // provided Call did not change in between.
+                // even if a call started or ended in between.
                 this.MainViewModel.RaisePageUpdateSizeRequested(-204);
             } else
             {
@@ -134,6 +139,7 @@ public sealed partial class SearchPage : Page
 
            
             this.isPatientListExpanded = true;
+            this.isPatientListExpandedInCall = this.MainViewModel.Call != null;
         }
     }
     private async void SearchButton_Click(object sender, RoutedEventArgs e)

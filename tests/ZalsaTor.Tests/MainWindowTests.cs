@@ -107,11 +107,44 @@ public class MainWindowTests
     }
 
     [Fact]
+    public void CompletingAWrapUpSendsTheClassificationThenTheExitAndAFailedSendKeepsTheForm()
+    {
+        _main.Call = new CallModel { incomingCallId = "c-1", queue = new Queue { id = 17 } };
+        _main.SelectedClassification = new ClassificationData { id = 5 };
+        _socket.Failure = new InvalidOperationException("The socket is closed.");
+
+        Run("CompleteCommandExecute", (object?)null);
+        Assert.Equal("The socket is closed.", _main.ErrorMessage);
+        Assert.Equal(5, _main.SelectedClassification?.id);
+
+        _socket.Failure = null;
+        Run("CompleteCommandExecute", (object?)null);
+        Assert.Equal(["classifyCall", "exitTimedStatus"], _socket.Sent.Take(2).Select(s => (string?)s.Json["type"]));
+        Assert.Null(_main.SelectedClassification);
+    }
+
+    [Fact]
+    public void ARegistrationWithNoClassificationsStillSubscribesToTheAgentsLiveState()
+    {
+        Set("_presenceCts", new CancellationTokenSource());
+        var response = Newtonsoft.Json.JsonConvert.DeserializeObject<RegisterResponse>(
+            "{status:'success',data:{userId:7,userData:[{id:7,name:'Ann'}],userOwnedItems:{queues:[]},queueData:[],nonVoiceQueueData:[]}}")!;
+
+        Run("HandleRegisterResponse", response);
+        ((CancellationTokenSource)typeof(MainWindowViewModel).GetField("_presenceCts", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(_main)!).Cancel();
+
+        Assert.Equal(7, (long)_socket.Sent.First(s => (string?)s.Json["type"] == "request").Json["agents"]![0]!);
+    }
+
+    [Fact]
     public void ARefusedLoginLeavesTheCredentialsVisibleAndAConnectedOneLeavesOnlyTheGpRetry()
     {
+        var raised = new List<string?>();
+        _main.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
         // As the contact centre's status Refused sets it.
         _main.horizonConnected = false;
         Assert.Equal(Visibility.Visible, _main.LoginCredentialsVisibility);
+        Assert.Contains(nameof(MainWindowViewModel.LoginCredentialsVisibility), raised);
 
         _main.horizonConnected = true;
         _main.gpConnected = false;

@@ -158,6 +158,11 @@ public class PagesTests
         var patient = Patient(new ApiPosts(200));
         patient.SelectedQueue = _main.Agent.myQueues[1];
         patient.SelectedPhoneNumber = _main.Patient.PhoneNumbers[0];
+        var raised = new List<string?>();
+        patient.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        _main.Agent.agentState = AgentState.AVAILABLE;
+        Assert.True(patient.CanCallButton);
+        Assert.Contains(nameof(PatientViewModel.CanCallButton), raised);
 
         await patient.MakeCall();
 

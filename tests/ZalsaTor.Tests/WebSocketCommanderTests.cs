@@ -25,8 +25,12 @@ internal class SentMessages : IWebSocketService
     public Task DisconnectAsync(bool finalDisconnect = false) => Task.CompletedTask;
     public void Dispose() { }
 
+    /// <summary>A send that fails with this, as a closed socket's does.</summary>
+    public Exception? Failure { get; set; }
+
     public Task SendMessageInternalAsync(object message, bool outdialRequest = false)
     {
+        if (Failure != null) return Task.FromException(Failure);
         Sent.Add((JObject.Parse(JsonConvert.SerializeObject(message)), outdialRequest));
         return Task.CompletedTask;
     }
