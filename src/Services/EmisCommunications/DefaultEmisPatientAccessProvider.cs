@@ -16,6 +16,7 @@ namespace ZalsaTor.Services.EmisCommunications
     public class DefaultEmisPatientAccessProvider : IEmisPatientAccessProvider, IDisposable
     {
         private PatientAccessEMISWebV4_3Class? _pac;
+        private Exception? _startError;
         private readonly Thread _comThread;
         private readonly BlockingCollection<Func<Task>> _queue
             = new BlockingCollection<Func<Task>>();
@@ -35,15 +36,16 @@ namespace ZalsaTor.Services.EmisCommunications
             try
             {
                 _pac = new PatientAccessEMISWebV4_3Class();
-
-                foreach (var work in _queue.GetConsumingEnumerable())
-                {
-                    work().GetAwaiter().GetResult();
-                }
             }
             catch (Exception ex)
             {
-                throw new InvalidOperationException(l.ls(599737756), ex);
+                // Thrown here it would end the process; each queued call fails with it instead.
+                _startError = new InvalidOperationException(l.ls(599737756), ex);
+            }
+
+            foreach (var work in _queue.GetConsumingEnumerable())
+            {
+                work().GetAwaiter().GetResult();
             }
         }
 
@@ -55,7 +57,7 @@ namespace ZalsaTor.Services.EmisCommunications
             {
                 try
                 {
-                    var result = call();
+                    var result = _startError == null ? call() : throw _startError;
                     tcs.SetResult(result);
                 }
                 catch (Exception ex)
