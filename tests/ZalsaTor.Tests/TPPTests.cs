@@ -44,6 +44,29 @@ public class TPPTests
     }
 
     [Fact]
+    public async Task AReplyThatComesInSeveralReadsIsReturnedWhole()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var server = Task.Run(async () =>
+        {
+            using var client = await listener.AcceptTcpClientAsync();
+            var stream = client.GetStream();
+            await stream.ReadAsync(new byte[25600]);
+            await stream.WriteAsync(Encoding.ASCII.GetBytes(TPPTemplates.PatientRecord[..100]));
+            await Task.Delay(200);
+            await stream.WriteAsync(Encoding.ASCII.GetBytes(TPPTemplates.PatientRecord[100..]));
+            // The connection stays open until the client has the whole reply.
+            await stream.ReadAsync(new byte[1]);
+        });
+
+        var reply = TPPSocket.TPPConnect(_requests.TPPGetCurrentPatientRecord() + "\n", 5000, "localhost", ((IPEndPoint)listener.LocalEndpoint).Port);
+        listener.Stop();
+
+        Assert.Equal(TPPTemplates.PatientRecord, reply);
+    }
+
+    [Fact]
     public void DemographicsComeFromTheRecordReply()
     {
         var record = _parser.ParsePatientDemographicXml(TPPTemplates.PatientRecord);

@@ -38,10 +38,14 @@ namespace ZalsaTor.Services.TPPCommunications
                         NetworkStream stream = tcpClient.GetStream();
                         stream.Write(bytes, 0, bytes.Length);
                         bytes = new byte[25600];
-                        // Only a single read is made, so a reply longer than 25600 bytes, or one
-                        // that arrives in several packets, comes back cut short.
-                        int length = stream.Read(bytes, 0, bytes.Length);
-                        str1 = System.Text.Encoding.ASCII.GetString(bytes, 0, length);
+                        // A reply can come in several reads: it is whole once its
+                        // ClientIntegrationResponse element closes or the server closes the connection.
+                        int length;
+                        while ((length = stream.Read(bytes, 0, bytes.Length)) > 0)
+                        {
+                            str1 += System.Text.Encoding.ASCII.GetString(bytes, 0, length);
+                            if (str1.TrimEnd().EndsWith("</ClientIntegrationResponse>")) break;
+                        }
                     }
                     catch (Exception)
                     {
