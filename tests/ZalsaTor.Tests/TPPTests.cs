@@ -1,4 +1,5 @@
 using System.Net;
+using System.Reflection;
 using System.Net.Sockets;
 using System.Text;
 using System.Xml.Linq;
@@ -64,6 +65,33 @@ public class TPPTests
         listener.Stop();
 
         Assert.Equal(TPPTemplates.PatientRecord, reply);
+    }
+
+    [Fact]
+    public async Task TheWebSocketReturnsEveryByteOfAReplyThatComesInSeveralReads()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var server = Task.Run(async () =>
+        {
+            using var client = await listener.AcceptTcpClientAsync();
+            await client.GetStream().ReadAsync(new byte[100]);
+            await client.GetStream().WriteAsync(Encoding.ASCII.GetBytes("first part, "));
+            await Task.Delay(200);
+            await client.GetStream().WriteAsync(Encoding.ASCII.GetBytes("second part"));
+        });
+        // Its host is fixed, so the class is handed a socket already connected to this server.
+        var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        socket.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+        var webSocket = Activator.CreateInstance(typeof(TPPSocket).Assembly.GetType("ZalsaTor.Services.TPPCommunications.TPPWebsocket")!)!;
+        foreach (var (field, value) in new (string, object)[] { ("init", true), ("socket", socket) })
+            webSocket.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(webSocket, value);
+
+        var reply = (byte[])webSocket.GetType().GetMethod("sendMessage")!.Invoke(webSocket, [Encoding.ASCII.GetBytes("request")])!;
+        listener.Stop();
+
+        await server;
+        Assert.Equal("first part, second part", Encoding.ASCII.GetString(reply));
     }
 
     [Fact]

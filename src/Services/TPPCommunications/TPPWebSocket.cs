@@ -53,6 +53,7 @@ namespace ZalsaTor.Services.TPPCommunications
 
             byte[] _ReceivedBytes = new byte[10240];
             char[] _ReceivedChars = new char[10240];
+            var reply = new System.IO.MemoryStream();
 
             // Reads until the server closes the connection, which returns 0, so this blocks if the
             // server keeps it open.
@@ -62,13 +63,13 @@ namespace ZalsaTor.Services.TPPCommunications
                 if (receivedByteCount == 0)
                     break;
 
+                reply.Write(_ReceivedBytes, 0, receivedByteCount);
                 var receivedCharCount = Encoding.ASCII.GetChars(_ReceivedBytes, 0, receivedByteCount, _ReceivedChars, 0);
                 Console.Out.Write(_ReceivedChars, 0, receivedCharCount);
             }
 
-            // Returns the whole receive buffer, which holds only the last chunk read, followed by
-            // stale or zero bytes past its length.
-            return _ReceivedBytes;
+            // Returns every byte of the reply, in the order read.
+            return reply.ToArray();
         }
     }
 }
