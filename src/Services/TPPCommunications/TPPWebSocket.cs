@@ -21,14 +21,13 @@ namespace ZalsaTor.Services.TPPCommunications
         }
 
         /// <summary>
-        /// Resolves and connects only on the first call; later calls reuse the same socket, and the
-        /// first address returned by DNS is always the one used.
+        /// Resolves and connects unless a connected socket is waiting for sendMessage; the first
+        /// address returned by DNS is always the one used.
         /// </summary>
         public void setupSocket()
         {
             if (!init)
             {
-                init = true;
                 hostinfo = Dns.GetHostEntry("pandemicregister.tpp-uk.com");
                 serverAddr = hostinfo.AddressList[0];
                 endPoint = new IPEndPoint(serverAddr, 11000);
@@ -36,12 +35,17 @@ namespace ZalsaTor.Services.TPPCommunications
 
                 // Connect to the remote endpoint.
                 socket.Connect(endPoint);
+                init = true;
             }
         }
 
         public byte[] sendMessage (byte[] requestBytes)
         {
             setupSocket();
+            // The server closes the connection after its reply, so this socket serves one call and
+            // is released after it; the next call connects again.
+            using var connection = socket;
+            init = false;
 
             int sentBytesSum = 0;
             // Send may accept only part of the buffer, so it is called again from the first unsent
