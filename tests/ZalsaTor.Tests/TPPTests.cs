@@ -139,7 +139,9 @@ public class TPPTests
         Assert.Equal("SwitchPatient", request.Element("PatientMatchingService")!.Value);
         Assert.Equal(RecordId, request.Element("ParameterValues")!.Element("GARRADEXNumber")!.FirstNode!.ToString());
         Assert.Single(request.Element("ParameterValues")!.Elements("BornAt"));
-        Assert.True(_parser.CheckForOpenRecordResponse(TPPTemplates.IsPatientRetrieved));
-        Assert.Equal(RecordId, _parser.ParseCurrentPatientID(TPPTemplates.IsPatientRetrieved));
+        Assert.True(_parser.CheckForOpenRecordResponse(TPPTemplates.PatientRecord));
+        Assert.Equal(RecordId, _parser.ParseCurrentPatientID(TPPTemplates.PatientRecord));
+        var retrieved = XElement.Parse(TPPTemplates.IsPatientRetrieved);
+        Assert.Equal(("IsPatientRetrieved", "true"), (retrieved.Element("Function")!.Value, retrieved.Element("Response")!.Element("IsPatientRetrieved")!.Value));
     }
 }
