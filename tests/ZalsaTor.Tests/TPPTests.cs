@@ -1,8 +1,10 @@
 using System.Net;
-using System.Reflection;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Xml.Linq;
+using ZalsaTor.Interfaces;
 using ZalsaTor.Services.TPPCommunications;
 using ZalsaTor.Services.TPPCommunications.TPPErrors;
 using Xunit;
@@ -92,6 +94,33 @@ public class TPPTests
 
         await server;
         Assert.Equal("first part, second part", Encoding.ASCII.GetString(reply));
+    }
+
+    private class RecordServer : ITPPSocketProvider
+    {
+        public readonly List<string> Sent = new();
+        public string TPPConnect(string message, int receiveTimeout)
+        {
+            Sent.Add(message);
+            return TPPTemplates.PatientRecord;
+        }
+    }
+
+    [Fact]
+    public async Task TheRecordReplyServesAppointmentsAndJournalOfItsOwnPatientOnly()
+    {
+        var server = new RecordServer();
+        var tpp = (TPPComms)RuntimeHelpers.GetUninitializedObject(typeof(TPPComms));
+        typeof(TPPComms).GetField("_socketProvider", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(tpp, server);
+        // The replies' own device id, so that no Credential Manager call is made.
+        tpp.DeviceID = "392752167bd7f69b";
+
+        await tpp.GetPatientAppointmentsAsync(RecordId);
+        await tpp.GetPatientJournalAsync(RecordId);
+        await tpp.GetPatientAppointmentsAsync("<GARRADEXNumber>1234567890</GARRADEXNumber>");
+
+        Assert.Equal(2, server.Sent.Count);
+        Assert.Contains("<GARRADEXNumber>1234567890</GARRADEXNumber>", server.Sent[1]);
     }
 
     [Fact]
