@@ -299,9 +299,20 @@ public class CallService : ICallService, INotifyPropertyChanged
                     _currentCall = new WebRTCService(_webSocketCommander, callDirection, AutoAnswerIncomingCalls);
                     // Relay servers come from earlier AUTHENTICATION_RESPONSE messages; if none
                     // has arrived yet, the call starts with an empty list.
-                    await _currentCall.Initialize(IceServers);
+                    try
+                    {
+                        await _currentCall.Initialize(IceServers);
 
-                    await _currentCall.StartCall(createCall.callId, createCall.offerSdp);
+                        await _currentCall.StartCall(createCall.callId, createCall.offerSdp);
+                    }
+                    catch (Exception e)
+                    {
+                        // This handler is async void, so a failure must end here: the call is
+                        // dropped and its direction cleared as for a call that started.
+                        _logger.Error(e, $"Call could not start for: {createCall.callId}");
+                        CallDirection = null;
+                        break;
+                    }
 
                     // This is bound to the UI so triggers a UI change
                     // If we're outbound, we're ready for call start, otherwise wait for late SDP

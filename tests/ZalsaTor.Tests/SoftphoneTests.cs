@@ -96,6 +96,19 @@ public sealed class SoftphoneTests : IAsyncLifetime
         Assert.Equal(("callCleardown", "call-1"), ((string?)cleardown["@type"], (string?)cleardown["callId"]));
     }
 
+    [Fact]
+    public async Task ACallThatCannotStartLeavesTheSoftphoneRunning()
+    {
+        await Receive();
+
+        // No audio device can be opened here, so the call fails as it starts.
+        await Send("""{"@type":"createCall","callId":"call-1","offerSdp":"v=0"}""");
+        await Send("""{"@type":"socketKeepAlive","requestUuid":"r-8","version":2}""");
+
+        Assert.Equal("r-8", (string?)(await Receive())["requestUuid"]);
+        Assert.False(_callService.IncomingCall);
+    }
+
     private Task Send(string json) =>
         _server.SendAsync(Encoding.UTF8.GetBytes(json), WebSocketMessageType.Text, true, CancellationToken.None);
 
