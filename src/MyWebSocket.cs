@@ -1544,8 +1544,9 @@ namespace ZalsaTor
                 // confirms the outbound call.
                 this.m_outdialConnected = false;
             }
-            // The send uses the current attempt's token, which is null between attempts.
-            await SendJsonAsync(json, m_cts.Token);
+            // The send uses the current attempt's token. Between attempts there is none, and the
+            // send finds no open socket and is skipped.
+            await SendJsonAsync(json, m_cts?.Token ?? CancellationToken.None);
         }
 
         // ExitWrapup issue - we call the exitTimedStatus but we get back a resume callId when we do this
