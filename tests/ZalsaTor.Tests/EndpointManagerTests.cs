@@ -227,6 +227,18 @@ public class EndpointManagerTests : IDisposable
     }
 
     [Fact]
+    public void ALogonsErrorCodeIsReadableWhenItsStatusIsRaised()
+    {
+        var status = new ConnectionStatusManager();
+        HttpStatusCode seen = HttpStatusCode.OK;
+        status.OnCcConnectionStatusChange += (_, e) => seen = e.Status == ContactCentreConnectionStatus.HttpStatusCode ? status.HttpStatusCode : seen;
+
+        status.HttpStatusCode = HttpStatusCode.ServiceUnavailable;
+
+        Assert.Equal(HttpStatusCode.ServiceUnavailable, seen);
+    }
+
+    [Fact]
     public void AConfiguredDomainThatMakesNoUrlIsRefusedAsTheUrlArgument()
     {
         _settings.DiscoveryEndpoint = null;

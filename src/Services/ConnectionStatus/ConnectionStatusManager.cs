@@ -67,16 +67,15 @@ public class ConnectionStatusManager : IConnectionStatusManager
         get => _httpStatusCode;
         set
         {
-            // A non-OK code calls ContactCentreConnectionStatusChanged, which raises the event
-            // before the new code is stored, so handlers reading HttpStatusCode still see the old
-            // value. Because the HttpStatusCode status skips the reset, this path does not loop
-            // back into the setter.
+            // The code is stored first, so handlers of the event that a non-OK code raises through
+            // ContactCentreConnectionStatusChanged read the new code. Because the HttpStatusCode
+            // status skips the reset, this path does not loop back into the setter.
+            _httpStatusCode = value;
+
             if (value != HttpStatusCode.OK)
             {
                 ContactCentreConnectionStatusChanged(ContactCentreConnectionStatus.HttpStatusCode);
             }
-
-            _httpStatusCode = value;
         }
     }
 
