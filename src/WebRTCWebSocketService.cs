@@ -211,6 +211,8 @@ namespace ZalsaTor
 		{
 			try
 			{
+				// A failed attempt leaves its wrapper here; it is disposed before the next one.
+				_webSocket?.Dispose();
 				_webSocket = new WebSocketWrapper();
 
 				var serverUrl = new Uri($"{_endpointManager.GetWebSocketAddress()}{AppSettings.WebSocketwebRTCPath}");
