@@ -677,8 +677,12 @@ namespace ZalsaTor
                     }
 
                     Logger.StoreLog("End of ConnectionManager loop", LoggingEventFrom.CONTACT);
-                    connectionManager.ContactCentreConnectionStatusChanged(
-                        ContactCentreConnectionStatus.Connected);
+                    // A failed connect or a closed socket has already set its own status.
+                    if (wsConnected)
+                    {
+                        connectionManager.ContactCentreConnectionStatusChanged(
+                            ContactCentreConnectionStatus.Connected);
+                    }
                 }
                 finally
                 {
@@ -711,10 +715,13 @@ namespace ZalsaTor
             // Connection-scoped token (linked from the connection manager)
             var cts = m_cts;
 
-            // ConnectWebSocketAsync returns false on timeout or failure, and then success stays
-            // true. The caller tells the outcomes apart using m_tokenExpired and forceCancel, not
-            // this result alone.
-            if (await ConnectWebSocketAsync(token))
+            // ConnectWebSocketAsync returns false on timeout or failure, and then so does this.
+            // The caller also reads m_tokenExpired and forceCancel to decide on a reset.
+            if (!await ConnectWebSocketAsync(token))
+            {
+                success = false;
+            }
+            else
             {
                 try
                 {
