@@ -237,14 +237,9 @@ namespace ZalsaTor
                 httpWebResponse = WebReq2.GetResponse() as HttpWebResponse;
                 responseStream = httpWebResponse.GetResponseStream();
 
-                byte[] rcvBytes = new byte[10240];
-                int nRcv = 10240;
-
-                // A single Read of at most 10 KiB is taken, and the whole buffer is decoded,
-                // trailing zero bytes included. A body that arrives in several chunks or is larger
-                // than 10 KiB is cut short.
-                responseStream.Read(rcvBytes, 0, nRcv);
-                string response = Encoding.Default.GetString(rcvBytes);
+                // The whole body is read to its end and decoded as UTF-8, however many chunks it
+                // arrives in.
+                string response = new StreamReader(responseStream, Encoding.UTF8).ReadToEnd();
 
                 bSuccess = router.garradexComms.GARRADEXAuthDetailsObtainedCorrectly(response);
 
