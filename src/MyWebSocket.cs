@@ -893,11 +893,12 @@ namespace ZalsaTor
                         return;
                     }
 
-                    // Check for connection timeout
+                    // Check for connection timeout. Throwing faults this loop, so the connection
+                    // is cancelled and restarted.
                     if (!ShouldSendHeartbeat())
                     {
                         Log.Warn("Connection timeout detected - stopping heartbeat");
-                        return;
+                        throw new TimeoutException("Heartbeat response not received");
                     }
 
                     string json = CreateHeartbeatJson();
