@@ -521,8 +521,10 @@ namespace ZalsaTor.Services
             List<AudioFormat>? supportedFormats;
             try
             {
+                // Only mu-law is offered: OnRtpPacketReceived decodes every payload as mu-law
+                // into the 8 kHz playback buffer.
                 var sourceFormats = this.audioEndPoint.GetAudioSourceFormats();
-                supportedFormats = sourceFormats?.ToList();
+                supportedFormats = sourceFormats?.Where(f => f.Codec == AudioCodecsEnum.PCMU).ToList();
             }
             catch (NAudio.MmException ex)
             {
@@ -538,8 +540,8 @@ namespace ZalsaTor.Services
                 return;
             }
 
-            // The track is offered as send-and-receive with every format the microphone endpoint
-            // reports, and the answer's codec is picked from these.
+            // The track is offered as send-and-receive with the mu-law format the microphone
+            // endpoint reports, so the answer's codec is mu-law.
             this.audioFormatManager = new MediaStreamTrack(supportedFormats, MediaStreamStatusEnum.SendRecv);
             this.peerConnection.addTrack(this.audioFormatManager);
 
