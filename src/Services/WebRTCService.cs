@@ -351,8 +351,8 @@ namespace ZalsaTor.Services
                 // Inbound non-auto: move to Ringing — user must accept or decline
                 _currentState = CallState.Ringing;
                 onCallStateChanged?.Invoke(CallState.Ringing);
-                // The tone loops through OnRingToneMediaEnded until AnswerCall, DeclineCall or
-                // EndCall stops it.
+                // The tone loops through OnRingToneMediaEnded until AnswerCall, DeclineCall,
+                // EndCall or Dispose stops it.
                 StartRingTone();
             }
         }
@@ -700,8 +700,9 @@ namespace ZalsaTor.Services
             }
 
             // The flag is set before cleanup, so methods that check it stop even if cleanup
-            // throws.
+            // throws. A call still ringing has its tone stopped and its player released too.
             this.disposed = true;
+            this.StopRingTone();
             this.FullCallCleanup();
         }
 
