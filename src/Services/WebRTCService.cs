@@ -235,13 +235,14 @@ namespace ZalsaTor.Services
         {
             logger.Info($"Peer connection state changed to: {state}");
 
-            // Every state other than connected, connecting and failed becomes Reconnecting,
-            // including new, disconnected and closed.
+            // A closed connection is a call ending. Every state other than connected, connecting,
+            // failed and closed becomes Reconnecting, including new and disconnected.
             var mappedState = state switch
             {
                 RTCPeerConnectionState.connected => CallState.Connected,
                 RTCPeerConnectionState.connecting => CallState.Connecting,
                 RTCPeerConnectionState.failed => CallState.Failed,
+                RTCPeerConnectionState.closed => CallState.Closing,
                 _ => CallState.Reconnecting,
             };
 
