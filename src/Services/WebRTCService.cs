@@ -820,9 +820,15 @@ namespace ZalsaTor.Services
         /// <param name="object">Additional event data.</param>
         private void OnRingToneMediaEnded(MediaPlayer mediaPlayer, object @object)
         {
-            // Rewinding and replaying on MediaEnded makes the tone loop.
-            this._ringTonePlayer!.Position = TimeSpan.Zero;
-            this._ringTonePlayer.Play();
+            // Rewinding and replaying on MediaEnded makes the tone loop. The player is read once,
+            // since StopRingTone may clear it on another thread.
+            var player = this._ringTonePlayer;
+            if (player == null)
+            {
+                return;
+            }
+            player.Position = TimeSpan.Zero;
+            player.Play();
         }
         #endregion Initialize
     }
