@@ -596,7 +596,12 @@ namespace ZalsaTor.Services
             // for remote descriptions.
             var sd = new RTCSessionDescriptionInit { type = RTCSdpType.offer, sdp = sdp };
 
-            this.peerConnection.setRemoteDescription(sd);
+            // An offer the connection rejects fails the call here, so no answer is made from it.
+            var result = this.peerConnection.setRemoteDescription(sd);
+            if (result != SetDescriptionResultEnum.OK)
+            {
+                throw new InvalidOperationException($"Remote offer rejected: {result}");
+            }
 
             return Task.CompletedTask;
         }

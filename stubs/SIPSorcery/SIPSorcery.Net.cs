@@ -29,6 +29,12 @@ namespace SIPSorcery.Net
         answer,
     }
 
+    /// <summary>Whether a peer connection took a session description; only the value the app names.</summary>
+    public enum SetDescriptionResultEnum
+    {
+        OK,
+    }
+
     public class RTCSessionDescriptionInit
     {
         public RTCSdpType type { get; set; }
@@ -142,9 +148,9 @@ namespace SIPSorcery.Net
 
         public Task setLocalDescription(RTCSessionDescriptionInit description) => Task.CompletedTask;
 
-        public void setRemoteDescription(RTCSessionDescriptionInit description)
-        {
-        }
+        /// <summary>Accepts any description: the stand-in negotiates no media.</summary>
+        public SetDescriptionResultEnum setRemoteDescription(RTCSessionDescriptionInit description) =>
+            SetDescriptionResultEnum.OK;
 
         public void restartIce()
         {
