@@ -264,6 +264,10 @@ public class CallService : ICallService, INotifyPropertyChanged
                 {
                     _logger.Info($"Received Ice servers list for: {authenticationResponse.iceServers?.Count ?? 0} iceServers ");
                     if (authenticationResponse.iceServers != null)
+                    {
+                        // A response's list replaces the one before; a call already made keeps
+                        // its own.
+                        IceServers = new List<RTCIceServer>();
                         foreach (var pair in authenticationResponse.iceServers)
                         {
                             if (pair.urls != null)
@@ -277,12 +281,11 @@ public class CallService : ICallService, INotifyPropertyChanged
                                     };
                                     // Each URL in an entry becomes its own RTCIceServer sharing
                                     // that entry's username and credential, so an entry with 3
-                                    // URLs adds 3 servers. The list is appended to and never
-                                    // cleared, so repeated authentication responses add more
-                                    // entries.
+                                    // URLs adds 3 servers.
                                     IceServers.Add(ice);
                                 }
                         }
+                    }
                 }
                 break;
             case ZalsaTorMessageType.CreateCall:
