@@ -295,6 +295,7 @@ public class EndpointManager : IEndpointManager
             {
                 attemptResults = domains
                     .AsParallel()
+                    .AsOrdered()
                     .WithCancellation(cancellationToken)
                     .Select(domain =>
                     {
@@ -326,13 +327,17 @@ public class EndpointManager : IEndpointManager
                 throw new OperationCanceledException("Login operation was cancelled.", ae, cancellationToken);
             }
 
-            // Without AsOrdered the results may come back in any order. When several domains
-            // succeed in the same round, which one wins is not fixed.
+            // The results keep the domains' order, so when several domains succeed in the same
+            // round the first listed wins, and it is saved again over the round's racing saves.
             var success = attemptResults.FirstOrDefault(a => a != null && (a.IsSuccess || a.IsContactMethodRequired));
-            if (success != null) return success;
+            if (success != null)
+            {
+                this.SavedDomain = domains[attemptResults.IndexOf(success)];
+                return success;
+            }
 
             // Only the last non-null result of the final round is kept, so the exception that gets
-            // thrown later comes from an arbitrary failing domain.
+            // thrown later comes from the last listed failing domain.
             lastResult = attemptResults.LastOrDefault(a => a != null);
         }
 
