@@ -810,7 +810,9 @@ namespace ZalsaTor
                 Volatile.Write(ref _isConnected, 1);
                 _logger.Info("Connection established");
             }
-            TrayNotificationService.NotifyConnectionRestored();
+            // A fresh connect with no failure window open is not a restore.
+            if (Volatile.Read(ref _failureWindowStartMs) != 0L)
+                TrayNotificationService.NotifyConnectionRestored();
             ResetFailureTracking();
         }
 
