@@ -32,7 +32,11 @@ public class TPPTests
             var stream = client.GetStream();
             var request = new byte[25600];
             var length = await stream.ReadAsync(request);
-            await stream.WriteAsync(Encoding.ASCII.GetBytes(TPPTemplates.PatientSearch));
+            // The reply comes in two reads, and the connection stays open until the client has it whole.
+            await stream.WriteAsync(Encoding.ASCII.GetBytes(TPPTemplates.PatientSearch[..100]));
+            await Task.Delay(200);
+            await stream.WriteAsync(Encoding.ASCII.GetBytes(TPPTemplates.PatientSearch[100..]));
+            await stream.ReadAsync(new byte[1]);
             return Encoding.ASCII.GetString(request, 0, length);
         });
 
@@ -44,29 +48,6 @@ public class TPPTests
         Assert.Equal("392752167bd7f69b", _parser.TPPGetDeviceIDKey(reply));
         var patient = Assert.Single(_parser.ParsePatientsXml(reply));
         Assert.Equal(("<PseudoNumber>0001980947</PseudoNumber>", "Sam", "Carter", "1929-09-01"), (patient.DBID, patient.FirstNames, patient.FamilyName, patient.DateOfBirth));
-    }
-
-    [Fact]
-    public async Task AReplyThatComesInSeveralReadsIsReturnedWhole()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var server = Task.Run(async () =>
-        {
-            using var client = await listener.AcceptTcpClientAsync();
-            var stream = client.GetStream();
-            await stream.ReadAsync(new byte[25600]);
-            await stream.WriteAsync(Encoding.ASCII.GetBytes(TPPTemplates.PatientRecord[..100]));
-            await Task.Delay(200);
-            await stream.WriteAsync(Encoding.ASCII.GetBytes(TPPTemplates.PatientRecord[100..]));
-            // The connection stays open until the client has the whole reply.
-            await stream.ReadAsync(new byte[1]);
-        });
-
-        var reply = TPPSocket.TPPConnect(_requests.TPPGetCurrentPatientRecord() + "\n", 5000, "localhost", ((IPEndPoint)listener.LocalEndpoint).Port);
-        listener.Stop();
-
-        Assert.Equal(TPPTemplates.PatientRecord, reply);
     }
 
     [Fact]
