@@ -102,19 +102,19 @@ public sealed partial class SearchPage : Page
         if (this.ViewModel.Patients.Count == 0)
         {
             //Atualiza o tamanho da janela para exibição padrão de de-chamada
-            if (!this.isPatientListExpanded)
+            // A clear of a list that never grew the window leaves it as it is.
+            if (this.isPatientListExpanded)
             {
-                // A clear of a list that never grew the window leaves it as it is.
-            }
-            else if (this.isPatientListExpandedInCall)
-            {
-                // Shrink amounts mirror the grow amounts below (204 in a call, 160 outside one),
-                // so an expand followed by a clear returns the window to its starting size,
-                // even if a call started or ended in between.
-                this.MainViewModel.RaisePageUpdateSizeRequested(-204);
-            } else
-            {
-                this.MainViewModel.RaisePageUpdateSizeRequested(-160);
+                if (this.isPatientListExpandedInCall)
+                {
+                    // Shrink amounts mirror the grow amounts below (204 in a call, 160 outside one),
+                    // so an expand followed by a clear returns the window to its starting size,
+                    // even if a call started or ended in between.
+                    this.MainViewModel.RaisePageUpdateSizeRequested(-204);
+                } else
+                {
+                    this.MainViewModel.RaisePageUpdateSizeRequested(-160);
+                }
             }
 
             this.isPatientListExpanded = false;
