@@ -18,6 +18,11 @@ public class SearchViewModel : INotifyPropertyChanged
     private readonly MainWindowViewModel _parentViewModel;
     public MainWindowViewModel ParentViewModel => _parentViewModel;
 
+    /// <summary>
+    /// Shown when the GP system fails a patient step and gives no explanation of its own.
+    /// </summary>
+    private const string RecordsChangedMessage = "GARRADEX records were likely changed by another user while you were using ZalsaTor. It is recommended to close the program and reopen it to ensure you always have updated records.";
+
     public SearchViewModel(INHSComms garradexComms, MainWindowViewModel parentViewModel)
     {
         _garradexComms = garradexComms ?? throw new ArgumentNullException(nameof(garradexComms));
@@ -75,7 +80,7 @@ public class SearchViewModel : INotifyPropertyChanged
         {
             // When the record system gives no explanation, a generic message advising a restart is
             // shown instead.
-            _parentViewModel.ErrorMessageGARRADEX = swapResult.extraExplanationForUser ?? "GARRADEX records were likely changed by another user while you were using ZalsaTor. It is recommended to close the program and reopen it to ensure you always have updated records.";
+            _parentViewModel.ErrorMessageGARRADEX = swapResult.extraExplanationForUser ?? RecordsChangedMessage;
             patient.IsLoadingPatient = false;
             return;
         }
@@ -85,7 +90,7 @@ public class SearchViewModel : INotifyPropertyChanged
         if (!currentPatientIDResult.success)
         {
             patient.IsLoadingPatient = false;
-            _parentViewModel.ErrorMessageGARRADEX = currentPatientIDResult.extraExplanationForUser ?? "GARRADEX records were likely changed by another user while you were using ZalsaTor. It is recommended to close the program and reopen it to ensure you always have updated records.";
+            _parentViewModel.ErrorMessageGARRADEX = currentPatientIDResult.extraExplanationForUser ?? RecordsChangedMessage;
             return;
         }
 
@@ -103,7 +108,7 @@ public class SearchViewModel : INotifyPropertyChanged
         if (!result.success)
         {
             patient.IsLoadingPatient = false;
-            _parentViewModel.ErrorMessageGARRADEX = result.extraExplanationForUser ?? "GARRADEX records were likely changed by another user while you were using ZalsaTor. It is recommended to close the program and reopen it to ensure you always have updated records.";
+            _parentViewModel.ErrorMessageGARRADEX = result.extraExplanationForUser ?? RecordsChangedMessage;
             return;
         }
 
@@ -249,7 +254,7 @@ public class SearchViewModel : INotifyPropertyChanged
         else
         {
             IsLoading = false;
-            ParentViewModel.ErrorMessageGARRADEX = result.extraExplanationForUser ?? "GARRADEX records were likely changed by another user while you were using ZalsaTor. It is recommended to close the program and reopen it to ensure you always have updated records.";
+            ParentViewModel.ErrorMessageGARRADEX = result.extraExplanationForUser ?? RecordsChangedMessage;
         }
 
     }
