@@ -842,8 +842,7 @@ namespace ZalsaTor
                     StartFailureWindow();
                 }
 
-                string attemptMessage = $"Connection attempt (first attempt: {firstAttempt})";
-                _logger.Info(attemptMessage);
+                _logger.Info($"Connection attempt (first attempt: {firstAttempt})");
 
                 if (!CheckNetworkAvailable())
                 {
@@ -1095,12 +1094,10 @@ namespace ZalsaTor
             Volatile.Write(ref _receivedSinceConnect, 0);
             _lastHeartbeatResponse = null;
             CancellationTokenSource? sessionCts = _sessionCts;
-            string startMessage = $"Session starting (cancelled: {token.IsCancellationRequested}, session source: {sessionCts != null}, session cancelled: {sessionCts?.IsCancellationRequested})";
-            _logger.Debug(startMessage);
+            _logger.Debug($"Session starting (cancelled: {token.IsCancellationRequested}, session source: {sessionCts != null}, session cancelled: {sessionCts?.IsCancellationRequested})");
 
             bool connected = await EstablishWebSocketAsync(token).ConfigureAwait(false);
-            string connectMessage = $"Web socket connected: {connected} (cancelled: {token.IsCancellationRequested})";
-            _logger.Debug(connectMessage);
+            _logger.Debug($"Web socket connected: {connected} (cancelled: {token.IsCancellationRequested})");
             if (!connected)
             {
                 return false;
@@ -1237,8 +1234,7 @@ namespace ZalsaTor
                 {
                     if (_webSocket != null && _webSocket.State == WebSocketState.Open)
                     {
-                        string closeMessage = $"Closing web socket after session (close requested: {_closeRequested})";
-                        _logger.Debug(closeMessage);
+                        _logger.Debug($"Closing web socket after session (close requested: {_closeRequested})");
                         // This close uses no token, so it is not cut short by the session
                         // cancellation that ended the loops.
                         await _webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, "Session ended", CancellationToken.None).ConfigureAwait(false);
