@@ -6,7 +6,7 @@ namespace ConConnect.Services;
 public class HttpWebRequestResponseData
 {
     private WebHeaderCollection _requestHeaders;
-    private Uri _httpWebRequestUriField;
+    private Uri _httpWebRequestUri;
     private CookieContainer _cookieContainer;
 
     // Constructor to save http request and response data
@@ -14,7 +14,7 @@ public class HttpWebRequestResponseData
     {
         // Keeps the request's own header collection and cookie container objects, so later changes
         // to them on the request show up here.
-        _httpWebRequestUriField = request.RequestUri;
+        _httpWebRequestUri = request.RequestUri;
         _requestHeaders = request.Headers;
         // CookieContainer is null unless one was set on the request; that null is later passed to
         // the websocket as no cookies.
@@ -22,7 +22,7 @@ public class HttpWebRequestResponseData
     }
 
     // Http web request
-    public Uri HttpWebRequestUri => _httpWebRequestUriField;
+    public Uri HttpWebRequestUri => _httpWebRequestUri;
     // Request headers
     public WebHeaderCollection RequestHeaders => _requestHeaders;
     // Cookie container
