@@ -9,7 +9,7 @@ namespace ZalsaTor.Services.ConnectionStatus;
 public class ConnectionStatusManager : IConnectionStatusManager
 {
     private GARRADEXConnectionStatus _garradexConnectionStatus;
-    private ContactCentreConnectionStatus _cCConnectionStatus;
+    private ContactCentreConnectionStatus _ccConnectionStatus;
     private HttpStatusCode _httpStatusCode;
 
     /// <summary>
@@ -34,7 +34,7 @@ public class ConnectionStatusManager : IConnectionStatusManager
     /// </summary>
     public ContactCentreConnectionStatus CcConnectionStatus
     {
-        get => _cCConnectionStatus;
+        get => _ccConnectionStatus;
     }
 
     /// <summary>
@@ -53,7 +53,7 @@ public class ConnectionStatusManager : IConnectionStatusManager
 
         // The status is stored after the code is reset, so handlers of the event raised next see a
         // consistent pair.
-        _cCConnectionStatus = status;
+        _ccConnectionStatus = status;
     }
 
     /// <summary>
