@@ -225,16 +225,16 @@ namespace ZalsaTor
                 // LogOnAndGetToken.
                 string URL = endpointManager.GetHttpsAddress() + Properties.Settings.Default.APIPath + m_ctx.DetailsAPIRequest;
 
-                HttpWebRequest WebReq2;
-                WebReq2 = (HttpWebRequest)WebRequest.Create(URL);
-                WebReq2.Method = "GET";
-                WebReq2.ContentType = "application/json";
-                WebReq2.Timeout = Properties.Settings.Default.LogonTimeoutMillis;
+                HttpWebRequest WebReq;
+                WebReq = (HttpWebRequest)WebRequest.Create(URL);
+                WebReq.Method = "GET";
+                WebReq.ContentType = "application/json";
+                WebReq.Timeout = Properties.Settings.Default.LogonTimeoutMillis;
 
-                WebReq2.Headers.Add("Authorization", "Bearer " + m_token);
-                WebReq2.CookieContainer = httpWebRequestResponseData.CookieContainer;
+                WebReq.Headers.Add("Authorization", "Bearer " + m_token);
+                WebReq.CookieContainer = httpWebRequestResponseData.CookieContainer;
 
-                httpWebResponse = WebReq2.GetResponse() as HttpWebResponse;
+                httpWebResponse = WebReq.GetResponse() as HttpWebResponse;
                 responseStream = httpWebResponse.GetResponseStream();
 
                 // The whole body is read to its end and decoded as UTF-8, however many chunks it
