@@ -1163,7 +1163,7 @@ namespace ZalsaTor
                 }
 
                 // Wait for close within timeout
-                var maxWait = TimeSpan.FromMilliseconds(100);
+                var pollInterval = TimeSpan.FromMilliseconds(100);
                 var start = DateTime.UtcNow;
 
                 while (m_ws != null &&
@@ -1174,7 +1174,7 @@ namespace ZalsaTor
                 {
                     try
                     {
-                        await Task.Delay(maxWait, closeCts.Token).ConfigureAwait(false);
+                        await Task.Delay(pollInterval, closeCts.Token).ConfigureAwait(false);
                     }
                     catch (OperationCanceledException)
                     {
