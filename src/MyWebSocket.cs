@@ -1366,9 +1366,7 @@ namespace ZalsaTor
                             // are the ones an agent can redial from.
                             if (response.data.userOwnedItems.queues[i].allowOutbound == 1)
                             {
-                                Queue myOutboundQueue = new Queue();
-                                myOutboundQueue = response.data.userOwnedItems.queues[i];
-                                myOutboundQueues.Add(myOutboundQueue);
+                                myOutboundQueues.Add(response.data.userOwnedItems.queues[i]);
                             }
                         }
 
@@ -1565,7 +1563,6 @@ namespace ZalsaTor
                 msg.callId = m_ctx.incomingCallId;
                 msg.id = 1;
 
-                string json = Newtonsoft.Json.JsonConvert.SerializeObject(msg);
                 await sendMessageAsync(msg);
             }
         }
@@ -1579,7 +1576,6 @@ namespace ZalsaTor
                 msg.callId = m_ctx.incomingCallId;
                 msg.id = 1;
 
-                string json = Newtonsoft.Json.JsonConvert.SerializeObject(msg);
                 await sendMessageAsync(msg);
             }
         }
