@@ -67,7 +67,7 @@ namespace ZalsaTor.Views
             }
         }
 
-        private async void OnLoaded65(object sender, RoutedEventArgs e)
+        private async void OnReloadPatient(object sender, RoutedEventArgs e)
         {
             // The patient loads first, then only the data for the segment currently shown.
             await ViewModel.LoadGARRADEXPatientAsync();
@@ -83,16 +83,16 @@ namespace ZalsaTor.Views
             }
         }
 
-        private async void OnLoaded62(object sender, RoutedEventArgs e)
+        private async void OnResetSms(object sender, RoutedEventArgs e)
         {
             await ViewModel.ResetSMS();
         }
-        private async void OnLoaded60(object sender, RoutedEventArgs e)
+        private async void OnSendSms(object sender, RoutedEventArgs e)
         {
             await ViewModel.SendSms();
         }
 
-        private async void OnLoaded59(object sender, RoutedEventArgs e)
+        private async void OnCallPatient(object sender, RoutedEventArgs e)
         {
             var SelectedQueue = ViewModel.SelectedQueue;
             var SelectedPhoneNumber = ViewModel.SelectedPhoneNumber;
