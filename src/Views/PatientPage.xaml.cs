@@ -94,9 +94,6 @@ namespace ZalsaTor.Views
 
         private async void OnCallPatient(object sender, RoutedEventArgs e)
         {
-            var SelectedQueue = ViewModel.SelectedQueue;
-            var SelectedPhoneNumber = ViewModel.SelectedPhoneNumber;
-
             await ViewModel.MakeCall();
         }
 
