@@ -101,8 +101,8 @@ public class PatientViewModel : INotifyPropertyChanged
                 }
                 OnPropertyChanged(nameof(ActiveSegment));
                 OnPropertyChanged(nameof(ActiveSegmentIndex));
-                OnPropertyChanged(nameof(ContentArea1));
-                OnPropertyChanged(nameof(ContentArea2));
+                OnPropertyChanged(nameof(MainContentAreaVisible));
+                OnPropertyChanged(nameof(JournalContentAreaVisible));
             }
         }
     }
@@ -550,9 +550,9 @@ public class PatientViewModel : INotifyPropertyChanged
 
     public bool CanCallButton => CanCall && (ParentViewModel?.AreButtonsEnabled ?? false);
 
-    public bool ContentArea1 => ActiveSegment != PatientSegment.Journal;
+    public bool MainContentAreaVisible => ActiveSegment != PatientSegment.Journal;
 
-    public bool ContentArea2 => ActiveSegment == PatientSegment.Journal;
+    public bool JournalContentAreaVisible => ActiveSegment == PatientSegment.Journal;
 
     public Visibility AppointmentsResultsVisibility => ParentViewModel?.Patient?.Appointments?.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
