@@ -119,7 +119,7 @@ public class PatientViewModel : INotifyPropertyChanged
                 OnPropertyChanged(nameof(JournalSegmentIndex));
                 OnPropertyChanged(nameof(RemindersNoResultsVisibility));
                 OnPropertyChanged(nameof(AllergiesNoResultsVisibility));
-                OnPropertyChanged(nameof(AllegeriesAlertVisibility));
+                OnPropertyChanged(nameof(AllergiesAlertVisibility));
                 OnPropertyChanged(nameof(ReferralsNoResultsVisibility));
             }
         }
@@ -573,7 +573,7 @@ public class PatientViewModel : INotifyPropertyChanged
     /// A null journal or list gives a null count, which is not equal to 0, so the alert shows on
     /// the Sensitivities tab even before the journal has loaded.
     /// </summary>
-    public Visibility AllegeriesAlertVisibility => ((JournalSegment == JournalSegment.Sensitivities) & (ParentViewModel?.Patient?.Journal?.Allergies?.Count != 0)) ? Visibility.Visible : Visibility.Collapsed;
+    public Visibility AllergiesAlertVisibility => ((JournalSegment == JournalSegment.Sensitivities) & (ParentViewModel?.Patient?.Journal?.Allergies?.Count != 0)) ? Visibility.Visible : Visibility.Collapsed;
     
     public System.Collections.ObjectModel.ObservableCollection<Appointment>? PatientAppointments => ParentViewModel?.Patient?.Appointments;
 
@@ -872,7 +872,7 @@ public class PatientViewModel : INotifyPropertyChanged
             OnPropertyChanged(nameof(PatientAllergies));
             OnPropertyChanged(nameof(RemindersNoResultsVisibility));
             OnPropertyChanged(nameof(AllergiesNoResultsVisibility));
-            OnPropertyChanged(nameof(AllegeriesAlertVisibility));
+            OnPropertyChanged(nameof(AllergiesAlertVisibility));
             OnPropertyChanged(nameof(ReferralsNoResultsVisibility));
         }
     }
