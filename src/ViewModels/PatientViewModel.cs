@@ -601,8 +601,7 @@ public class PatientViewModel : INotifyPropertyChanged
             {
                 // Identify the current patient
                 var result = await _garradexComms.GetCurrentPatientIDAsync();
-                LoggingEventFrom loggingEventFrom = LoggingEventFrom.GARRADEX;
-                Logger.StoreLog(result.errorDescriptionFromGARRADEX, loggingEventFrom);
+                Logger.StoreLog(result.errorDescriptionFromGARRADEX, LoggingEventFrom.GARRADEX);
                 if (!result.success)
                 {
                     ParentViewModel.ErrorMessageGARRADEX = result.extraExplanationForUser ?? "Unable to get patient ID.";
@@ -618,8 +617,7 @@ public class PatientViewModel : INotifyPropertyChanged
                 }
 
                 result = await _garradexComms.GetPatientDemographicAsync(result.garradexData.currentPatientId);
-                loggingEventFrom = LoggingEventFrom.GARRADEX;
-                Logger.StoreLog(result.errorDescriptionFromGARRADEX, loggingEventFrom);
+                Logger.StoreLog(result.errorDescriptionFromGARRADEX, LoggingEventFrom.GARRADEX);
                 if (!result.success)
                 {
                     ParentViewModel.ErrorMessageGARRADEX = result.extraExplanationForUser;
@@ -704,8 +702,7 @@ public class PatientViewModel : INotifyPropertyChanged
             try
             {
                 var result = await _garradexComms.GetPatientAppointmentsAsync(ParentViewModel.Patient.Id);
-                LoggingEventFrom loggingEventFrom = LoggingEventFrom.GARRADEX;
-                Logger.StoreLog(result.errorDescriptionFromGARRADEX, loggingEventFrom);
+                Logger.StoreLog(result.errorDescriptionFromGARRADEX, LoggingEventFrom.GARRADEX);
                 if (!result.success)
                 {
                     IsLoading = false;
@@ -728,8 +725,7 @@ public class PatientViewModel : INotifyPropertyChanged
             }
             catch (Exception ex)
             {
-                LoggingEventFrom loggingEventFrom = LoggingEventFrom.GARRADEX;
-                Logger.StoreLog(ex.Message, loggingEventFrom);
+                Logger.StoreLog(ex.Message, LoggingEventFrom.GARRADEX);
                 ParentViewModel.ErrorMessageGARRADEX = "An unknown error occurred retrieving patient information from GARRADEX";
             }
             finally
@@ -752,8 +748,7 @@ public class PatientViewModel : INotifyPropertyChanged
             }
             catch (Exception ex)
             {
-                LoggingEventFrom loggingEventFrom = LoggingEventFrom.GARRADEX;
-                Logger.StoreLog(ex.Message, loggingEventFrom);
+                Logger.StoreLog(ex.Message, LoggingEventFrom.GARRADEX);
                 ParentViewModel.ErrorMessageGARRADEX = "An unknown error occurred retrieving patient information from GARRADEX";
             }
             finally
@@ -778,8 +773,7 @@ public class PatientViewModel : INotifyPropertyChanged
             }
             catch (Exception ex)
             {
-                LoggingEventFrom loggingEventFrom = LoggingEventFrom.GARRADEX;
-                Logger.StoreLog(ex.Message, loggingEventFrom);
+                Logger.StoreLog(ex.Message, LoggingEventFrom.GARRADEX);
             }
         }
     }
@@ -794,8 +788,7 @@ public class PatientViewModel : INotifyPropertyChanged
             }
             catch (Exception ex)
             {
-                LoggingEventFrom loggingEventFrom = LoggingEventFrom.GARRADEX;
-                Logger.StoreLog(ex.Message, loggingEventFrom);
+                Logger.StoreLog(ex.Message, LoggingEventFrom.GARRADEX);
             }
         }
     }
