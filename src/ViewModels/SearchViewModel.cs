@@ -114,7 +114,7 @@ public class SearchViewModel : INotifyPropertyChanged
 
         var patientRecord = result.garradexData.patientRecord;
 
-        var patient2 = new PatientModel
+        var loadedPatient = new PatientModel
         {
             Id = patientRecord.DBID,
             DateOfBirth = patientRecord.DateOfBirth,
@@ -168,10 +168,10 @@ public class SearchViewModel : INotifyPropertyChanged
             });
         }
         patient.IsLoadingPatient = false;
-        patient2.PhoneNumbers = phoneNumbersList;
+        loadedPatient.PhoneNumbers = phoneNumbersList;
         // The patient is set on the parent before navigating, so the patient page finds it already
         // loaded.
-        _parentViewModel.Patient = patient2;
+        _parentViewModel.Patient = loadedPatient;
         _parentViewModel.NavigateToPage(PageType.Patient);
     }
     /// <summary>
