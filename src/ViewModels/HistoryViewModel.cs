@@ -132,8 +132,8 @@ public class HistoryViewModel : INotifyPropertyChanged
             {
                 // The "+" is stripped before parsing. For example, "+441234" is passed as
                 // "441234".
-                ParsedPhoneNumber phoneNumberRetrieval = new(SelectedCallHistoryItem.callInfo.transferValue.Substring(1), "External");
-                return phoneNumberRetrieval.Local;
+                ParsedPhoneNumber externalNumber = new(SelectedCallHistoryItem.callInfo.transferValue.Substring(1), "External");
+                return externalNumber.Local;
             }
             // if number starts with Q
             else if (SelectedCallHistoryItem.callInfo.transferValue.StartsWith("Q"))
