@@ -17,22 +17,22 @@ public class FakeEmis : IEmisPatientAccessProvider
     public int Outcome = 1;
     public string? Searched;
 
-    public Task<(dynamic? InitializeWithID, dynamic? GpDetails, dynamic? GetSiteLogoUrl, dynamic? GetSessionParameter, dynamic? GetSiteDetails, dynamic? GetRecentlyAccessedPatientSummaryCodedDataByIDPersistSessionData, string patientIdResult)> InitializeWithIDAsync(int applicationType, string environmentEndpoint, string uci, string volumeGroup, string databaseName, string supplierID)
+    public Task<(dynamic? Cdb, dynamic? ProductName, dynamic? Version, dynamic? LoginID, dynamic? Error, dynamic? Outcome, string SessionID)> InitializeWithIDAsync(int applicationType, string environmentEndpoint, string uci, string volumeGroup, string databaseName, string supplierID)
         => Task.FromResult<(dynamic?, dynamic?, dynamic?, dynamic?, dynamic?, dynamic?, string)>((null, null, null, null, "", 4, "session"));
-    public Task<(int PatientID, dynamic? PinData, dynamic? GetCurrentPatientParamData)> GetCurrentPatientIdAsync(string sessionID)
+    public Task<(int PatientID, dynamic? Error, dynamic? Outcome)> GetCurrentPatientIdAsync(string sessionID)
         => Task.FromResult<(int, dynamic?, dynamic?)>((500, "", Outcome));
-    public Task<(dynamic? GetPatientParam, dynamic? PinData, dynamic? PatientDemosData)> GetPatientDemographicsAsync(string sessionID, int patientId)
+    public Task<(dynamic? DemographicRecord, dynamic? Error, dynamic? Outcome)> GetPatientDemographicsAsync(string sessionID, int patientId)
         => Task.FromResult<(dynamic?, dynamic?, dynamic?)>((Xml, "", Outcome));
-    public Task<(dynamic? GetMatchPatients, dynamic? PinData, dynamic? MatchPatientData)> GetMatchedPatientAsync(string sessionID, string searchString)
+    public Task<(dynamic? Matches, dynamic? Error, dynamic? Outcome)> GetMatchedPatientAsync(string sessionID, string searchString)
     {
         Searched = searchString;
         return Task.FromResult<(dynamic?, dynamic?, dynamic?)>((Xml, "", Outcome));
     }
-    public Task<(dynamic? SwapPatientData, dynamic? GetSiteDetailsData)> SwapPatientAsync(string sessionID, int patientID)
+    public Task<(dynamic? Error, dynamic? Outcome)> SwapPatientAsync(string sessionID, int patientID)
         => Task.FromResult<(dynamic?, dynamic?)>(("EMIS refused the swap", Outcome));
-    public Task<(dynamic? PatientAppointments, dynamic? PinData, dynamic? GetCurrentPatient)> GetPatientAppointmentsAsync(string sessionId, string patientId, string startDate, string endDate)
+    public Task<(dynamic? Appointments, dynamic? Error, dynamic? Outcome)> GetPatientAppointmentsAsync(string sessionId, string patientId, string startDate, string endDate)
         => Task.FromResult<(dynamic?, dynamic?, dynamic?)>((Xml, "", Outcome));
-    public Task<(dynamic? GetPatientParam, dynamic? PinData, dynamic? PatientRecordData)> GetPatientCodedRecordAsync(string sessionID, int patientId)
+    public Task<(dynamic? MedicalRecord, dynamic? Error, dynamic? Outcome)> GetPatientCodedRecordAsync(string sessionID, int patientId)
         => Task.FromResult<(dynamic?, dynamic?, dynamic?)>((Xml, "", Outcome));
     public Task<(dynamic? ReleaseSessionData, dynamic? LogoutData)> LogoutAsync()
         => Task.FromResult<(dynamic?, dynamic?)>((null, null));

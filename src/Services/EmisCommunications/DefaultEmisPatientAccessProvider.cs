@@ -71,7 +71,7 @@ namespace ZalsaTor.Services.EmisCommunications
 
         // Each tuple holds the out values of the matching call on the COM object, in order; the
         // last two are always its error and its outcome code.
-        public Task<(dynamic? InitializeWithID, dynamic? GpDetails, dynamic? GetSiteLogoUrl, dynamic? GetSessionParameter, dynamic? GetSiteDetails, dynamic? GetRecentlyAccessedPatientSummaryCodedDataByIDPersistSessionData, string patientIdResult)> InitializeWithIDAsync(int applicationType, string environmentEndpoint, string uci, string volumeGroup, string databaseName, string supplierID)
+        public Task<(dynamic? Cdb, dynamic? ProductName, dynamic? Version, dynamic? LoginID, dynamic? Error, dynamic? Outcome, string SessionID)> InitializeWithIDAsync(int applicationType, string environmentEndpoint, string uci, string volumeGroup, string databaseName, string supplierID)
         {
             return Invoke<(dynamic?, dynamic?, dynamic?, dynamic?, dynamic?, dynamic?, string)>(() =>
             {
@@ -81,7 +81,7 @@ namespace ZalsaTor.Services.EmisCommunications
             });
         }
 
-        public Task<(int PatientID, dynamic? PinData, dynamic? GetCurrentPatientParamData)> GetCurrentPatientIdAsync(string sessionID)
+        public Task<(int PatientID, dynamic? Error, dynamic? Outcome)> GetCurrentPatientIdAsync(string sessionID)
         {
             return Invoke<(int, dynamic?, dynamic?)>(() =>
             {
@@ -90,7 +90,7 @@ namespace ZalsaTor.Services.EmisCommunications
             });
         }
 
-        public Task<(dynamic? GetPatientParam, dynamic? PinData, dynamic? PatientDemosData)> GetPatientDemographicsAsync(string sessionID, int patientId)
+        public Task<(dynamic? DemographicRecord, dynamic? Error, dynamic? Outcome)> GetPatientDemographicsAsync(string sessionID, int patientId)
         {
             return Invoke<(dynamic?, dynamic?, dynamic?)>(() =>
             {
@@ -99,7 +99,7 @@ namespace ZalsaTor.Services.EmisCommunications
             });
         }
 
-        public Task<(dynamic? GetMatchPatients, dynamic? PinData, dynamic? MatchPatientData)> GetMatchedPatientAsync(string sessionID, string searchString)
+        public Task<(dynamic? Matches, dynamic? Error, dynamic? Outcome)> GetMatchedPatientAsync(string sessionID, string searchString)
         {
             return Invoke<(dynamic?, dynamic?, dynamic?)>(() =>
             {
@@ -108,7 +108,7 @@ namespace ZalsaTor.Services.EmisCommunications
             });
         }
 
-        public Task<(dynamic? SwapPatientData, dynamic? GetSiteDetailsData)> SwapPatientAsync(string sessionID, int patientID)
+        public Task<(dynamic? Error, dynamic? Outcome)> SwapPatientAsync(string sessionID, int patientID)
         {
             return Invoke<(dynamic?, dynamic?)>(() =>
             {
@@ -117,7 +117,7 @@ namespace ZalsaTor.Services.EmisCommunications
             });
         }
 
-        public Task<(dynamic? PatientAppointments, dynamic? PinData, dynamic? GetCurrentPatient)> GetPatientAppointmentsAsync(string sessionId, string patientId, string startDate, string endDate)
+        public Task<(dynamic? Appointments, dynamic? Error, dynamic? Outcome)> GetPatientAppointmentsAsync(string sessionId, string patientId, string startDate, string endDate)
         {
             return Invoke<(dynamic?, dynamic?, dynamic?)>(() =>
             {
@@ -126,7 +126,7 @@ namespace ZalsaTor.Services.EmisCommunications
             });
         }
 
-        public Task<(dynamic? GetPatientParam, dynamic? PinData, dynamic? PatientRecordData)> GetPatientCodedRecordAsync(string sessionID, int patientId)
+        public Task<(dynamic? MedicalRecord, dynamic? Error, dynamic? Outcome)> GetPatientCodedRecordAsync(string sessionID, int patientId)
         {
             return Invoke<(dynamic?, dynamic?, dynamic?)>(() =>
             {
