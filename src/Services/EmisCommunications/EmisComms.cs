@@ -16,7 +16,7 @@ namespace ZalsaTor.Services.EmisCommunications;
 
 public class EmisComms : GARRADEXComms, INHSComms
 {
-    private readonly IEmisPatientAccessProvider _emisComms;
+    private readonly IEmisPatientAccessProvider _patientAccessProvider;
 
     // URL & database name
     private string? _databaseName;
@@ -44,7 +44,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
     public EmisComms(IEmisPatientAccessProvider patientAccessProvider)
     {
-        _emisComms = patientAccessProvider;
+        _patientAccessProvider = patientAccessProvider;
         gpSystem = Strings.EMIS;
         clickToDialOriginalHeight = 320;
         DetailsAPIRequest = Constants.EmisDetails;
@@ -155,7 +155,7 @@ public class EmisComms : GARRADEXComms, INHSComms
         {
             // run the Emis EMIS API
             var (result, message, retCode, errMessage, errDetails, sourceAppReturnCodeObject, sessionid) =
-                await _emisComms.InitializeWithIDAsync(AcitApiId, environmentEndpoint,
+                await _patientAccessProvider.InitializeWithIDAsync(AcitApiId, environmentEndpoint,
                     AcitApiDevKey, StrSource, databaseName, SupplierID);
 
             // Kept as object but every later call casts it to string, so it must hold a string or
@@ -193,7 +193,7 @@ public class EmisComms : GARRADEXComms, INHSComms
             // Uses whatever session was stored at initialisation; after logout this is the empty
             // string.
             var (patientId, message, retCode) =
-                await _emisComms.GetCurrentPatientIdAsync((string) sessionID);
+                await _patientAccessProvider.GetCurrentPatientIdAsync((string) sessionID);
             var idResult = intObjToInt(retCode, "ConfigId in GetPatientDemographic");
 
             // store what patient we are dealing with
@@ -230,7 +230,7 @@ public class EmisComms : GARRADEXComms, INHSComms
             // handled by the shared helper, not by this method.
             var patientId = Utils.StringToInt32(strPatientID);
             var (result, message, retCode) =
-                await _emisComms.GetPatientDemographicsAsync((string)sessionID, patientId);
+                await _patientAccessProvider.GetPatientDemographicsAsync((string)sessionID, patientId);
             var idResult = intObjToInt(retCode, "ConfigId in GetPatientDemographic");
 
 
@@ -280,7 +280,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         try
         {
-            var (result, message, retCode2) = await _emisComms.GetMatchedPatientAsync((string)sessionID, search);
+            var (result, message, retCode2) = await _patientAccessProvider.GetMatchedPatientAsync((string)sessionID, search);
             var idResult = intObjToInt(retCode2, "ConfigId in GetPatientDemographic");
 
             errMessage = message;
@@ -346,7 +346,7 @@ public class EmisComms : GARRADEXComms, INHSComms
         {
             var patientId = Utils.StringToInt32(strPatientID);
             var (errMessage, sourceAppReturnCode) =
-                await _emisComms.SwapPatientAsync((string)sessionID, patientId);
+                await _patientAccessProvider.SwapPatientAsync((string)sessionID, patientId);
             var idResult = intObjToInt(sourceAppReturnCode, "ConfigId in GetPatientDemographic");
 
             // Error texts are copied even on success so the caller always gets whatever the
@@ -386,7 +386,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
             StoreLog(Strings.AwaitingAPIGetPAtientAppointment);
 
-            var (result, message, retCode) = await _emisComms.GetPatientAppointmentsAsync((string)sessionID,
+            var (result, message, retCode) = await _patientAccessProvider.GetPatientAppointmentsAsync((string)sessionID,
                     strPatientId, strStartDate, strEndDate);
 
             var idResult = intObjToInt(retCode, "ConfigId in GetPatientDemographic");
@@ -563,7 +563,7 @@ public class EmisComms : GARRADEXComms, INHSComms
             StoreLog("Current Patient ID: " + patientId);
 
             var (result, message, retCode) =
-                await _emisComms.GetPatientCodedRecordAsync((string)sessionID, patientId);
+                await _patientAccessProvider.GetPatientCodedRecordAsync((string)sessionID, patientId);
             var idResult = intObjToInt(retCode, "ConfigId in GetPatientDemographic");
 
             // Reported under the demographics request type, so its errors read as demographics
@@ -1105,7 +1105,7 @@ public class EmisComms : GARRADEXComms, INHSComms
     {
         try
         {
-            (object result, object errMessage) = await _emisComms.LogoutAsync();
+            (object result, object errMessage) = await _patientAccessProvider.LogoutAsync();
 
             // The session and connection details are cleared only when logout returns; if it
             // throws they are kept and only a log line is written.
