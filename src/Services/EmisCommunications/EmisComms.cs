@@ -154,14 +154,13 @@ public class EmisComms : GARRADEXComms, INHSComms
         try
         {
             // run the Emis EMIS API
-            var (result, message, retCode, errMessage, errDetails, sourceAppReturnCodeObject, sessionid) =
+            var (cdb, productName, version, loginID, errDetails, sourceAppReturnCode, sessionid) =
                 await _patientAccessProvider.InitializeWithIDAsync(AcitApiId, environmentEndpoint,
                     AcitApiDevKey, StrSource, databaseName, SupplierID);
 
             // Kept as object but every later call casts it to string, so it must hold a string or
             // those casts throw and land in their catch blocks.
             sessionID = sessionid;
-            var sourceAppReturnCode = sourceAppReturnCodeObject;
 
             // process response
             var idResult = intObjToInt(sourceAppReturnCode, "ConfigId in InitialiseGARRADEX");
