@@ -144,9 +144,9 @@ public class EmisComms : GARRADEXComms, INHSComms
         if (string.IsNullOrEmpty(SupplierID) || string.IsNullOrEmpty(environmentEndpoint) || string.IsNullOrEmpty(databaseName))
         {
             // will be the first time user using this system
-            var outcome2 = new EmisOutcome(GARRADEXRequest.InitializeWithId, null, string.Empty, EmisErrorType.MissingConnectionDetails,  string.Empty);
-            garradexOutcome.errorDescriptionFromGARRADEX = outcome2.emisErrorDetails.errorDescriptionFromEmis;
-            garradexOutcome.extraExplanationForUser = outcome2.emisErrorDetails.errorDescriptionForUser;
+            var outcome = new EmisOutcome(GARRADEXRequest.InitializeWithId, null, string.Empty, EmisErrorType.MissingConnectionDetails,  string.Empty);
+            garradexOutcome.errorDescriptionFromGARRADEX = outcome.emisErrorDetails.errorDescriptionFromEmis;
+            garradexOutcome.extraExplanationForUser = outcome.emisErrorDetails.errorDescriptionForUser;
             garradexOutcome.success = false;
             return garradexOutcome;
         }
@@ -279,8 +279,8 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         try
         {
-            var (result, message, retCode2) = await _patientAccessProvider.GetMatchedPatientAsync((string)sessionID, search);
-            var idResult = intObjToInt(retCode2, "ConfigId in GetPatientDemographic");
+            var (result, message, retCode) = await _patientAccessProvider.GetMatchedPatientAsync((string)sessionID, search);
+            var idResult = intObjToInt(retCode, "ConfigId in GetPatientDemographic");
 
             errMessage = message;
             var outcome = new EmisOutcome(GARRADEXRequest.GetMatchedPatients, idResult, message?.ToString(), EmisErrorType.NoError,  string.Empty);
@@ -319,10 +319,10 @@ public class EmisComms : GARRADEXComms, INHSComms
                                Utils.EditPatientsDetails(garradexOutcome.garradexData.patientSearch));
 
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
             const EmisErrorType errorType = EmisErrorType.GetMatchedPatientsFailed;
-            var outcome = new EmisOutcome(GARRADEXRequest.GetMatchedPatients, null, e1.Message, errorType,  string.Empty);
+            var outcome = new EmisOutcome(GARRADEXRequest.GetMatchedPatients, null, ex.Message, errorType,  string.Empty);
 
             garradexOutcome.errorDescriptionFromGARRADEX = outcome.emisErrorDetails.errorDescriptionFromEmis;
             garradexOutcome.extraExplanationForUser = outcome.emisErrorDetails.errorDescriptionForUser;
@@ -470,14 +470,14 @@ public class EmisComms : GARRADEXComms, INHSComms
                 garradexOutcome.success = outcome.success;
             }
         }
-        catch (Exception e1)
+        catch (Exception ex)
         {
             var outcome = new EmisOutcome(GARRADEXRequest.GetPatientAppointments,
-                null, e1.Message, EmisErrorType.GetPatientAppointmentsFailed,  string.Empty);
+                null, ex.Message, EmisErrorType.GetPatientAppointmentsFailed,  string.Empty);
             garradexOutcome.errorDescriptionFromGARRADEX = outcome.emisErrorDetails?.errorDescriptionFromEmis;
             garradexOutcome.extraExplanationForUser = outcome.emisErrorDetails?.errorDescriptionForUser;
             garradexOutcome.success = false;
-            StoreLog(Strings.GetPatientAppointsFailed + e1.Message);
+            StoreLog(Strings.GetPatientAppointsFailed + ex.Message);
         }
 
         return garradexOutcome;
