@@ -593,7 +593,7 @@ public class EmisComms : GARRADEXComms, INHSComms
                     {
                         foreach (var evt in codedRecordGarradex.EventList.Events)
                         {
-                            var event0 = new Services.GARRADEXCommunicationsBase.Event
+                            var garradexEvent = new Services.GARRADEXCommunicationsBase.Event
                             {
                                 DBID = evt.DBID,
                                 RefID = evt.RefID,
@@ -612,7 +612,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (evt.AuthorID != null)
                             {
-                                event0.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
+                                garradexEvent.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                                 {
                                     DBID = evt.AuthorID.DBID,
                                     RefID = evt.AuthorID.RefID,
@@ -622,13 +622,13 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (evt.OriginalAuthor != null)
                             {
-                                event0.OriginalAuthor = new OriginalAuthor
+                                garradexEvent.OriginalAuthor = new OriginalAuthor
                                 {
                                     SystemDate = evt.OriginalAuthor.SystemDate
                                 };
                                 if (evt.OriginalAuthor.User != null)
                                 {
-                                    event0.OriginalAuthor.User = new OriginalAuthorUser
+                                    garradexEvent.OriginalAuthor.User = new OriginalAuthorUser
                                     {
                                         DBID = evt.OriginalAuthor.User.DBID,
                                         RefID = evt.OriginalAuthor.User.RefID,
@@ -639,7 +639,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (evt.Code != null)
                             {
-                                event0.Code = new MedicalCode
+                                garradexEvent.Code = new MedicalCode
                                 {
                                     Value = evt.Code.Value,
                                     Scheme = evt.Code.Scheme,
@@ -651,7 +651,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (evt.TermID != null)
                             {
-                                event0.TermID = new MedicalCode
+                                garradexEvent.TermID = new MedicalCode
                                 {
                                     Value = evt.TermID.Value,
                                     Scheme = evt.TermID.Scheme,
@@ -663,14 +663,14 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                             if (evt.NumericValue != null)
                             {
-                                event0.NumericValue = new NumericValue
+                                garradexEvent.NumericValue = new NumericValue
                                 {
                                     Value = evt.NumericValue.Value,
                                     Units = evt.NumericValue.Units
                                 };
                             }
 
-                            garradexOutcome.garradexData.codedRecord.EventList.Events.Add(event0);
+                            garradexOutcome.garradexData.codedRecord.EventList.Events.Add(garradexEvent);
                         }
                     }
 
@@ -822,73 +822,73 @@ public class EmisComms : GARRADEXComms, INHSComms
         if (codedRecords.DiaryList?.Diaries == null)
             return;
 
-        foreach (var dairy in codedRecords.DiaryList.Diaries)
+        foreach (var diary in codedRecords.DiaryList.Diaries)
         {
-            var dairi = new Services.GARRADEXCommunicationsBase.Diary
+            var garradexDiary = new Services.GARRADEXCommunicationsBase.Diary
             {
-                DBID = dairy.DBID,
-                RefID = dairy.RefID,
-                GUID = dairy.GUID,
-                FileStatus = dairy.FileStatus,
-                AssignedDate = dairy.AssignedDate,
-                DatePart = dairy.DatePart,
-                AssignedTime = dairy.AssignedTime,
-                DisplayTerm = dairy.DisplayTerm,
-                PolicyID = dairy.PolicyID
+                DBID = diary.DBID,
+                RefID = diary.RefID,
+                GUID = diary.GUID,
+                FileStatus = diary.FileStatus,
+                AssignedDate = diary.AssignedDate,
+                DatePart = diary.DatePart,
+                AssignedTime = diary.AssignedTime,
+                DisplayTerm = diary.DisplayTerm,
+                PolicyID = diary.PolicyID
             };
 
-            if (dairy.AuthorID != null)
+            if (diary.AuthorID != null)
             {
-                dairi.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
+                garradexDiary.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
                 {
-                    DBID = dairy.AuthorID.DBID,
-                    RefID = dairy.AuthorID.RefID,
-                    GUID = dairy.AuthorID.GUID
+                    DBID = diary.AuthorID.DBID,
+                    RefID = diary.AuthorID.RefID,
+                    GUID = diary.AuthorID.GUID
                 };
             }
 
-            if (dairy.OriginalAuthor != null)
+            if (diary.OriginalAuthor != null)
             {
-                dairi.OriginalAuthor = new OriginalAuthor
+                garradexDiary.OriginalAuthor = new OriginalAuthor
                 {
-                    SystemDate = dairy.OriginalAuthor.SystemDate
+                    SystemDate = diary.OriginalAuthor.SystemDate
                 };
-                if (dairy.OriginalAuthor.User != null)
+                if (diary.OriginalAuthor.User != null)
                 {
-                    dairi.OriginalAuthor.User = new OriginalAuthorUser
+                    garradexDiary.OriginalAuthor.User = new OriginalAuthorUser
                     {
-                        DBID = dairy.OriginalAuthor.User.DBID,
-                        RefID = dairy.OriginalAuthor.User.RefID,
-                        GUID = dairy.OriginalAuthor.User.GUID
+                        DBID = diary.OriginalAuthor.User.DBID,
+                        RefID = diary.OriginalAuthor.User.RefID,
+                        GUID = diary.OriginalAuthor.User.GUID
                     };
                 }
             }
 
-            if (dairy.Code != null)
+            if (diary.Code != null)
             {
-                dairi.Code = new MedicalCode
+                garradexDiary.Code = new MedicalCode
                 {
-                    Value = dairy.Code.Value,
-                    Scheme = dairy.Code.Scheme,
-                    Term = dairy.Code.Term,
-                    MapCode = dairy.Code.MapCode,
-                    MapScheme = dairy.Code.MapScheme
+                    Value = diary.Code.Value,
+                    Scheme = diary.Code.Scheme,
+                    Term = diary.Code.Term,
+                    MapCode = diary.Code.MapCode,
+                    MapScheme = diary.Code.MapScheme
                 };
             }
 
-            if (dairy.TermID != null)
+            if (diary.TermID != null)
             {
-                dairi.TermID = new MedicalCode
+                garradexDiary.TermID = new MedicalCode
                 {
-                    Value = dairy.TermID.Value,
-                    Scheme = dairy.TermID.Scheme,
-                    Term = dairy.TermID.Term,
-                    MapCode = dairy.TermID.MapCode,
-                    MapScheme = dairy.TermID.MapScheme
+                    Value = diary.TermID.Value,
+                    Scheme = diary.TermID.Scheme,
+                    Term = diary.TermID.Term,
+                    MapCode = diary.TermID.MapCode,
+                    MapScheme = diary.TermID.MapScheme
                 };
             }
 
-            garradexCodedRecord.DiaryList.Diaries.Add(dairi);
+            garradexCodedRecord.DiaryList.Diaries.Add(garradexDiary);
         }
     }
 
@@ -1020,7 +1020,7 @@ public class EmisComms : GARRADEXComms, INHSComms
     private Services.GARRADEXCommunicationsBase.Event ParseEvent(Event evt)
     {
         // make hl7 object to garradex object
-        var event0 = new Services.GARRADEXCommunicationsBase.Event
+        var garradexEvent = new Services.GARRADEXCommunicationsBase.Event
         {
             DBID = evt.DBID,
             RefID = evt.RefID,
@@ -1039,7 +1039,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         if (evt.AuthorID != null)
         {
-            event0.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
+            garradexEvent.AuthorID = new Services.GARRADEXCommunicationsBase.IdentificationCode
             {
                 DBID = evt.AuthorID.DBID,
                 RefID = evt.AuthorID.RefID,
@@ -1049,13 +1049,13 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         if (evt.OriginalAuthor != null)
         {
-            event0.OriginalAuthor = new OriginalAuthor
+            garradexEvent.OriginalAuthor = new OriginalAuthor
             {
                 SystemDate = evt.OriginalAuthor.SystemDate
             };
             if (evt.OriginalAuthor.User != null)
             {
-                event0.OriginalAuthor.User = new OriginalAuthorUser
+                garradexEvent.OriginalAuthor.User = new OriginalAuthorUser
                 {
                     DBID = evt.OriginalAuthor.User.DBID,
                     RefID = evt.OriginalAuthor.User.RefID,
@@ -1066,7 +1066,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         if (evt.Code != null)
         {
-            event0.Code = new MedicalCode
+            garradexEvent.Code = new MedicalCode
             {
                 Value = evt.Code.Value,
                 Scheme = evt.Code.Scheme,
@@ -1078,7 +1078,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         if (evt.TermID != null)
         {
-            event0.TermID = new MedicalCode
+            garradexEvent.TermID = new MedicalCode
             {
                 Value = evt.TermID.Value,
                 Scheme = evt.TermID.Scheme,
@@ -1090,14 +1090,14 @@ public class EmisComms : GARRADEXComms, INHSComms
 
         if (evt.NumericValue != null)
         {
-            event0.NumericValue = new NumericValue
+            garradexEvent.NumericValue = new NumericValue
             {
                 Value = evt.NumericValue.Value,
                 Units = evt.NumericValue.Units
             };
         }
 
-        return event0;
+        return garradexEvent;
     }
 
     public override async Task LogOutGARRADEXAsync()
