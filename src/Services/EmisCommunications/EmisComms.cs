@@ -1,6 +1,7 @@
 using ZalsaTor.Interfaces;
 using ZalsaTor.Models.Data;
 using ZalsaTor.Models.Responses;
+using ZalsaTor.Services.EmisCommunications.EmisErrors;
 using ZalsaTor.Services.GARRADEXCommunicationsBase;
 using Newtonsoft.Json;
 using NLog;
@@ -289,7 +290,7 @@ public class EmisComms : GARRADEXComms, INHSComms
             {
                 // Only status code 11 is treated as deceased; a missing status or code counts as
                 // current, so those patients are still offered.
-                var patientStat = patient.CurrentStatus?.Code?.Value is 11 ? PatientState.Deceased : PatientState.Current;
+                var patientStat = patient.CurrentStatus?.Code?.Value is CurrentStateValues.DEATH ? PatientState.Deceased : PatientState.Current;
                 if (patientStat is PatientState.Current)
                 {
                     garradexOutcome.garradexData.patientSearch.Add(new Services.GARRADEXCommunicationsBase.Patient(patient.DBID,  patient.Title, patient.FirstNames, patient.FamilyName,  patient.DateOfBirth, patientStat));
@@ -307,7 +308,7 @@ public class EmisComms : GARRADEXComms, INHSComms
                 // A search where every match was deceased, or nothing matched, is reported through
                 // code 3 rather than as a plain success, so callers see an explanation instead of
                 // an empty list.
-                idResult = 3;
+                idResult = EmisOutcomeValues.NoResult;
                 outcome = new EmisOutcome(GARRADEXRequest.GetMatchedPatients, idResult, (string)errMessage, EmisErrorType.NoError,  string.Empty);
 
                 garradexOutcome.errorDescriptionFromGARRADEX = outcome.emisErrorDetails.errorDescriptionFromEmis;
@@ -461,7 +462,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
                 // An empty appointment window is reported the same way as an empty search, through
                 // code 3, replacing whatever code the call returned.
-                idResult = 3;
+                idResult = EmisOutcomeValues.NoResult;
                 outcome = new EmisOutcome(GARRADEXRequest.GetPatientAppointments, idResult, (string)message,
                     EmisErrorType.NoError,  string.Empty);
 
