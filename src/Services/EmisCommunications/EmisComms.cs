@@ -322,8 +322,7 @@ public class EmisComms : GARRADEXComms, INHSComms
         }
         catch (Exception ex)
         {
-            const EmisErrorType errorType = EmisErrorType.GetMatchedPatientsFailed;
-            var outcome = new EmisOutcome(GARRADEXRequest.GetMatchedPatients, null, ex.Message, errorType,  string.Empty);
+            var outcome = new EmisOutcome(GARRADEXRequest.GetMatchedPatients, null, ex.Message, EmisErrorType.GetMatchedPatientsFailed,  string.Empty);
 
             garradexOutcome.errorDescriptionFromGARRADEX = outcome.emisErrorDetails.errorDescriptionFromEmis;
             garradexOutcome.extraExplanationForUser = outcome.emisErrorDetails.errorDescriptionForUser;
