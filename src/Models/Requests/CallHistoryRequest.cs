@@ -15,7 +15,7 @@ namespace ZalsaTor.Models.Requests
         /// Random id from 1 to int.MaxValue - 1 per instance, seeded from a new GUID so requests
         /// created together do not share a seed.
         /// </summary>
-        private int _id = new Random(Guid.NewGuid().GetHashCode()).Next(1, 2147483647);
+        private int _id = new Random(Guid.NewGuid().GetHashCode()).Next(1, int.MaxValue);
 
         public CallHistoryRequest()
         {

@@ -16,7 +16,7 @@ namespace ZalsaTor.Models.Requests
         /// <summary>
         /// Id range is 1 to int.MaxValue - 1, never zero.
         /// </summary>
-        private int _id = new Random(Guid.NewGuid().GetHashCode()).Next(1, 2147483647);
+        private int _id = new Random(Guid.NewGuid().GetHashCode()).Next(1, int.MaxValue);
 
         public ChannelToggleRequest()
         {

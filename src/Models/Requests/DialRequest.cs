@@ -15,7 +15,7 @@ namespace ZalsaTor.Models.Requests
         /// <summary>
         /// Random id from 1 to int.MaxValue - 1, seeded per instance from a new GUID.
         /// </summary>
-        private int _id = new Random(Guid.NewGuid().GetHashCode()).Next(1, 2147483647);
+        private int _id = new Random(Guid.NewGuid().GetHashCode()).Next(1, int.MaxValue);
 
         public DialRequest()
         {
