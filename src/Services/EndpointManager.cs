@@ -69,8 +69,7 @@ public class EndpointManager : IEndpointManager
 
             try
             {
-                DomainInfo savedDomain = JsonConvert.DeserializeObject<DomainInfo>(this.settingsProvider.SavedDomainJson);
-                return savedDomain;
+                return JsonConvert.DeserializeObject<DomainInfo>(this.settingsProvider.SavedDomainJson);
             }
             catch (Exception ex)
             {
@@ -520,7 +519,6 @@ public class EndpointManager : IEndpointManager
                     // Check if the response type is JSON
                     if (!contentType.StartsWith("application/json", StringComparison.OrdinalIgnoreCase))
                         throw new InvalidDataException("Logon endpoint did not return JSON data. Verify the endpoint is correct or configured on the server.");
-                    JsonSerializer serializer = new();
                     using StringReader reader = new(jsonString);
                     using JsonTextReader jsonReader = new(reader);
                     JToken jsonToken = JToken.Load(jsonReader);
@@ -538,7 +536,6 @@ public class EndpointManager : IEndpointManager
 
                         if (loginResponse != null)
                         {
-                            var token = loginResponse.token;
                             return new EndPointResult(loginResponse, webRequest, null);
                         }
 
