@@ -156,7 +156,7 @@ public class EndpointManager : IEndpointManager
             this.settingsProvider.DiscoveredDomainsJson = null;
         }
 
-        List<string> discoveredAllowed = GetDiscoveredDomainListOrNull(discoveryConfig);
+        List<string> discoveredAllowed = GetDiscoveredDomainList(discoveryConfig);
         List<string> hardcodedAllowed = GetHardcodedDomainList(this.settingsProvider);
 
         if (this.SavedDomain != null)
@@ -587,7 +587,7 @@ public class EndpointManager : IEndpointManager
     /// Prefers the domains from the given config and falls back to the cached discovered domains.
     /// The result is empty, not null, when neither has any.
     /// </summary>
-    private List<string> GetDiscoveredDomainListOrNull(DiscoveryConfig discoveryConfig)
+    private List<string> GetDiscoveredDomainList(DiscoveryConfig discoveryConfig)
         => discoveryConfig?.Domains?.Select(d => d.Domain).ToList() ?? this.GetDiscoveredDomains().Select(d => d.Domain).ToList();
     private static List<string> GetHardcodedDomainList(ISettingsProvider settings)
     {
