@@ -43,7 +43,7 @@ namespace ZalsaTor.Services
 
         private WindowsAudioEndPoint? audioEndPoint;
 
-        private MediaStreamTrack? audioFormatManager;
+        private MediaStreamTrack? audioTrack;
 
         private WaveOutEvent? waveOut;
 
@@ -543,8 +543,8 @@ namespace ZalsaTor.Services
 
             // The track is offered as send-and-receive with the mu-law format the microphone
             // endpoint reports, so the answer's codec is mu-law.
-            this.audioFormatManager = new MediaStreamTrack(supportedFormats, MediaStreamStatusEnum.SendRecv);
-            this.peerConnection.addTrack(this.audioFormatManager);
+            this.audioTrack = new MediaStreamTrack(supportedFormats, MediaStreamStatusEnum.SendRecv);
+            this.peerConnection.addTrack(this.audioTrack);
 
             try
             {
