@@ -508,7 +508,7 @@ namespace ZalsaTor.Services
         /// </remarks>
         public async Task EnableAudio()
         {
-            this.ThrowIfRemoteCloseAsync();
+            this.ThrowIfClosedOrNotInitialized();
 
             this.StartWaveOut();
             this.audioEndPoint = new WindowsAudioEndPoint(new AudioEncoder(false, false), -1, -1, false);
@@ -571,7 +571,7 @@ namespace ZalsaTor.Services
         /// </remarks>
         public async Task<string> CreateAnswerAsync()
         {
-            this.ThrowIfRemoteCloseAsync();
+            this.ThrowIfClosedOrNotInitialized();
 
             // This requires SetRemoteOfferAsync to have run first, and the local description is
             // set before subscribers see the SDP.
@@ -590,7 +590,7 @@ namespace ZalsaTor.Services
         /// </summary>
         public Task SetRemoteOfferAsync(string sdp)
         {
-            this.ThrowIfRemoteCloseAsync();
+            this.ThrowIfClosedOrNotInitialized();
 
             // The SDP is always treated as an offer, so this service only takes the answering role
             // for remote descriptions.
@@ -644,7 +644,7 @@ namespace ZalsaTor.Services
         /// This guards every operation that touches peerConnection. It throws
         /// ObjectDisposedException after Dispose, and InvalidOperationException before Initialize.
         /// </summary>
-        private void ThrowIfRemoteCloseAsync()
+        private void ThrowIfClosedOrNotInitialized()
         {
             if (disposed)
             {
