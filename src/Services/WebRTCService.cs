@@ -822,8 +822,8 @@ namespace ZalsaTor.Services
         /// so the ring tone loops until it is stopped.
         /// </summary>
         /// <param name="mediaPlayer">The media player that fired the event.</param>
-        /// <param name="object">Additional event data.</param>
-        private void OnRingToneMediaEnded(MediaPlayer mediaPlayer, object @object)
+        /// <param name="args">Additional event data.</param>
+        private void OnRingToneMediaEnded(MediaPlayer mediaPlayer, object args)
         {
             // Rewinding and replaying on MediaEnded makes the tone loop. The player is read once,
             // since StopRingTone may clear it on another thread.
