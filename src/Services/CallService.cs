@@ -268,16 +268,16 @@ public class CallService : ICallService, INotifyPropertyChanged
                         // A response's list replaces the one before; a call already made keeps
                         // its own.
                         IceServers = new List<RTCIceServer>();
-                        foreach (var pair in authenticationResponse.iceServers)
+                        foreach (var server in authenticationResponse.iceServers)
                         {
-                            if (pair.urls != null)
-                                foreach (var sip in pair.urls)
+                            if (server.urls != null)
+                                foreach (var url in server.urls)
                                 {
                                     var ice = new RTCIceServer()
                                     {
-                                        urls = sip,
-                                        username = pair.username,
-                                        credential = pair.credential
+                                        urls = url,
+                                        username = server.username,
+                                        credential = server.credential
                                     };
                                     // Each URL in an entry becomes its own RTCIceServer sharing
                                     // that entry's username and credential, so an entry with 3
