@@ -215,7 +215,7 @@ namespace ZalsaTor.Services
         private async void OnIceCandidateGenerated(RTCIceCandidate? candidate)
         {
             // Forward ICE candidate to subscribers
-            this.onLocalIceCandidate?.Invoke(candidate.candidate, (int)candidate.sdpMLineIndex, candidate.sdpMid);
+            this.onLocalIceCandidate?.Invoke(candidate.candidate, candidate.sdpMLineIndex, candidate.sdpMid);
 
             // Then to the server, for the current call session.
             await this._commander.SendMessageAsync(new WebRTCIceCandidateRequest
