@@ -41,14 +41,8 @@ namespace ZalsaTor.Services.TPPCommunications
             DeviceVersion = Strings.i + Utils.GetRunningVersion()?.ToString();
         }
 
-        private string _patientSearch;
-        private string _patientSearchId;
-
-        private string _patientSearch_Set
-        {
-            get => _patientSearch;
-            set => _patientSearch = value;
-        }
+        private string _recordReply;
+        private string _recordReplyPatientId;
 
         public string APIKey { get; set; }
         public string DeviceID { get; set; }
@@ -228,7 +222,7 @@ namespace ZalsaTor.Services.TPPCommunications
             TPPErrorResponse errorResponse = null;
             // Clears the cached raw response that the appointment and journal calls reuse, so the
             // next of those calls goes to the server.
-            _patientSearch_Set = null;
+            _recordReply = null;
 
             Logger.StoreLog(Strings.d + Utils.GetValueFromXMLStringElement(patientId), LoggingEventFrom.GARRADEX);
 
@@ -325,7 +319,7 @@ namespace ZalsaTor.Services.TPPCommunications
             GARRADEXOutcome outcomeStructure = new GARRADEXOutcome();
             // When the cached raw response is this patient's, it is parsed directly and no request
             // is sent.
-            string rawResponse = _patientSearchId == patientId ? _patientSearch_Set : null;
+            string rawResponse = _recordReplyPatientId == patientId ? _recordReply : null;
             TPPXmlParser xmlparser = new TPPXmlParser();
             TPPErrorResponse errorResponse = null;
 
@@ -338,9 +332,9 @@ namespace ZalsaTor.Services.TPPCommunications
                 var response = await Task.Run(() =>TPPSocketRequest(requestMessage));
                 // Stores this response so a later appointment or journal call reuses it until a
                 // demographic fetch clears it.
-                _patientSearch_Set = response;
-                _patientSearchId = patientId;
-                rawResponse = _patientSearch_Set;
+                _recordReply = response;
+                _recordReplyPatientId = patientId;
+                rawResponse = _recordReply;
             }
 
             errorResponse = xmlparser.CheckForErrorResponse(rawResponse);
@@ -363,7 +357,7 @@ namespace ZalsaTor.Services.TPPCommunications
 
             // Uses the same cached raw response as the appointment call. When it is this
             // patient's, no journal request is made.
-            string rawResponse = _patientSearchId == patientId ? _patientSearch_Set : null;
+            string rawResponse = _recordReplyPatientId == patientId ? _recordReply : null;
             TPPXmlParser xmlparser = new TPPXmlParser();
             TPPErrorResponse errorResponse = null;
 
@@ -374,9 +368,9 @@ namespace ZalsaTor.Services.TPPCommunications
                 TPPXMLRequests requestCreator = new TPPXMLRequests(this.APIKey, DeviceID, DeviceVersion);
                 string requestMessage = requestCreator.TPPGetPatientJournal(patientId);
                 var response = await Task.Run(() => TPPSocketRequest(requestMessage));
-                _patientSearch_Set = response;
-                _patientSearchId = patientId;
-                rawResponse = _patientSearch_Set; 
+                _recordReply = response;
+                _recordReplyPatientId = patientId;
+                rawResponse = _recordReply; 
             }
 
             errorResponse = xmlparser.CheckForErrorResponse(rawResponse);
