@@ -256,7 +256,7 @@ namespace ZalsaTor.Services.TPPCommunications
         {
             GARRADEXOutcome outcomeStructure = new GARRADEXOutcome();
 
-            string massPatientId;
+            string switchedPatientId;
             string requestMessage;
             string rawResponse = null;
             TPPXmlParser xmlparser = new TPPXmlParser();
@@ -274,11 +274,11 @@ namespace ZalsaTor.Services.TPPCommunications
             }
             else if(xmlparser.CheckForOpenRecordResponse(rawResponse))
             {
-                massPatientId = xmlparser.ParseCurrentPatientID(rawResponse);
+                switchedPatientId = xmlparser.ParseCurrentPatientID(rawResponse);
                 // The id in the switch reply is compared with a fresh current-patient query. If
                 // they differ, the switch is reported as failed with Strings.b.
                 var currentPid = await GetCurrentPatientIDAsync();
-                if (currentPid.garradexData.currentPatientId != massPatientId)
+                if (currentPid.garradexData.currentPatientId != switchedPatientId)
                 {
                     outcomeStructure.success = false;
                     outcomeStructure.errorDescriptionFromGARRADEX = Strings.b;
@@ -288,7 +288,7 @@ namespace ZalsaTor.Services.TPPCommunications
                 {
                     outcomeStructure.success = true;
                 }
-                massPatientId = null;
+                switchedPatientId = null;
             }
             else
             {
@@ -352,7 +352,7 @@ namespace ZalsaTor.Services.TPPCommunications
 
         public override async Task<PatientJournal> GetPatientJournalAsync(string patientId)
         {
-            PatientJournal PatientJournal = new PatientJournal();
+            PatientJournal journal = new PatientJournal();
             GARRADEXOutcome outcomeStructure = new GARRADEXOutcome();
 
             // Uses the same cached raw response as the appointment call. When it is this
@@ -382,9 +382,9 @@ namespace ZalsaTor.Services.TPPCommunications
             {
                 // On an error, an empty journal is returned. The error text lands only in the
                 // local outcome and the log.
-                PatientJournal = xmlparser.ParsePatientJournalXml(rawResponse);
+                journal = xmlparser.ParsePatientJournalXml(rawResponse);
             }
-            return PatientJournal;
+            return journal;
         }
 
         public override async Task LogOutGARRADEXAsync()
