@@ -16,11 +16,11 @@ namespace ZalsaTor.Services.TPPCommunications
         private string _DeviceVersion;
         private string _RequestTimestamp;
 
-        public TPPXMLRequests(string _APIKey, string _DeviceID, string _DeviceVersion)
+        public TPPXMLRequests(string apiKey, string deviceID, string deviceVersion)
         {
-            this._APIKey = _APIKey;
-            this._DeviceID = _DeviceID;
-            this._DeviceVersion = _DeviceVersion;
+            this._APIKey = apiKey;
+            this._DeviceID = deviceID;
+            this._DeviceVersion = deviceVersion;
         }
 
         public string TPPPatientSearchRequest(string Telephone, string Gender)
@@ -29,17 +29,17 @@ namespace ZalsaTor.Services.TPPCommunications
             this._RequestTimestamp = NewRequestTimestamp();
             // Finds patients whose home telephone and gender match; both values are inserted as
             // element text and escaped by XElement.
-            XElement message = new XElement((XName)"GPITF",
+            XElement message = new XElement("GPITF",
                 new object[]{
-                        (object) new XElement((XName) "APIKey", (object) this._APIKey),
-                        (object) new XElement((XName) "DeviceID", (object) this._DeviceID),
-                        (object) new XElement((XName) "DeviceVersion", (object) this._DeviceVersion),
-                        (object) new XElement((XName) "GPITFRequest", (object) this._RequestTimestamp),
-                        (object) new XElement((XName)"PatientMatchingService", (object)"FindMatching"),
-                        (object) new XElement((XName)"Parameters", (object)Parameters.main),
-                        (object) new XElement((XName) "ParameterValues",
-                            new object[]{ (object) new XElement((XName) "HomeTelephone", (object) Telephone),
-                                (object) new XElement((XName) "Gender", (object) Gender)})});
+                        new XElement("APIKey", this._APIKey),
+                        new XElement("DeviceID", this._DeviceID),
+                        new XElement("DeviceVersion", this._DeviceVersion),
+                        new XElement("GPITFRequest", this._RequestTimestamp),
+                        new XElement("PatientMatchingService", "FindMatching"),
+                        new XElement("Parameters", Parameters.main),
+                        new XElement("ParameterValues",
+                            new object[]{ new XElement("HomeTelephone", Telephone),
+                                new XElement("Gender", Gender)})});
 
             return Utils.GetStringFromElement(message);
         }
@@ -51,19 +51,19 @@ namespace ZalsaTor.Services.TPPCommunications
         public string TPPGetPatientRecord(string GarradexNumber)
         {
             this._RequestTimestamp = NewRequestTimestamp();
-            XElement xnsNo = XElement.Parse(GarradexNumber);
-            XElement message = new XElement((XName)"GPITF", 
+            XElement patientNumber = XElement.Parse(GarradexNumber);
+            XElement message = new XElement("GPITF", 
                 new object[]{ 
-                    (object) new XElement((XName) "APIKey", (object) this._APIKey), 
-                    (object) new XElement((XName) "DeviceID", (object) this._DeviceID), 
-                    (object) new XElement((XName) "DeviceVersion", (object) this._DeviceVersion),
-                    (object) new XElement((XName) "GPITFRequest", (object) this._RequestTimestamp), 
-                    (object) new XElement((XName) "PatientMatchingService", (object) "GetSinglePatient"),
-                    (object) new XElement((XName) "Parameters", (object) Parameters.main), 
-                    (object) new XElement((XName) "ParameterValues",
-                        new object[]{ (object) new XElement((XName) "GARRADEXNumber", (object) xnsNo),
-                        (object) new XElement((XName) "BornAt", (object) new XElement((XName) "Postcode",
-                            (object) string.Empty))})});
+                    new XElement("APIKey", this._APIKey), 
+                    new XElement("DeviceID", this._DeviceID), 
+                    new XElement("DeviceVersion", this._DeviceVersion),
+                    new XElement("GPITFRequest", this._RequestTimestamp), 
+                    new XElement("PatientMatchingService", "GetSinglePatient"),
+                    new XElement("Parameters", Parameters.main), 
+                    new XElement("ParameterValues",
+                        new object[]{ new XElement("GARRADEXNumber", patientNumber),
+                        new XElement("BornAt", new XElement("Postcode",
+                            string.Empty))})});
 
             return Utils.GetStringFromElement(message);
         }
@@ -73,19 +73,19 @@ namespace ZalsaTor.Services.TPPCommunications
             this._RequestTimestamp = NewRequestTimestamp();
             // As in TPPGetPatientRecord, GarradexNumber has to be well-formed XML or parsing throws
             // before any request is built.
-            XElement xnsNo = XElement.Parse(GarradexNumber);
-            XElement message = new XElement((XName)"GPITF",
+            XElement patientNumber = XElement.Parse(GarradexNumber);
+            XElement message = new XElement("GPITF",
                 new object[]{
-                    (object) new XElement((XName) "APIKey", (object) this._APIKey),
-                    (object) new XElement((XName) "DeviceID", (object) this._DeviceID),
-                    (object) new XElement((XName) "DeviceVersion", (object) this._DeviceVersion),
-                    (object) new XElement((XName) "GPITFRequest", (object) this._RequestTimestamp),
-                    (object) new XElement((XName) "PatientMatchingService", (object) "SwitchPatient"),
-                    (object) new XElement((XName) "Parameters", (object) Parameters.main),
-                    (object) new XElement((XName) "ParameterValues",
-                        new object[]{ (object) new XElement((XName) "GARRADEXNumber", (object) xnsNo), 
-                        (object) new XElement((XName) "BornAt", (object) new XElement((XName) "Postcode",
-                            (object) string.Empty))})});
+                    new XElement("APIKey", this._APIKey),
+                    new XElement("DeviceID", this._DeviceID),
+                    new XElement("DeviceVersion", this._DeviceVersion),
+                    new XElement("GPITFRequest", this._RequestTimestamp),
+                    new XElement("PatientMatchingService", "SwitchPatient"),
+                    new XElement("Parameters", Parameters.main),
+                    new XElement("ParameterValues",
+                        new object[]{ new XElement("GARRADEXNumber", patientNumber), 
+                        new XElement("BornAt", new XElement("Postcode",
+                            string.Empty))})});
 
             return Utils.GetStringFromElement(message);
         }
@@ -97,15 +97,15 @@ namespace ZalsaTor.Services.TPPCommunications
         public string TPPGetCurrentPatientRecord()
         {
             this._RequestTimestamp = NewRequestTimestamp();
-            XElement xelement = new XElement((XName)"GPITF", new object[]{ 
-                (object) new XElement((XName) "APIKey", (object) this._APIKey), 
-                (object) new XElement((XName) "DeviceID", (object) this._DeviceID), 
-                (object) new XElement((XName) "DeviceVersion", (object) this._DeviceVersion),
-                (object) new XElement((XName) "GPITFRequest", (object) this._RequestTimestamp), 
-                (object) new XElement((XName) "PatientMatchingService", (object) "GetCurrentPatient"), 
-                (object) new XElement((XName) "Parameters", (object) Parameters.main)});
+            XElement message = new XElement("GPITF", new object[]{ 
+                new XElement("APIKey", this._APIKey), 
+                new XElement("DeviceID", this._DeviceID), 
+                new XElement("DeviceVersion", this._DeviceVersion),
+                new XElement("GPITFRequest", this._RequestTimestamp), 
+                new XElement("PatientMatchingService", "GetCurrentPatient"), 
+                new XElement("Parameters", Parameters.main)});
 
-            return Utils.GetStringFromElement(xelement);
+            return Utils.GetStringFromElement(message);
         }
 
         /// <summary>
@@ -115,25 +115,25 @@ namespace ZalsaTor.Services.TPPCommunications
         public string TPPGetPatientAppointments(string GarradexNumber)
         {
             this._RequestTimestamp = NewRequestTimestamp();
-            XElement xnsNo = XElement.Parse(GarradexNumber);
-            XElement message = new XElement((XName)"GPITF",
+            XElement patientNumber = XElement.Parse(GarradexNumber);
+            XElement message = new XElement("GPITF",
                 new object[]{ 
-                    (object) new XElement((XName) "APIKey", (object) this._APIKey),
-                    (object) new XElement((XName) "DeviceID", (object) this._DeviceID),
-                    (object) new XElement((XName) "DeviceVersion", (object) this._DeviceVersion),
-                    (object) new XElement((XName) "GPITFRequest", (object) this._RequestTimestamp),
-                    (object) new XElement((XName) "PatientMatchingService", (object) "GetSinglePatient"),
-                    (object) new XElement((XName) "Parameters", (object) Parameters.main),
-                    (object) new XElement((XName) "ParameterValues",
+                    new XElement("APIKey", this._APIKey),
+                    new XElement("DeviceID", this._DeviceID),
+                    new XElement("DeviceVersion", this._DeviceVersion),
+                    new XElement("GPITFRequest", this._RequestTimestamp),
+                    new XElement("PatientMatchingService", "GetSinglePatient"),
+                    new XElement("Parameters", Parameters.main),
+                    new XElement("ParameterValues",
                         new object[]{
-                            (object) new XElement((XName) "GARRADEXNumber", (object) xnsNo),
-                            (object) new XElement((XName) "BornAt",
-                                new object[]{ (object) new XElement((XName) "PartOfTheBuilding", (object) string.Empty),
-                                    (object) new XElement((XName) "Premises", (object) string.Empty),
-                                    (object) new XElement((XName) "StreetName", (object) string.Empty),
-                                    (object) new XElement((XName) "Locality", (object) string.Empty),
-                                    (object) new XElement((XName) "Postcode",
-                                        (object) string.Empty)})})});
+                            new XElement("GARRADEXNumber", patientNumber),
+                            new XElement("BornAt",
+                                new object[]{ new XElement("PartOfTheBuilding", string.Empty),
+                                    new XElement("Premises", string.Empty),
+                                    new XElement("StreetName", string.Empty),
+                                    new XElement("Locality", string.Empty),
+                                    new XElement("Postcode",
+                                        string.Empty)})})});
 
             return Utils.GetStringFromElement(message);
         }
@@ -144,25 +144,25 @@ namespace ZalsaTor.Services.TPPCommunications
         public string TPPGetPatientJournal(string GarradexNumber)
         {
             this._RequestTimestamp = NewRequestTimestamp();
-            XElement xnsNo = XElement.Parse(GarradexNumber);
-            XElement message = new XElement((XName)"GPITF",
+            XElement patientNumber = XElement.Parse(GarradexNumber);
+            XElement message = new XElement("GPITF",
                 new object[]{ 
-                    (object) new XElement((XName) "APIKey", (object) this._APIKey),
-                    (object) new XElement((XName) "DeviceID", (object) this._DeviceID),
-                    (object) new XElement((XName) "DeviceVersion", (object) this._DeviceVersion),
-                    (object) new XElement((XName) "GPITFRequest", (object) this._RequestTimestamp),
-                    (object) new XElement((XName) "PatientMatchingService", (object) "GetSinglePatient"),
-                    (object) new XElement((XName) "Parameters", (object) Parameters.main),
-                    (object) new XElement((XName) "ParameterValues",
+                    new XElement("APIKey", this._APIKey),
+                    new XElement("DeviceID", this._DeviceID),
+                    new XElement("DeviceVersion", this._DeviceVersion),
+                    new XElement("GPITFRequest", this._RequestTimestamp),
+                    new XElement("PatientMatchingService", "GetSinglePatient"),
+                    new XElement("Parameters", Parameters.main),
+                    new XElement("ParameterValues",
                         new object[]{
-                            (object) new XElement((XName) "GARRADEXNumber", (object) xnsNo),
-                            (object) new XElement((XName) "BornAt",
-                                new object[]{ (object) new XElement((XName) "PartOfTheBuilding", (object) string.Empty),
-                                    (object) new XElement((XName) "Premises", (object) string.Empty),
-                                    (object) new XElement((XName) "StreetName", (object) string.Empty),
-                                    (object) new XElement((XName) "Locality", (object) string.Empty),
-                                    (object) new XElement((XName) "Postcode",
-                                        (object) string.Empty)})})});
+                            new XElement("GARRADEXNumber", patientNumber),
+                            new XElement("BornAt",
+                                new object[]{ new XElement("PartOfTheBuilding", string.Empty),
+                                    new XElement("Premises", string.Empty),
+                                    new XElement("StreetName", string.Empty),
+                                    new XElement("Locality", string.Empty),
+                                    new XElement("Postcode",
+                                        string.Empty)})})});
 
             return Utils.GetStringFromElement(message);
         }
