@@ -12,17 +12,15 @@ namespace ZalsaTor.Services.TPPCommunications
         /// or "SocketException" on failure. Callers must tell a reply from these codes by comparing
         /// the returned string.
         /// </summary>
-        public static string TPPConnect(string message, int _ReceiveTimeout, string host, int port = 40700)
+        public static string TPPConnect(string message, int receiveTimeout, string host, int port = 40700)
         {
             byte[] bytes;
             TcpClient tcpClient;
-            string str1;
-            string str2;
-            int receiveTimeout = _ReceiveTimeout;
+            string response;
             // Sending times out after five seconds; the receive timeout comes from the caller, in
             // milliseconds.
-            int num = 5000;
-            str1 = string.Empty;
+            int sendTimeout = 5000;
+            response = string.Empty;
             try
             {
                 tcpClient = new TcpClient(host, port);
@@ -32,7 +30,7 @@ namespace ZalsaTor.Services.TPPCommunications
                     // names with accents are not sent as given.
                     bytes = System.Text.Encoding.ASCII.GetBytes(message);
                     tcpClient.ReceiveTimeout = receiveTimeout;
-                    tcpClient.SendTimeout = num;
+                    tcpClient.SendTimeout = sendTimeout;
                     try
                     {
                         NetworkStream stream = tcpClient.GetStream();
@@ -43,20 +41,19 @@ namespace ZalsaTor.Services.TPPCommunications
                         int length;
                         while ((length = stream.Read(bytes, 0, bytes.Length)) > 0)
                         {
-                            str1 += System.Text.Encoding.ASCII.GetString(bytes, 0, length);
-                            if (str1.TrimEnd().EndsWith("</ClientIntegrationResponse>")) break;
+                            response += System.Text.Encoding.ASCII.GetString(bytes, 0, length);
+                            if (response.TrimEnd().EndsWith("</ClientIntegrationResponse>")) break;
                         }
                     }
                     catch (Exception)
                     {
-                        str2 = setExMessage("Sending data in read/write loop");
-                        return str2;
+                        return setExMessage("Sending data in read/write loop");
                     }
                 }
                 finally
                 {
                     if (tcpClient != null)
-                        ((IDisposable)tcpClient).Dispose();
+                        tcpClient.Dispose();
                 }
             }
             catch (ArgumentNullException ex)
@@ -65,10 +62,9 @@ namespace ZalsaTor.Services.TPPCommunications
             }
             catch (SocketException)
             {
-                str2 = setExMessage("Socket exception");
-                return str2;
+                return setExMessage("Socket exception");
             }
-            return str1;
+            return response;
         }
 
         /// <summary>
@@ -77,14 +73,14 @@ namespace ZalsaTor.Services.TPPCommunications
         /// </summary>
         private static string setExMessage(string ExceptionMessage)
         {
-            string str = string.Empty;
+            string code = string.Empty;
             if (ExceptionMessage == "Sending data in read/write loop")
-                str = "ErrorSending";
+                code = "ErrorSending";
             else if (ExceptionMessage == "Socket exception")
-                str = "SocketException";
+                code = "SocketException";
             else
-                str = "ArgumentNullException";
-            return str;
+                code = "ArgumentNullException";
+            return code;
         }
     }
 }
