@@ -55,21 +55,21 @@ namespace ZalsaTor.Services.TPPCommunications
                 sentBytesSum += socket.Send(requestBytes, sentBytesSum, requestBytes.Length - sentBytesSum, SocketFlags.None);
             }
 
-            byte[] _ReceivedBytes = new byte[10240];
-            char[] _ReceivedChars = new char[10240];
+            byte[] receivedBytes = new byte[10240];
+            char[] receivedChars = new char[10240];
             var reply = new System.IO.MemoryStream();
 
             // Reads until the server closes the connection, which returns 0, so this blocks if the
             // server keeps it open.
             while (true)
             {
-                var receivedByteCount = socket.Receive(_ReceivedBytes);
+                var receivedByteCount = socket.Receive(receivedBytes);
                 if (receivedByteCount == 0)
                     break;
 
-                reply.Write(_ReceivedBytes, 0, receivedByteCount);
-                var receivedCharCount = Encoding.ASCII.GetChars(_ReceivedBytes, 0, receivedByteCount, _ReceivedChars, 0);
-                Console.Out.Write(_ReceivedChars, 0, receivedCharCount);
+                reply.Write(receivedBytes, 0, receivedByteCount);
+                var receivedCharCount = Encoding.ASCII.GetChars(receivedBytes, 0, receivedByteCount, receivedChars, 0);
+                Console.Out.Write(receivedChars, 0, receivedCharCount);
             }
 
             // Returns every byte of the reply, in the order read.
