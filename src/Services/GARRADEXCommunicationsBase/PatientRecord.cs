@@ -23,12 +23,11 @@ public class PatientRecord
     }
 
     /// <summary>
-    /// Here the parameter _DBID shadows the field name; the assignment goes through the DBID
-    /// property, so the field is still set.
+    /// The assignments go through the properties, so each field is set as given.
     /// </summary>
-    public PatientRecord ( string _DBID, string firstNames, string familyName, string dateOfBirth, address address, string homeTelephone, string mobile )
+    public PatientRecord ( string dbid, string firstNames, string familyName, string dateOfBirth, address address, string homeTelephone, string mobile )
     {
-        DBID = _DBID;
+        DBID = dbid;
         FirstNames = firstNames;
         FamilyName = familyName;
         DateOfBirth = dateOfBirth;
