@@ -23,34 +23,34 @@ namespace ZalsaTor.ViewModels;
 
 public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 {
-    private bool cfl;
-    private string cfm;
-    private DateTime? cfn;
-    private bool? cft;
-    private bool? cfu;
-    private string cfv;
-    private string cgp;
-    private string cgq;
-    private ICommand chd;
-    private ContactMethodResponse cfw;
-    private ObservableCollection<string> cgd = new();
-    private string cgg;
-    private string cgh;
-    private string cgi;
-    private bool? cgk;
-    private string cgx;
-    private string cgy;
-    private ICommand cgz;
-    private ICommand cha;
-    private ICommand chb;
-    private ICommand chc;
+    private bool _isConnected;
+    private string _connectionStatus;
+    private DateTime? _loginTime;
+    private bool? _horizonConnected;
+    private bool? _gpConnected;
+    private string _gpSystem;
+    private string _errorMessage;
+    private string _errorMessageGARRADEX;
+    private ICommand _setStatusCommand;
+    private ContactMethodResponse _contactMethod;
+    private ObservableCollection<string> _loginContactMethodPhoneNumbers = new();
+    private string _loginContactMethodFullNumber;
+    private string _loginContactMethodExtensionNumber;
+    private string _selectedLoginAccountNumber;
+    private bool? _rememberLoginContactMethod;
+    private string _selectedQueueName;
+    private string _selectedQueueDescription;
+    private ICommand _selectQueueCommand;
+    private ICommand _selectContactMethodCommand;
+    private ICommand _continueLoginContactMethodCommand;
+    private ICommand _cancelLoginContactMethodCommand;
 
     #region Properties commented
 
     public bool IsConnected
     {
-        get => cfl;
-        set => SetProperty(ref cfl, value, nameof(IsConnected));
+        get => _isConnected;
+        set => SetProperty(ref _isConnected, value, nameof(IsConnected));
     }
 
     #endregion
@@ -59,8 +59,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string ConnectionStatus
     {
-        get => cfm;
-        set => SetProperty(ref cfm, value, nameof(ConnectionStatus));
+        get => _connectionStatus;
+        set => SetProperty(ref _connectionStatus, value, nameof(ConnectionStatus));
     }
 
     #endregion
@@ -69,8 +69,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public DateTime? LoginTime
     {
-        get => cfn;
-        set => SetProperty(ref cfn, value, nameof(LoginTime));
+        get => _loginTime;
+        set => SetProperty(ref _loginTime, value, nameof(LoginTime));
     }
 
     #endregion
@@ -79,13 +79,13 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public bool? horizonConnected
     {
-        get => cft;
+        get => _horizonConnected;
         set
         {
             // These dependents are refreshed only when the value actually changes. Any property
             // that derives from horizonConnected must be listed here, or its binding will go
             // stale.
-            if (SetProperty(ref cft, value, nameof(horizonConnected)))
+            if (SetProperty(ref _horizonConnected, value, nameof(horizonConnected)))
             {
                 OnPropertyChanged(nameof(AgentStatusVisibility));
                 OnPropertyChanged(nameof(IsAgentAvailable));
@@ -117,10 +117,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public bool? gpConnected
     {
-        get => cfu;
+        get => _gpConnected;
         set
         {
-            if (SetProperty(ref cfu, value, nameof(gpConnected)))
+            if (SetProperty(ref _gpConnected, value, nameof(gpConnected)))
             {
                 OnPropertyChanged(nameof(gpConnectionColor));
                 OnPropertyChanged(nameof(ButtonsVisibility));
@@ -156,8 +156,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string gpSystem
     {
-        get => cfv;
-        set => SetProperty(ref cfv, value, nameof(gpSystem));
+        get => _gpSystem;
+        set => SetProperty(ref _gpSystem, value, nameof(gpSystem));
     }
 
     #endregion
@@ -186,11 +186,11 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     #region Properties commented
     public string ErrorMessage
     {
-        get => cgp;
+        get => _errorMessage;
         set
         {
 
-            if (SetProperty(ref cgp, value, nameof(ErrorMessage)))
+            if (SetProperty(ref _errorMessage, value, nameof(ErrorMessage)))
             {
                 OnPropertyChanged(nameof(IsErrorMessageGARRADEXVisible));
             }
@@ -200,8 +200,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string ErrorMessageGARRADEX
     {
-        get => cgq;
-        set => SetProperty(ref cgq, value, nameof(ErrorMessageGARRADEX));
+        get => _errorMessageGARRADEX;
+        set => SetProperty(ref _errorMessageGARRADEX, value, nameof(ErrorMessageGARRADEX));
     }
 
     public Visibility IsErrorMessageGARRADEXVisible
@@ -210,7 +210,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         // The GARRADEX error area is shown only while ErrorMessage is null or empty. The general error
         // therefore takes priority over the GARRADEX one.
         get =>
-               !string.IsNullOrEmpty(cgp) ? Visibility.Collapsed : Visibility.Visible;
+               !string.IsNullOrEmpty(_errorMessage) ? Visibility.Collapsed : Visibility.Visible;
 
     }
     #endregion
@@ -221,7 +221,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     public IWebSocketCommander WebSocketCommander => _webSocketCommander;
     public INHSComms GARRADEXComms => _garradexComms;
 
-    public ICommand SetStatusCommand => chd;
+    public ICommand SetStatusCommand => _setStatusCommand;
 
     public LoginViewModel? LoginViewModel
     {
@@ -249,12 +249,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public ContactMethodResponse ContactMethod
     {
-        get => cfw;
+        get => _contactMethod;
         private set
         {
             // Changing the contact method rebuilds the menu options and refreshes the display name
             // and image bindings.
-            if (SetProperty(ref cfw, value, nameof(ContactMethod)))
+            if (SetProperty(ref _contactMethod, value, nameof(ContactMethod)))
             {
                 UpdateContactMethodOptions();
                 NotifyContactMethodDisplayChanged();
@@ -331,8 +331,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public ObservableCollection<string> LoginContactMethodPhoneNumbers
     {
-        get => cgd;
-        private set => SetProperty(ref cgd, value, nameof(LoginContactMethodPhoneNumbers));
+        get => _loginContactMethodPhoneNumbers;
+        private set => SetProperty(ref _loginContactMethodPhoneNumbers, value, nameof(LoginContactMethodPhoneNumbers));
     }
 
     public LoginContactMethodOption? SelectedLoginContactMethodOption
@@ -380,20 +380,20 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string LoginContactMethodFullNumber
     {
-        get => cgg;
-        set => SetProperty(ref cgg, value, nameof(LoginContactMethodFullNumber));
+        get => _loginContactMethodFullNumber;
+        set => SetProperty(ref _loginContactMethodFullNumber, value, nameof(LoginContactMethodFullNumber));
     }
 
     public string LoginContactMethodExtensionNumber
     {
-        get => cgh;
-        set => SetProperty(ref cgh, value, nameof(LoginContactMethodExtensionNumber));
+        get => _loginContactMethodExtensionNumber;
+        set => SetProperty(ref _loginContactMethodExtensionNumber, value, nameof(LoginContactMethodExtensionNumber));
     }
 
     public string SelectedLoginAccountNumber
     {
-        get => cgi;
-        set => SetProperty(ref cgi, value, nameof(SelectedLoginAccountNumber));
+        get => _selectedLoginAccountNumber;
+        set => SetProperty(ref _selectedLoginAccountNumber, value, nameof(SelectedLoginAccountNumber));
     }
 
     public string? LoginContactMethodError
@@ -410,8 +410,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public bool? RememberLoginContactMethod
     {
-        get => cgk;
-        set => SetProperty(ref cgk, value, nameof(RememberLoginContactMethod));
+        get => _rememberLoginContactMethod;
+        set => SetProperty(ref _rememberLoginContactMethod, value, nameof(RememberLoginContactMethod));
     }
 
     public Visibility LoginFullNumberVisibility =>
@@ -446,7 +446,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
         {
             if (Agent != null)
             {
-                // The display name is taken from the agent's own contact method, with cfw
+                // The display name is taken from the agent's own contact method, with _contactMethod
                 // supplying details. When there is no agent, the name is "Unknown".
                 return GetContactMethodDisplayName(Agent.ContactMethod);
             }
@@ -555,12 +555,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string SelectedQueueName
     {
-        get => cgx;
+        get => _selectedQueueName;
         set
         {
-            if (cgx != value)
+            if (_selectedQueueName != value)
             {
-                cgx = value;
+                _selectedQueueName = value;
                 OnPropertyChanged(nameof(SelectedQueueName));
             }
         }
@@ -568,12 +568,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string SelectedQueueDescription
     {
-        get => cgy;
+        get => _selectedQueueDescription;
         set
         {
-            if (cgy != value)
+            if (_selectedQueueDescription != value)
             {
-                cgy = value;
+                _selectedQueueDescription = value;
                 OnPropertyChanged(nameof(SelectedQueueDescription));
             }
         }
@@ -581,26 +581,26 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public ICommand SelectQueueCommand
     {
-        get => cgz;
-        private set => cgz = value;
+        get => _selectQueueCommand;
+        private set => _selectQueueCommand = value;
     }
 
     public ICommand SelectContactMethodCommand
     {
-        get => cha;
-        private set => cha = value;
+        get => _selectContactMethodCommand;
+        private set => _selectContactMethodCommand = value;
     }
 
     public ICommand ContinueLoginContactMethodCommand
     {
-        get => chb;
-        private set => chb = value;
+        get => _continueLoginContactMethodCommand;
+        private set => _continueLoginContactMethodCommand = value;
     }
 
     public ICommand CancelLoginContactMethodCommand
     {
-        get => chc;
-        private set => chc = value;
+        get => _cancelLoginContactMethodCommand;
+        private set => _cancelLoginContactMethodCommand = value;
     }
 
     #endregion

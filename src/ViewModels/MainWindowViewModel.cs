@@ -258,7 +258,7 @@ namespace ZalsaTor.ViewModels
             HoldCommand = new RelayCommand(async _ => await ToggleHoldAsync(), CanExecuteCallAction);
             EndCallCommand = new RelayCommand(async _ => await EndCurrentCallAsync());
             AnswerCallCommand = new RelayCommand(async _ => await AnswerCallAsync());
-            chd = new RelayCommand(OnStatusUpdateSentReceived);
+            _setStatusCommand = new RelayCommand(OnStatusUpdateSentReceived);
             chy = new RelayCommand(CompleteCommandExecute);
             chz = new RelayCommand(ExtendWrapupExecute);
         }
