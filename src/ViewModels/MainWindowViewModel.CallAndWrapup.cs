@@ -18,14 +18,14 @@ namespace ZalsaTor.ViewModels;
 
 public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 {
-    private bool cfo;
-    private CancellationTokenSource? cid;
-    private ICommand chq;
-    private bool cht;
-    private string chv;
-    private int chw;
-    private ICommand chy;
-    private ICommand chz;
+    private bool _disposed;
+    private CancellationTokenSource? _registrationMonitorCts;
+    private ICommand _transferCommand;
+    private bool _isContactMethodFlyoutOpen;
+    private string _secondaryClassification;
+    private int _timerExtend;
+    private ICommand _completeCommand;
+    private ICommand _extendWrapupCommand;
 
     public event EventHandler<PageType>? NavigationRequested;
 
@@ -61,13 +61,13 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     protected virtual void Dispose(bool disposing)
     {
         // Disposal runs once; a second call returns at once.
-        if (cfo) return;
+        if (_disposed) return;
 
         if (disposing)
         {
             StopRegistrationMonitorAsync();
-            cid?.Dispose();
-            cid = null;
+            _registrationMonitorCts?.Dispose();
+            _registrationMonitorCts = null;
 
             StopTimer();
 
@@ -85,7 +85,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             _webSocketService?.Dispose();
         }
 
-        cfo = true;
+        _disposed = true;
     }
 
 
@@ -175,7 +175,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public ICommand MuteCommand { get => _muteCommand; private set => _muteCommand = value; }
     public ICommand HoldCommand { get => _holdCommand; private set => _holdCommand = value; }
-    public ICommand TransferCommand { get => chq; private set => chq = value; }
+    public ICommand TransferCommand { get => _transferCommand; private set => _transferCommand = value; }
     public ICommand EndCallCommand { get => _endCallCommand; private set => _endCallCommand = value; }
     public ICommand AnswerCallCommand { get => _answerCallCommand; private set => _answerCallCommand = value; }
 
@@ -313,12 +313,12 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public bool IsContactMethodFlyoutOpen
     {
-        get => cht;
+        get => _isContactMethodFlyoutOpen;
         set
         {
-            if (cht != value)
+            if (_isContactMethodFlyoutOpen != value)
             {
-                cht = value;
+                _isContactMethodFlyoutOpen = value;
                 OnPropertyChanged(nameof(IsContactMethodFlyoutOpen));
                 // The contact-method icon depends on whether the flyout is open, so both
                 // notifications are raised together.
@@ -340,10 +340,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public string SecondaryClassification
     {
-        get => chv;
+        get => _secondaryClassification;
         set
         {
-            chv = value;
+            _secondaryClassification = value;
             OnPropertyChanged(nameof(SecondaryClassification));
             OnPropertyChanged(nameof(CanCompleteCallButton));
             OnPropertyChanged(nameof(HasValidSecondary));
@@ -360,10 +360,10 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     public int TimerExtend
     {
-        get => chw;
+        get => _timerExtend;
         set
         {
-            chw = value;
+            _timerExtend = value;
             OnPropertyChanged(nameof(TimerExtend));
             OnPropertyChanged(nameof(TimerButtonText));
         }
@@ -384,9 +384,9 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     /// </summary>
     public string TimerButtonText => $"+{TimerExtend}:00";
 
-    public ICommand CompleteCommand => chy;
+    public ICommand CompleteCommand => _completeCommand;
 
-    public ICommand ExtendWrapup => chz;
+    public ICommand ExtendWrapup => _extendWrapupCommand;
 
     private void StartCountdown()
     {
@@ -493,7 +493,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     private void StopRegistrationMonitorAsync()
     {
-        cid?.Cancel();
+        _registrationMonitorCts?.Cancel();
     }
 
 

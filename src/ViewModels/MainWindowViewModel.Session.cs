@@ -602,14 +602,14 @@ namespace ZalsaTor.ViewModels
                 return;
             }
 
-            cgr = response.data.userId;
+            _registeredUserId = response.data.userId;
             // This throws when the user id is missing from userData, which aborts the rest of the
             // registration handling.
-            string serverNameFromResponse = GetServerName(response.data.userData, cgr);
+            string serverNameFromResponse = GetServerName(response.data.userData, _registeredUserId);
 
-            var queuesForUserToLogin = response.data.userData.FirstOrDefault(user => user.id == cgr)?.queues;
+            var queuesForUserToLogin = response.data.userData.FirstOrDefault(user => user.id == _registeredUserId)?.queues;
            
-            var autoAnswerFlag = response.data.userData.FirstOrDefault(user => user.id == cgr)?.autoAnswer ?? false;
+            var autoAnswerFlag = response.data.userData.FirstOrDefault(user => user.id == _registeredUserId)?.autoAnswer ?? false;
             List<Queue> allowOutBoundQueues = new();
             // Only queues with allowOutbound equal to 1 become owned outbound queues.
             for (int i = 0; i < response.data.userOwnedItems.queues.Count; i++)
@@ -752,7 +752,7 @@ namespace ZalsaTor.ViewModels
         /// <summary>
         /// The registered agent's user id, from the register response.
         /// </summary>
-        private long cgr;
+        private long _registeredUserId;
 
         /// <summary>
         /// Creates the agent on its first registration and fills in its name, auto-answer setting
@@ -873,7 +873,7 @@ namespace ZalsaTor.ViewModels
 
                 // Only state changes for the logged-in agent apply. The non-short-circuit &
                 // evaluates both tests, which is harmless here.
-                if (!((raw.subtype == "agentstatechange") & (raw.agentid == cgr)))
+                if (!((raw.subtype == "agentstatechange") & (raw.agentid == _registeredUserId)))
                 {
                     return;
                 }

@@ -259,8 +259,8 @@ namespace ZalsaTor.ViewModels
             EndCallCommand = new RelayCommand(async _ => await EndCurrentCallAsync());
             AnswerCallCommand = new RelayCommand(async _ => await AnswerCallAsync());
             _setStatusCommand = new RelayCommand(OnStatusUpdateSentReceived);
-            chy = new RelayCommand(CompleteCommandExecute);
-            chz = new RelayCommand(ExtendWrapupExecute);
+            _completeCommand = new RelayCommand(CompleteCommandExecute);
+            _extendWrapupCommand = new RelayCommand(ExtendWrapupExecute);
         }
 
         public event PropertyChangedEventHandler? PropertyChanged;
