@@ -79,15 +79,15 @@ namespace ZalsaTor.ViewModels
         private async Task HandleQueueEventReceivedAsync(object? sender)
         {
             // The sender carries a queue id as an int; anything else is logged and ignored.
-            if (sender is not int statusId)
+            if (sender is not int queueId)
             {
                 MainWindowViewModel.logger.Warn("Invalid sender value");
                 return;
             }
             try
             {
-                MainWindowViewModel.logger.Info($"Updating RingingQueueName: {statusId}");
-                Queue? queue = this.Agent?.channelQueues?.FirstOrDefault<Queue>((Func<Queue, bool>)(q => q.id == statusId));
+                MainWindowViewModel.logger.Info($"Updating RingingQueueName: {queueId}");
+                Queue? queue = this.Agent?.channelQueues?.FirstOrDefault<Queue>((Func<Queue, bool>)(q => q.id == queueId));
                 // An unknown queue id leaves the selected queue name and description as they are.
                 if (queue == null)
                     return;

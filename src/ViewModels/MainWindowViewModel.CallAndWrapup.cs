@@ -65,7 +65,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
         if (disposing)
         {
-            StopRegistrationMonitorAsync();
+            StopRegistrationMonitor();
             _registrationMonitorCts?.Dispose();
             _registrationMonitorCts = null;
 
@@ -233,7 +233,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #endregion
 
-    private void OnAgentViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
+    private void OnCallServicePropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
         if (e.PropertyName == nameof(CallService.IncomingCall))
         {
@@ -491,7 +491,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #region Registration Monitoring Methods
 
-    private void StopRegistrationMonitorAsync()
+    private void StopRegistrationMonitor()
     {
         _registrationMonitorCts?.Cancel();
     }

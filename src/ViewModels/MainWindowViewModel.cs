@@ -224,7 +224,7 @@ namespace ZalsaTor.ViewModels
             _apiClient = apiClient ?? throw new ArgumentNullException(nameof(apiClient));
             // Subscribing here lets service-side call changes reach this view model from
             // construction onward.
-            _callService.PropertyChanged += OnAgentViewModelPropertyChanged;
+            _callService.PropertyChanged += OnCallServicePropertyChanged;
 
 
             // GetForCurrentThread gives the queue of the constructing thread, so this must be
