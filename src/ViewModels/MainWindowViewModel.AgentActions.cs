@@ -44,16 +44,16 @@ namespace ZalsaTor.ViewModels
                 {
                     // Channels are matched by id and queues by name, so one missing on either side
                     // is skipped and nothing is sent for it.
-                    Channel final = this.Agent.myChannels.FirstOrDefault<Channel>((Func<Channel, bool>)(e => e.id == channel.id));
+                    Channel final = this.Agent.myChannels.FirstOrDefault<Channel>(e => e.id == channel.id);
                     if (final != null && final.available != channel.available)
                         channelChanged = true;
                     if (final?.queues != null && channel.queues != null)
                     {
                         foreach (Queue queue in channel.queues)
                         {
-                            Queue final_queue = final.queues.FirstOrDefault<Queue>((Func<Queue, bool>)(q => q.name == queue.name));
-                            if (final_queue != null && final_queue.available != queue.available)
-                                queuesChanged.Add(final_queue);
+                            Queue finalQueue = final.queues.FirstOrDefault<Queue>(q => q.name == queue.name);
+                            if (finalQueue != null && finalQueue.available != queue.available)
+                                queuesChanged.Add(finalQueue);
                         }
                     }
                 }
@@ -87,7 +87,7 @@ namespace ZalsaTor.ViewModels
             try
             {
                 MainWindowViewModel.logger.Info($"Updating RingingQueueName: {queueId}");
-                Queue? queue = this.Agent?.channelQueues?.FirstOrDefault<Queue>((Func<Queue, bool>)(q => q.id == queueId));
+                Queue? queue = this.Agent?.channelQueues?.FirstOrDefault<Queue>(q => q.id == queueId);
                 // An unknown queue id leaves the selected queue name and description as they are.
                 if (queue == null)
                     return;
@@ -149,17 +149,17 @@ namespace ZalsaTor.ViewModels
             await this.LogoutInternal(user);
         }
 
-        private async Task SetContactMethodStatus(ContactMethod contactMethod, string? phone_Number)
+        private async Task SetContactMethodStatus(ContactMethod contactMethod, string? phoneNumber)
         {
-            if (this.Agent == null || string.IsNullOrWhiteSpace(phone_Number))
+            if (this.Agent == null || string.IsNullOrWhiteSpace(phoneNumber))
                 return;
             try
             {
                 MainWindowViewModel.logger.Info($"Sending contact method {contactMethod} to API");
-                await this._contactMethodService.SetContactMethodNumberAsync(contactMethod, phone_Number);
+                await this._contactMethodService.SetContactMethodNumberAsync(contactMethod, phoneNumber);
                 // The number is confirmed locally only after the API call succeeds; on failure the
                 // agent's ContactMethod keeps its old value.
-                this.SetContactMethodNumber(contactMethod, phone_Number);
+                this.SetContactMethodNumber(contactMethod, phoneNumber);
                 this.Agent.ContactMethod = contactMethod;
             }
             catch (Exception ex)

@@ -173,7 +173,7 @@ namespace ZalsaTor.ViewModels
             try
             {
                 // Handler exceptions are logged and reported as false rather than passed on.
-                return await WebRtcPreferenceRequested((IReadOnlyList<WebRtcClientDetails>)supportedClients);
+                return await WebRtcPreferenceRequested(supportedClients);
             }
             catch (Exception ex)
             {

@@ -25,8 +25,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
             type = "request",
             agents = Array.Empty<long>()
         };
-        var unregerResponse = await _webSocketCommander.SendMessageAsyncLogout(statsRegister, true);
-        if (unregerResponse == true)
+        var unregistered = await _webSocketCommander.SendMessageAsyncLogout(statsRegister, true);
+        if (unregistered == true)
         {
             logger.Info("Successfully unregistered with server");
         }
@@ -107,8 +107,8 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
                 this._callService.AutoAnswerIncomingCalls = this.Agent?.AutoAnswer ?? false;
                 try
                 {
-                    bool flag = await this.PerformCallCapabilitiesSetup();
-                    await this._callService.StartService(flag);
+                    bool preferThisWebRtcClient = await this.PerformCallCapabilitiesSetup();
+                    await this._callService.StartService(preferThisWebRtcClient);
                 }
                 catch (Exception ex)
                 {

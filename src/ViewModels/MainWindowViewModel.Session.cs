@@ -616,9 +616,7 @@ namespace ZalsaTor.ViewModels
             {
                 if (response.data.userOwnedItems.queues[i].allowOutbound==1)
                 {
-                    var q = new Queue();
-                    q = response.data.userOwnedItems.queues[i];
-                    allowOutBoundQueues.Add(q);
+                    allowOutBoundQueues.Add(response.data.userOwnedItems.queues[i]);
                 }
             }
 
