@@ -122,14 +122,14 @@ public sealed partial class MainWindow
         if (e.PropertyName == nameof(MainWindowViewModel.Call))
         {
             var scale = GetDpiScale();
-            // Current physical height of this window, despite the name.
-            var screenHeight = AppWindow.GetFromWindowId(Win32Interop.GetWindowIdFromWindow(WindowNative.GetWindowHandle(this))).Size.Height;
-            var targetLogicalHeight = (int)(820 * scale);
-            var persistedHeight = (int)(110 * scale);
-            var targetLogicalHeightQueueView = (int)(820 * scale);
-            var persistedHeightQueueView = (int)(458 * scale);
+            // Current physical height of this window.
+            var windowHeight = AppWindow.GetFromWindowId(Win32Interop.GetWindowIdFromWindow(WindowNative.GetWindowHandle(this))).Size.Height;
+            var pageWidth = (int)(820 * scale);
+            var minHeight = (int)(110 * scale);
+            var minPageWidth = (int)(820 * scale);
+            var maxHeight = (int)(458 * scale);
 
-            var logicalMax = (int)(820 * scale);
+            var maxPageWidth = (int)(820 * scale);
 
             if (ViewModel.Call != null)
             {
@@ -144,7 +144,7 @@ public sealed partial class MainWindow
 
                 // Stored in logical units so the restore after the call can rescale with the DPI
                 // current at that time.
-                _logicalLastTargetHeight = (int)(screenHeight / scale);
+                _logicalLastTargetHeight = (int)(windowHeight / scale);
 
                 this.SetTopMost(true);
             }
@@ -176,14 +176,14 @@ public sealed partial class MainWindow
             if (ViewModel.Call != null)
             {
                 // On active call, calculate target height
-                var activeTargetHeight = screenHeight + extra;
+                var activeTargetHeight = windowHeight + extra;
 
                 // outBoundCall false and _currentPage is patient or history - shorter time adding and note thus 262
                 if (!ViewModel.Call.outBoundCall && _preCallPage == PageType.Patient || !ViewModel.Call.outBoundCall && _preCallPage == PageType.History)
                     activeTargetHeight = (int)(262 * scale);
 
-                // targetLogicalHeight holds the 820 unit width of the page frame.
-                UpdateLayout(targetLogicalHeight, activeTargetHeight);
+                // pageWidth holds the 820 unit width of the page frame.
+                UpdateLayout(pageWidth, activeTargetHeight);
             }
             else
             {
@@ -193,17 +193,17 @@ public sealed partial class MainWindow
                     var restoreHeightPhysical = (int)(_logicalLastTargetHeight * scale);
                     // Clamped between 110 and 458 logical units; for example a 700 unit stored
                     // height at scale 1 restores to 458.
-                    restoreHeightPhysical = Math.Max(persistedHeight, Math.Min(restoreHeightPhysical, persistedHeightQueueView));
-                    UpdateLayout(targetLogicalHeight, restoreHeightPhysical);
+                    restoreHeightPhysical = Math.Max(minHeight, Math.Min(restoreHeightPhysical, maxHeight));
+                    UpdateLayout(pageWidth, restoreHeightPhysical);
                 }
                 else
                 {
                     var baseHeight = (int)(110 * scale);
-                    var resizeHeight = (int)(820 * scale);
-                    baseHeight = Math.Max(persistedHeight, Math.Min(baseHeight, persistedHeightQueueView));
-                    resizeHeight = Math.Max(targetLogicalHeightQueueView, Math.Min(resizeHeight, logicalMax));
-                    // resizeHeight holds the 820 unit width, baseHeight the height.
-                    UpdateLayout(resizeHeight, baseHeight);
+                    var resizeWidth = (int)(820 * scale);
+                    baseHeight = Math.Max(minHeight, Math.Min(baseHeight, maxHeight));
+                    resizeWidth = Math.Max(minPageWidth, Math.Min(resizeWidth, maxPageWidth));
+                    // resizeWidth holds the 820 unit width, baseHeight the height.
+                    UpdateLayout(resizeWidth, baseHeight);
                 }
             }
 
@@ -774,13 +774,12 @@ private async void OnWindowClosing(AppWindow sender, AppWindowClosingEventArgs a
         // Define base and additional heights (unscaled)
         const int baseHeight = 110;
         const int additionalHeight = 152;
-        // Used as the default width despite its name.
-        const int fullHeight = 820; // Full width for most pages
+        const int fullWidth = 820; // Full width for most pages
 
         // Calculate target height and width based on page
         int targetHeight = baseHeight;
         // Widths and heights are in logical units and are scaled below.
-        int targetWidth = fullHeight; // Default to 820 unless overridden
+        int targetWidth = fullWidth; // Default to 820 unless overridden
 
         switch (page)
         {
@@ -788,7 +787,7 @@ private async void OnWindowClosing(AppWindow sender, AppWindowClosingEventArgs a
                 ContentFrame.Content = null;
                 ContentFrame.Visibility = Visibility.Collapsed;
                 targetHeight = baseHeight;
-                targetWidth = fullHeight; // 820
+                targetWidth = fullWidth; // 820
                 // During a call the empty page keeps 152 extra units of height.
                 if (ViewModel.Call != null) targetHeight += additionalHeight; // Add extra space if on a call
                 break;
@@ -803,7 +802,7 @@ private async void OnWindowClosing(AppWindow sender, AppWindowClosingEventArgs a
                 ContentFrame.Visibility = Visibility.Visible;
                 ContentFrame.Content = new PatientPage(ViewModel);
                 targetHeight = ViewModel.Call != null ? 610 : 458;
-                targetWidth = fullHeight; // 820
+                targetWidth = fullWidth; // 820
                 break;
             case PageType.Search:
                 ContentFrame.Visibility = Visibility.Visible;
@@ -812,13 +811,13 @@ private async void OnWindowClosing(AppWindow sender, AppWindowClosingEventArgs a
                 // resize happens.
                 if (ViewModel.Call != null) return;
                 targetHeight = 280;
-                targetWidth = fullHeight; // 820
+                targetWidth = fullWidth; // 820
                 break;
             case PageType.History:
                 ContentFrame.Visibility = Visibility.Visible;
                 ContentFrame.Content = new HistoryPage(ViewModel);
                 targetHeight = ViewModel.Call != null ? 602 : 450;
-                targetWidth = fullHeight; // 820
+                targetWidth = fullWidth; // 820
                 break;
         }
 
