@@ -302,7 +302,7 @@ public sealed partial class MainWindow
     private async Task<bool> OnWebRtcPreferenceRequested(IReadOnlyList<WebRtcClientDetails>? clients)
     {
         // The contact method flyout is closed before the modal window opens on top.
-        await ClearSelection();
+        await CloseContactMethodFlyoutAsync();
 
         var scale = GetDpiScale();
         var tcs = new TaskCompletionSource<bool>();
@@ -424,7 +424,7 @@ public sealed partial class MainWindow
             CallFlow => WebBrowser,
             CallFlowClient => CallFlowClient,
             null or "" => Unknown,
-            _ => ToCamelCase(preferred!.AgentType!)
+            _ => SplitCamelCase(preferred!.AgentType!)
         };
 
         var selectedText = preferred?.Preferred == true ? Preferred : NotPreferred;
@@ -450,7 +450,7 @@ public sealed partial class MainWindow
     /// Adds a space where a lowercase letter is followed by an uppercase one, so "TelephonyClient"
     /// becomes "Telephony Client"; runs of capitals stay joined.
     /// </summary>
-    private static string ToCamelCase(string agentType)
+    private static string SplitCamelCase(string agentType)
     {
         var agentDisplay = string.Empty;
         for (var i = 0; i < agentType.Length; i++)
@@ -616,7 +616,7 @@ public sealed partial class MainWindow
         }
     }
 
-    private async Task ClearSelection()
+    private async Task CloseContactMethodFlyoutAsync()
     {
         // Close the contact method flyout before continuing
         var flyout = ContactMethodButton?.Flyout;
@@ -631,7 +631,7 @@ public sealed partial class MainWindow
      {
          if (ViewModel?.SelectContactMethodCommand != null && sender is Button control && control.Tag is ContactMethod type)
          {
-             await ClearSelection();
+             await CloseContactMethodFlyoutAsync();
 
              if (type == ContactMethod.FULL_NUMBER)
              {
