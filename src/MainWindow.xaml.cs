@@ -573,7 +573,7 @@ public sealed partial class MainWindow
                     if (statusItem.Name != null &&
                         (statusItem.Name.Equals("Disconnect", StringComparison.OrdinalIgnoreCase) ||
                          statusItem.Name.Equals("Diskonnect", StringComparison.OrdinalIgnoreCase) ||
-                         statusItem.StatusId == 100))
+                         statusItem.StatusId == AgentState.OFFLINE))
                     {
                         menuItem.Foreground = new SolidColorBrush(Windows.UI.Color.FromArgb(255, 219, 0, 128));
                         menuItem.Click += OnDisconnectItemClick;
