@@ -85,9 +85,9 @@ namespace ZalsaTor {
             // the single INHSComms for the app's lifetime.
             serviceCollection.AddSingleton<INHSComms>(ctx =>
             {
-                var f = ctx.GetRequiredService<GARRADEXCommunicationsBase.CommsFactory>();
+                var factory = ctx.GetRequiredService<GARRADEXCommunicationsBase.CommsFactory>();
                 var config = CreateDefaultConfiguration();
-                return f.Create(GARRADEXCommunicationsBase.GARRADEXCommChannel.Dispatch, config);
+                return factory.Create(GARRADEXCommunicationsBase.GARRADEXCommChannel.Dispatch, config);
             });
             
             
@@ -110,7 +110,7 @@ namespace ZalsaTor {
         public T GetService<T>() where T : class {
             // Returns null for an unregistered type and also when ConfigureServices has not run
             // yet.
-            return _serviceProvider?.GetService<T>() ?? null;
+            return _serviceProvider?.GetService<T>();
         }
 
         public T GetRequiredService<T>() where T : class {
