@@ -45,7 +45,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     private ICommand _continueLoginContactMethodCommand;
     private ICommand _cancelLoginContactMethodCommand;
 
-    #region Properties commented
+    #region Properties
 
     public bool IsConnected
     {
@@ -55,7 +55,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #endregion
 
-    #region Properties commented
+    #region Properties
 
     public string ConnectionStatus
     {
@@ -65,7 +65,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #endregion
 
-    #region Properties commented
+    #region Properties
 
     public DateTime? LoginTime
     {
@@ -75,7 +75,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #endregion
 
-    #region Properties commented
+    #region Properties
 
     public bool? horizonConnected
     {
@@ -162,7 +162,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #endregion
 
-    #region Properties commented
+    #region Properties
 
     public PageType CurrentPage
     {
@@ -183,7 +183,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
 
     #endregion
 
-    #region Properties commented
+    #region Properties
     public string ErrorMessage
     {
         get => _errorMessage;
@@ -875,7 +875,7 @@ public partial class MainWindowViewModel : INotifyPropertyChanged, IDisposable
     }
     #endregion
 
-    #region Clear ViewModel Methods (commented)
+    #region Clear ViewModel Methods
 
     public void ClearLoginViewModel()
     {
