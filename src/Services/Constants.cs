@@ -15,7 +15,7 @@ public static class Constants
     /// </summary>
     public const string DateFormat = "dd/MM/yyyy";
 
-    public const string ovfd = " overflows an int";
+    public const string OverflowsInt = " overflows an int";
 
     /// <summary>
     /// Start of the Windows credential name under which the login is remembered; the Windows user

@@ -1163,7 +1163,7 @@ public class EmisComms : GARRADEXComms, INHSComms
         catch (OverflowException)
         {
             _logger.Warn(Strings.WarningFormatException + reason + "`" +
-                             Constants.ovfd);
+                             Constants.OverflowsInt);
         }
 
         return result;
