@@ -184,7 +184,7 @@ public static class Strings
     public const string MatchedPatients = ", matched patients: ";
     public const string AwaitingAPIGetPAtientAppointment = "Awaiting GetPatientAppointments";
     public const string RetCodeFromGetPatientApp = "retcode from GetPatientAppointments: ";
-    public const string frmEmisRetCodeFromGetPatientApp = ", appointments: ";
+    public const string Appointments = ", appointments: ";
     public const string GetPatientAppointsFailed = "GetPatientAppointments failed: ";
     public const string WarningFormatException = "Could not convert `";
     public const string cannotConvert = " to an int";

@@ -449,7 +449,7 @@ public class EmisComms : GARRADEXComms, INHSComms
 
             StoreLog(Strings.RetCodeFromGetPatientApp +
                         idResult +
-                        Strings.frmEmisRetCodeFromGetPatientApp +
+                        Strings.Appointments +
                         garradexOutcome.garradexData.patientAppointments.Appointments.Count
             );
 
