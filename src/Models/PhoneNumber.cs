@@ -11,7 +11,7 @@ namespace ZalsaTor.Models
         /// <summary>
         /// The region a number without a country code is read in: libphonenumber's code for the UK.
         /// </summary>
-        public const string UK_Alpha3 = "GB";
+        public const string UK_Alpha2 = "GB";
 
         private string? _label;
         private ParsedPhoneNumber? _number;

@@ -140,7 +140,7 @@ public class SearchViewModel : INotifyPropertyChanged
             phoneNumbersList.Add(new()
             {
                 Label = "Alternate Telephone",
-                Number = new(patientRecord.AlternateTelephone, PhoneNumber.UK_Alpha3)
+                Number = new(patientRecord.AlternateTelephone, PhoneNumber.UK_Alpha2)
             });
         }
         if (!string.IsNullOrWhiteSpace(patientRecord.HomeTelephone))
@@ -148,7 +148,7 @@ public class SearchViewModel : INotifyPropertyChanged
             phoneNumbersList.Add(new()
             {
                 Label = "Home Telephone",
-                Number = new(patientRecord.HomeTelephone, PhoneNumber.UK_Alpha3),
+                Number = new(patientRecord.HomeTelephone, PhoneNumber.UK_Alpha2),
             });
         }
         if (!string.IsNullOrWhiteSpace(patientRecord.Mobile))
@@ -156,7 +156,7 @@ public class SearchViewModel : INotifyPropertyChanged
             phoneNumbersList.Add(new()
             {
                 Label = "Mobile",
-                Number = new(patientRecord.Mobile, PhoneNumber.UK_Alpha3),
+                Number = new(patientRecord.Mobile, PhoneNumber.UK_Alpha2),
             });
         }
         if (!string.IsNullOrWhiteSpace(patientRecord.WorkTelephone))
@@ -164,7 +164,7 @@ public class SearchViewModel : INotifyPropertyChanged
             phoneNumbersList.Add(new()
             {
                 Label = "Work",
-                Number = new(patientRecord.WorkTelephone, PhoneNumber.UK_Alpha3),
+                Number = new(patientRecord.WorkTelephone, PhoneNumber.UK_Alpha2),
             });
         }
         patient.IsLoadingPatient = false;
@@ -191,7 +191,7 @@ public class SearchViewModel : INotifyPropertyChanged
 
             await Task.Delay(1000);
 
-            var parsedNumber = new ParsedPhoneNumber(SearchNumber, PhoneNumber.UK_Alpha3);
+            var parsedNumber = new ParsedPhoneNumber(SearchNumber, PhoneNumber.UK_Alpha2);
             if (!parsedNumber.IsValid)
                 await SearchByNumber(SearchNumber);
             else
