@@ -22,7 +22,7 @@ public class ParsedPhoneNumber
     /// A parse failure is swallowed and leaves the number null, so every format property then
     /// returns an empty string.
     /// </summary>
-    public ParsedPhoneNumber(string input, string region = "GB")
+    public ParsedPhoneNumber(string input, string region = PhoneNumber.UK_Alpha2)
     {
         _region = region;
         try

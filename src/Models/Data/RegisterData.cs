@@ -66,7 +66,7 @@ public class SMSOriginationAddress
         get
         {
             // Parse smsOriginationAddress as a phone number
-            ParsedPhoneNumber number = new ParsedPhoneNumber(smsOriginationAddress, "GB");
+            ParsedPhoneNumber number = new ParsedPhoneNumber(smsOriginationAddress, PhoneNumber.UK_Alpha2);
 
             // If the number is not valid, return the original value
             if (!number.IsValid)
