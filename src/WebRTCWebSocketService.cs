@@ -330,7 +330,7 @@ namespace ZalsaTor
 					}
 					catch (Exception ex)
 					{
-						logger.Error(ex, AppSettings.WebCiareErrorMessage);
+						logger.Error(ex, AppSettings.WebRtcSocketErrorMessage);
 					}
 				}
 				catch (OperationCanceledException)

@@ -58,7 +58,7 @@ namespace ZalsaTor.Services
         /// <summary>
         /// Logged with an error raised while handling a WebRTC socket message.
         /// </summary>
-        public static string WebCiareErrorMessage => "Error handling WebRTC socket message";
+        public static string WebRtcSocketErrorMessage => "Error handling WebRTC socket message";
 
         /// <summary>
         /// Controls the websocket library used on Windows 7.
