@@ -199,23 +199,23 @@ namespace ZalsaTor.Services
         {
             get
             {
-                var t = GetValue(AppSettings.KeyTenant) as string;
-                var a = AgentType;
-                var p = DiscoveryEndpointPostfix;
+                var tenant = GetValue(AppSettings.KeyTenant) as string;
+                var agentType = AgentType;
+                var postfix = DiscoveryEndpointPostfix;
 
-                if (string.IsNullOrWhiteSpace(t)) return null;
+                if (string.IsNullOrWhiteSpace(tenant)) return null;
 
-                var url = t;
+                var url = tenant;
                 if (!url.EndsWith("/")) url += "/";
 
-                if (!string.IsNullOrWhiteSpace(p))
+                if (!string.IsNullOrWhiteSpace(postfix))
                 {
-                    if (!p.EndsWith("/")) p += "/";
-                    url = url + p + a;
+                    if (!postfix.EndsWith("/")) postfix += "/";
+                    url = url + postfix + agentType;
                 }
                 else
                 {
-                    url = url + "V4/tenant/Agent/" + a;
+                    url = url + "V4/tenant/Agent/" + agentType;
                 }
 
                 return url;
