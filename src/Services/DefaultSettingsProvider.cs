@@ -230,7 +230,7 @@ namespace ZalsaTor.Services
                 var v = GetValue(AppSettings.KeyDiscoveryTimeout);
                 // Only whole positive JSON numbers count; zero, negatives, decimals and strings
                 // all give the 10000 default.
-                return v is int i && i > 0 ? i : 10000;
+                return v is int i && i > 0 ? i : AppSettings.DiscoveryTimeoutMilliSeconds;
             }
             set => throw new NotSupportedException("This setting is read-only in this build");
         }
@@ -240,7 +240,7 @@ namespace ZalsaTor.Services
             get
             {
                 var v = GetValue(AppSettings.KeyDiscoveryRetries);
-                return v is int r && r > 0 ? r : 2;
+                return v is int r && r > 0 ? r : AppSettings.DiscoveryRetries;
             }
             set => throw new NotSupportedException("This setting is read-only in this build");
         }
@@ -250,7 +250,7 @@ namespace ZalsaTor.Services
             get
             {
                 var v = GetValue(AppSettings.KeyLoginTimeout);
-                return v is int i && i > 0 ? i : 10000;
+                return v is int i && i > 0 ? i : AppSettings.LoginTimeoutMilliSeconds;
             }
             set => throw new NotSupportedException("This setting is read-only in this build");
         }
@@ -260,7 +260,7 @@ namespace ZalsaTor.Services
             get
             {
                 var v = GetValue(AppSettings.KeyLoginRetries);
-                return v is int r && r > 0 ? r : 2;
+                return v is int r && r > 0 ? r : AppSettings.LoginRetries;
             }
             set => throw new NotSupportedException("This setting is read-only in this build");
         }
