@@ -156,7 +156,7 @@ public static class Logger
     {
         var settings = new DefaultSettingsProvider();
         // Matching ignores case, and any unrecognised value falls back to Warn.
-        var returnValue = settings.LogLevel.ToUpper() switch
+        return settings.LogLevel.ToUpper() switch
         {
             "TRACE" => LogLevel.Trace,
             "DEBUG" => LogLevel.Debug,
@@ -166,6 +166,5 @@ public static class Logger
             "FATAL" => LogLevel.Fatal,
             _ => LogLevel.Warn
         };
-        return returnValue;
     }
 }
