@@ -75,12 +75,11 @@ namespace ZalsaTor.Models
                 // Falls back from display term to code term to code value; if all are null the
                 // line is null, or just the assigned-date suffix.
                 var display = eventItem.DisplayTerm ?? eventItem.Code?.Term ?? eventItem.Code?.Value;
-                var item = display;
                 if (!string.IsNullOrEmpty(eventItem.AssignedDate))
                 {
-                    item += $" (Assigned: {eventItem.AssignedDate})";
+                    display += $" (Assigned: {eventItem.AssignedDate})";
                 }
-                result.Add(item);
+                result.Add(display);
             }
 
             return result;

@@ -93,12 +93,11 @@ namespace ZalsaTor.Models
                 // Display term is always non-empty here because the filter requires it, so the
                 // code fallbacks are not reached in practice.
                 var display = eventItem.DisplayTerm ?? eventItem.Code?.Term ?? eventItem.Code?.Value;
-                var item = display;
                 if (!string.IsNullOrEmpty(eventItem.AssignedDate))
                 {
-                    item += $" (Assigned: {eventItem.AssignedDate})";
+                    display += $" (Assigned: {eventItem.AssignedDate})";
                 }
-                result.Add(item);
+                result.Add(display);
             }
 
             return result;

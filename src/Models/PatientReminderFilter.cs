@@ -104,12 +104,11 @@ namespace ZalsaTor.Models
                               !string.IsNullOrWhiteSpace(diary.Code?.Term) ? diary.Code.Term :
                               !string.IsNullOrWhiteSpace(diary.Code?.Value) ? diary.Code.Value : 
                               "No reminder text";
-                var item = display;
                 if (!string.IsNullOrEmpty(diary.AssignedDate))
                 {
-                    item += $" (Assigned: {diary.AssignedDate})";
+                    display += $" (Assigned: {diary.AssignedDate})";
                 }
-                result.Add(item);
+                result.Add(display);
             }
 
             return result;
