@@ -12,12 +12,12 @@ namespace ZalsaTor.Services
     /// </summary>
     public static class Animations
     {
-        static double minimizedHeight = (double)65;
+        static double minimizedHeight = 65;
         /// <summary>
         /// Overwritten by every ShowFormAnimation call, so a hide always collapses from the last
         /// height that was shown.
         /// </summary>
-        static double originalHeight = (double)260;
+        static double originalHeight = 260;
         public static void HideFormAnimation(Router router, Window window, DependencyProperty heightProperty)
         {
             var button = Utils.GetButtonThatHidesWindow(router, window);
