@@ -69,9 +69,7 @@ namespace ZalsaTor.Services
         /// </summary>
         public bool getConnectionDetails()
         {
-            bool returnValue = false;
-
-            return returnValue;
+            return false;
         }
         
         /// <summary>
