@@ -81,7 +81,7 @@ namespace ZalsaTor.Services
         }
 
 
-        public void BackToForm1()
+        public void BackToMainWindow()
         {
             SwitchToWindow(mainWindow);
         }
@@ -156,7 +156,7 @@ namespace ZalsaTor.Services
             showingScreenPop = false;
 
             Logger.StoreLog("Closing Screen Pop window", LoggingEventFrom.CONTACT);
-            BackToForm1();
+            BackToMainWindow();
         }
 
         public string numberBeingCalled { get; set; }
