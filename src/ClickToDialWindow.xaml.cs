@@ -80,7 +80,7 @@ namespace ZalsaTor
 
             // LongRunning gives the loop its own thread, because BackgroundUIUpdater blocks on
             // c.Wait() for each tick and would otherwise hold a pool thread indefinitely.
-            var t = Task.Factory.StartNew(() => { BackgroundUIUpdater(uiScheduler); },
+            Task.Factory.StartNew(() => { BackgroundUIUpdater(uiScheduler); },
             m_cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
 
@@ -260,8 +260,6 @@ namespace ZalsaTor
                 queueId = QueueID,
                 id = 1
             };
-
-            var json = Newtonsoft.Json.JsonConvert.SerializeObject(dialRequest);
 
             await m_ws.sendMessageAsync(dialRequest, true);
         }
