@@ -79,7 +79,7 @@ namespace ZalsaTor
 
 
             // LongRunning gives the loop its own thread, because BackgroundUIUpdater blocks on
-            // c.Wait() for each tick and would otherwise hold a pool thread indefinitely.
+            // uiRefresh.Wait() for each tick and would otherwise hold a pool thread indefinitely.
             Task.Factory.StartNew(() => { BackgroundUIUpdater(uiScheduler); },
             m_cts.Token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
 
@@ -206,7 +206,7 @@ namespace ZalsaTor
                 // faults or cancels the background task.
                 m_cts.Token.ThrowIfCancellationRequested();
 
-                var c = Task.Delay(TimeSpan.FromMilliseconds(Properties.Settings.Default.UIUpdatePeriodMillis))
+                var uiRefresh = Task.Delay(TimeSpan.FromMilliseconds(Properties.Settings.Default.UIUpdatePeriodMillis))
                     .ContinueWith((d, e) =>
                     {
                         // runs on the UI thread
@@ -232,7 +232,7 @@ namespace ZalsaTor
                     }, null, m_cts.Token, TaskContinuationOptions.None, uiScheduler);
                 // Blocks until the UI continuation has run. If the token is cancelled during the
                 // delay, the continuation is cancelled and Wait throws.
-                c.Wait();
+                uiRefresh.Wait();
             }
         }
 
