@@ -509,7 +509,7 @@ namespace ZalsaTor
         /// </summary>
         private void ActivateActionButton()
         {
-            if (this.m_ws.m_ctx.agentState == 3 || this.m_ws.m_ctx.agentState == 4)  
+            if (this.m_ws.m_ctx.agentState == AgentState.ON_CALL || this.m_ws.m_ctx.agentState == AgentState.WRAP_UP)  
             {
                 AgentState.SetImageForAgentStatusButton((int)this.m_ws.m_ctx.agentState, this.DisconnectButton);
 
@@ -532,10 +532,10 @@ namespace ZalsaTor
         /// </summary>
         private void DisconnectButton_Click(object sender, RoutedEventArgs e)
         {
-            if (this.m_ws.m_ctx.agentState == 3)
+            if (this.m_ws.m_ctx.agentState == AgentState.ON_CALL)
                 this.m_ws.DisconnectCall();
 
-            else if (this.m_ws.m_ctx.agentState == 4)
+            else if (this.m_ws.m_ctx.agentState == AgentState.WRAP_UP)
                 this.m_ws.ExitWrapup();
 
         }

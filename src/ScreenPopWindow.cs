@@ -125,7 +125,7 @@ namespace ZalsaTor
         private void BackgroundUIUpdater(TaskScheduler uiScheduler)
         {
             // Any agent state outside this list closes the pop-up on the next tick.
-            long[] statesToShowScreenPop = { 1, 2, 3, 4, 50 }; // wrapup state included because we always want to show the patient that was on the call, even afterwards
+            long[] statesToShowScreenPop = { AgentState.DIALLING, AgentState.ALERTING, AgentState.ON_CALL, AgentState.WRAP_UP, AgentState.DIALLING_CONTACT }; // wrapup state included because we always want to show the patient that was on the call, even afterwards
 
             // The token source is created lazily; CloseScreenPop cancels it, so the loop ends when
             // this screen pop is closed (the next call opens a new one).
