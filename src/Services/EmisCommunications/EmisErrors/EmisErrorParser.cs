@@ -250,8 +250,7 @@ namespace ZalsaTor.Services.EmisCommunications.EmisErrors
         /// </summary>
         public static EmisErrorTypeAndExplanation ParseLogOutError(int? outcome, string extraExplanationForUser)
         {
-            var emisErrorTypeAndExplanation = new EmisErrorTypeAndExplanation { errorType = EmisErrorType.NoError, extraExplanationForUser = extraExplanationForUser };
-            return emisErrorTypeAndExplanation;
+            return new EmisErrorTypeAndExplanation { errorType = EmisErrorType.NoError, extraExplanationForUser = extraExplanationForUser };
         }
     }
 }
