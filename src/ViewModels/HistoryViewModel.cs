@@ -296,8 +296,8 @@ public class HistoryViewModel : INotifyPropertyChanged
         if (selectedFilters.Count == 0)
         {
             // With no filter selected, the list is the agent's whole history, empty when the agent
-            // or its history is null, as in LoadData.
-            LocalCallHistory = new ObservableCollection<CallHistoryItem>(ParentViewModel?.Agent?.callHistory ?? Enumerable.Empty<CallHistoryItem>());
+            // or its history is null.
+            LoadData();
             return;
         }
 
