@@ -328,11 +328,11 @@ public class EndpointManager : IEndpointManager
 
             // The results keep the domains' order, so when several domains succeed in the same
             // round the first listed wins, and it is saved again over the round's racing saves.
-            var success = attemptResults.FirstOrDefault(a => a != null && (a.IsSuccess || a.IsContactMethodRequired));
-            if (success != null)
+            int successIndex = attemptResults.FindIndex(a => a != null && (a.IsSuccess || a.IsContactMethodRequired));
+            if (successIndex >= 0)
             {
-                this.SavedDomain = domains[attemptResults.IndexOf(success)];
-                return success;
+                this.SavedDomain = domains[successIndex];
+                return attemptResults[successIndex];
             }
 
             // Only the last non-null result of the final round is kept, so the exception that gets
